@@ -1,0 +1,10 @@
+namespace Silver.BusinessEntities;
+
+ 
+ 
+ public class AndBuilder : BuilderBase
+   {
+  public  AndBuilder() : base("AND")
+   {
+   }
+   }

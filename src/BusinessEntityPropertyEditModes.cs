@@ -1,0 +1,12 @@
+namespace Silver.BusinessEntities
+{
+  /// <summary>
+  /// Edit state of a business entity property.
+  /// </summary>
+  public enum BusinessEntityPropertyEditModes
+  {
+    None,
+    AddNew,
+    Edit
+  }
+}

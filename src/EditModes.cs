@@ -1,0 +1,16 @@
+using System;
+
+namespace Silver.BusinessEntities
+{
+  /// <summary>
+  /// Type of postback
+  /// </summary>
+  public enum EditModes
+  {
+    None,
+    Edit,
+    AddNew,
+    CreateNewChild,
+    AddNewChild
+  }
+}

@@ -1,0 +1,124 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Linq;
+
+namespace Silver.BusinessEntities.OData
+{
+  /// <summary>
+  /// Joins filter predicates with a single logical operator given by the subclass.
+  /// </summary>
+  public abstract class BuilderBase
+  {
+    private String Operator = "";
+    private List<FilterPredicate> filterPredicates = new List<FilterPredicate>();
+
+    public BuilderBase(string operatorValue)
+    {
+      Operator = operatorValue;
+    }
+
+    public void AppendFilter(FilterPredicate filterPredicate)
+    {
+      filterPredicates.Add(filterPredicate);
+    }
+
+    public void AppendFilter(BuilderBase expression)
+    {
+      filterPredicates.Add(new FilterPredicate(expression));
+    }
+
+    public void AppendFilter(string propertyName, string dataType, object propertyValue, string _operator)
+    {
+      // Predicates added this way are rendered as OData version 4.
+      filterPredicates.Add(new FilterPredicate(propertyName, dataType, propertyValue, _operator, 4));
+    }
+
+    public void AppendFilter(string propertyName, string dataType, object propertyValue, object propertyRangeEndValue, string _operator)
+    {
+      filterPredicates.Add(new FilterPredicate(propertyName, dataType, propertyValue, propertyRangeEndValue, _operator));
+    }
+
+    public string Filter()
+    {
+      return Filter(true);
+    }
+
+    /// <summary>
+    /// With grouping true, two or more fragments are wrapped in parentheses, e.g. (a and b); one
+    /// fragment stays bare.
+    /// </summary>
+    public string Filter(bool grouping)
+    {
+      string _operator = "";
+      string returnValue = "";
+      string filterFragment = "";
+      int ctr = 0;
+
+      if (filterPredicates.Count > 0)
+      {
+        // IN predicates are rendered first as a block; their own Filter returns empty, so they add
+        // nothing in the loop.
+        returnValue +=  GetInFilterResult();
+
+        foreach (FilterPredicate filterPredicate in filterPredicates)
+        {
+          filterFragment = filterPredicate.Filter();
+
+          // not advisable, but possible: blank Filter-predicate filter
+          if (filterFragment.Length > 0)
+          {
+            // The separator is only set after the first fragment, so there is no leading operator,
+            // and the IN block text is joined without one.
+            returnValue = returnValue + _operator + filterFragment;
+            _operator = " " + this.Operator + " ";
+            ctr++;
+          }
+        }
+      }
+      if (ctr > 1 & grouping)
+        return "(" + returnValue + ")";
+      else
+        return returnValue;
+    }
+
+    /// <summary>
+    /// Created to handle the IN Operator for ODATA queries.
+    /// </summary>
+    private string GetInFilterResult()
+    {
+      System.Collections.Generic.List<string> inFilterResults = new List<string>();
+
+      // Matches only the exact operator text "In", so other spellings do not go into this block.
+      var inFilterPredicates = filterPredicates.Where(x => x.Operator == "In");
+
+      if (inFilterPredicates != null)
+      {
+        // Values for the same property are merged into one list, e.g. Code in ('a','b').
+        foreach (var item in inFilterPredicates.GroupBy(x => x.PropertyName))
+        {
+          StringBuilder filterResult = new StringBuilder();
+          filterResult.Append($"{item.Key} in (");
+          // Every value is quoted as a string whatever its type.
+          List<string> inValues = item.Select(x => ODataLiteral.LiteralString(x.PropertyValue.ToString())).ToList();
+          filterResult.Append(string.Join(',', inValues));
+          filterResult.Append(")");
+          inFilterResults.Add(filterResult.ToString());
+        }
+ 
+      }
+
+      var result = String.Join (" Or ", inFilterResults);
+      return result;
+
+    }
+
+    /// <summary>
+    /// Read-only Property Count
+    /// </summary>
+    public int Count
+    {
+      get { return filterPredicates.Count; }
+    }
+  }
+}

@@ -1,0 +1,10 @@
+namespace Silver.BusinessEntities;
+
+ 
+ 
+ public class OrBuilder : BuilderBase
+   {
+  public  OrBuilder() : base("OR")
+   {
+   }
+   }
