@@ -106,8 +106,8 @@ namespace Silver.BusinessEntities
                         case "int":
                             if (beProp.ValueToString.Length > 0)
                             {
-                                decimal value = decimal.Parse(beProp.ValueToString);
-                                decimal x = Math.Round(value, 0, MidpointRounding.AwayFromZero);
+                                decimal decimalValue = decimal.Parse(beProp.ValueToString);
+                                decimal x = Math.Round(decimalValue, 0, MidpointRounding.AwayFromZero);
                                 propValue = decimal.ToInt32(x);
                             }
                             else {

@@ -970,7 +970,7 @@ namespace Silver.BusinessEntities
                                                                     // An IN filter whose lookup returned no values adds
                                                                     // a never-true predicate, so the user sees nothing
                                                                     // rather than everything.
-                                                                    filterBuilderBase2.AppendFilter(new Silver.BusinessEntities.OData.FilterPredicate("", "", "", "NEVER"));
+                                                                    filterBuilderBase2.AppendFilter(new Silver.BusinessEntities.OData.FilterPredicate("", "", "", "NEVER", 4));
                                                                 }
                                                                 else
                                                                 {
@@ -1128,7 +1128,7 @@ namespace Silver.BusinessEntities
                                 {
                                     // Under a Filtered result with no filter items, a never-true
                                     // predicate is added, so the list returns no records.
-                                    andBuilder4.AppendFilter(new Silver.BusinessEntities.OData.FilterPredicate("", "", "", "NEVER"));
+                                    andBuilder4.AppendFilter(new Silver.BusinessEntities.OData.FilterPredicate("", "", "", "NEVER", 4));
                                 }
                             }
 

@@ -1,4 +1,5 @@
 using Silver.Configuration;
+using Silver.Core;
 using System;
 
 namespace Silver.BusinessEntities

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using Environment = Silver.Core.Environment;
 
 namespace Silver.BusinessEntities;
 public class OleDBConnectionString {

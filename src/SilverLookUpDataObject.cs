@@ -2408,10 +2408,10 @@ namespace Silver.BusinessEntities
                     "NotIn",
                     StringComparison.OrdinalIgnoreCase);
 
-            BuilderBase valueFilter =
+            OData.BuilderBase valueFilter =
                 notIn
-                    ? new AndBuilder()
-                    : new OrBuilder();
+                    ? new OData.AndBuilder()
+                    : new OData.OrBuilder();
 
             string filterOperator =
                 notIn ? "NE" : "EQ";

@@ -410,6 +410,11 @@ namespace Silver.BusinessEntities
         /// <summary>
         /// A null entity adds no error, so the result then reflects only earlier errors.
         /// </summary>
+        public IBaseEntity Retrieve(IBusinessEntity masterEntity)
+        {
+            return this.Retrieve(masterEntity.BaseEntities.Find(p => p.BehaviourIsMain), null, null, true);
+        }
+
         public bool Delete(IBaseEntity baseEntity)
         {
             if (baseEntity != null)

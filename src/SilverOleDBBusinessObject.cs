@@ -2,16 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.OleDb;
-using Pelvevan.Cache;
-using Pelvevan.Configuration;
-using Pelvevan.Core;
-using Pelvevan.Security;
-using Pelvevan.Security.Interfaces;
+using Silver.Cache;
+using Silver.Configuration;
+using Silver.Core;
+using Silver.Security;
+using Silver.Security.Interfaces;
 
-namespace Pelvevan.BusinessEntities
+namespace Silver.BusinessEntities
 {
     [Serializable]
-    public class PelvevanOleDBBusinessObject : IPelvevanBusinessObject
+    public class SilverOleDBBusinessObject : ISilverBusinessObject
     {
         private string name;
         protected bool success;
@@ -19,24 +19,24 @@ namespace Pelvevan.BusinessEntities
         protected BusinessObjectConfiguration configuration;
         private BusinessEntityProperties securityProperties;
         [NonSerialized] private DataBinder mapper;
-        protected PelvevanDataObjectCacheController dataObjectCacheController = null;
+        protected SilverDataObjectCacheController dataObjectCacheController = null;
         protected IUserAccessTokenProvider userAccessTokenProvider = null;
 
-        public PelvevanOleDBBusinessObject() { }
-        public PelvevanOleDBBusinessObject(BusinessObjectConfiguration config)
+        public SilverOleDBBusinessObject() { }
+        public SilverOleDBBusinessObject(BusinessObjectConfiguration config)
         {
             mapper = new DataBinder();
             Configuration = config;
         }
 
-        public PelvevanOleDBBusinessObject(BusinessObjectConfiguration config, PelvevanDataObjectCacheController dataObjectCacheController)
+        public SilverOleDBBusinessObject(BusinessObjectConfiguration config, SilverDataObjectCacheController dataObjectCacheController)
         {
             mapper = new DataBinder();
             Configuration = config;
             this.dataObjectCacheController = dataObjectCacheController;
         }
 
-        public PelvevanOleDBBusinessObject(BusinessObjectConfiguration config, PelvevanDataObjectCacheController dataObjectCacheController, IUserAccessTokenProvider userAccessTokenProvider)
+        public SilverOleDBBusinessObject(BusinessObjectConfiguration config, SilverDataObjectCacheController dataObjectCacheController, IUserAccessTokenProvider userAccessTokenProvider)
         {
             mapper = new DataBinder();
             Configuration = config;
@@ -44,7 +44,7 @@ namespace Pelvevan.BusinessEntities
             this.userAccessTokenProvider = userAccessTokenProvider;
         }
 
-        #region IPelvevanBusinessObject Members
+        #region ISilverBusinessObject Members
 
         public bool Create(IBaseEntity baseEntity, IBusinessEntity businessEntity)
         {
@@ -71,7 +71,7 @@ namespace Pelvevan.BusinessEntities
                                 {
                                 }
 
-                                if (bep.Mapping.Source.Identifier.StartsWith("PelvevanSession."))
+                                if (bep.Mapping.Source.Identifier.StartsWith("SilverSession."))
                                 {
                                 }
 
@@ -90,10 +90,10 @@ namespace Pelvevan.BusinessEntities
                             businessEntity.KeyProperty.Value = primaryKeyProperty.Value;
                     }
 
-                    Pelvevan.Security.Encryptor encryptor = null;
+                    Silver.Security.Encryptor encryptor = null;
                     if (baseEntity.Properties.Exists(p => p.Mapping.InputControl.UseEncryption) && primaryKeyProperty.ValueToString.Length > 0)
                     {
-                        encryptor = new Pelvevan.Security.Encryptor(GenerateKey(primaryKeyProperty.ValueToString));
+                        encryptor = new Silver.Security.Encryptor(GenerateKey(primaryKeyProperty.ValueToString));
                     }
 
                     var insertBuilder = new SQLInsertBuilder(baseEntity.Configuration.BaseEntity.Domains.OleDB.Type);
@@ -170,7 +170,7 @@ namespace Pelvevan.BusinessEntities
 
             if (performSearch == false)
             {
-                var queryBuilder = new PelvevanQueryBuilder(searchEntity.Configuration.BaseEntity.Domains.OleDB.Type);
+                var queryBuilder = new SilverQueryBuilder(searchEntity.Configuration.BaseEntity.Domains.OleDB.Type);
                 queryBuilder.FunctionTableQueryType = FunctionTableQueryTypes.Single;
 
                 SetKeyProperties(searchEntity, primaryKeyProperty);
@@ -202,14 +202,14 @@ namespace Pelvevan.BusinessEntities
                 DataSet data = null;
                 var sql = queryBuilder.SQL;
 
-                PelvevanDataObjectCache cache = null;
-                PelvevanDataObjectCacheItem cacheItem = null;
+                SilverDataObjectCache cache = null;
+                SilverDataObjectCacheItem cacheItem = null;
                 if ((object)dataObjectCacheController != null)
                 {
                     cache = dataObjectCacheController.GetCache(searchEntity.Configuration.BaseEntity.DomainIdentifier);
                     if ((object)cache != null)
                     {
-                        cacheItem = (PelvevanDataObjectCacheItem)cache.Get(sql);
+                        cacheItem = (SilverDataObjectCacheItem)cache.Get(sql);
                     }
                 }
 
@@ -230,13 +230,13 @@ namespace Pelvevan.BusinessEntities
                     }
                     catch (Exception e)
                     {
-                        errors.Add(new Error("PelvevanOleDBBusinessObject.Retrieve: " + "[" + searchEntity.Configuration.Name + "] " + e.Message + " - " + sql));
+                        errors.Add(new Error("SilverOleDBBusinessObject.Retrieve: " + "[" + searchEntity.Configuration.Name + "] " + e.Message + " - " + sql));
                     }
                 }
 
                 if ((object)cache != null)
                 {
-                    cache.Add(new PelvevanDataObjectCacheItem(sql, data));
+                    cache.Add(new SilverDataObjectCacheItem(sql, data));
                 }
 
                 if (data != null && data.Tables[0].Rows.Count == 1)
@@ -250,7 +250,7 @@ namespace Pelvevan.BusinessEntities
 
                     if (includeLookUpValues)
                     {
-                        var lookUpDataObject = new PelvevanLookUpDataObject(securityProperties, dataObjectCacheController, userAccessTokenProvider, null);
+                        var lookUpDataObject = new SilverLookUpDataObject(securityProperties, dataObjectCacheController, userAccessTokenProvider, null);
                         try
                         {
                             foreach (BaseEntityProperty bep in baseEntityProperties)
@@ -317,7 +317,7 @@ namespace Pelvevan.BusinessEntities
                 // Look up values
                 if (includeLookUpValues)
                 {
-                    var lookUpDataObject = new PelvevanLookUpDataObject(securityProperties, dataObjectCacheController, userAccessTokenProvider, null);
+                    var lookUpDataObject = new SilverLookUpDataObject(securityProperties, dataObjectCacheController, userAccessTokenProvider, null);
                     foreach (BaseEntityProperty bep in baseEntityProperties)
                     {
                         BaseEntityPropertyMappingInput inputControl = bep.Mapping.InputControl;
@@ -350,11 +350,16 @@ namespace Pelvevan.BusinessEntities
             return searchEntity;
         }
 
+        public IBaseEntity Retrieve(IBusinessEntity masterEntity)
+        {
+            return this.Retrieve(masterEntity.BaseEntities.Find(p => p.BehaviourIsMain), null, null, true);
+        }
+
         public int Count(IBaseEntity searchEntity)
         {
             var conn = new OleDbConnection(searchEntity.Configuration.BaseEntity.Domains.OleDB.ConnectionString);
 
-            var queryBuilder = new PelvevanQueryBuilder(searchEntity.Configuration.BaseEntity.Domains.OleDB.Type, true);
+            var queryBuilder = new SilverQueryBuilder(searchEntity.Configuration.BaseEntity.Domains.OleDB.Type, true);
             queryBuilder.FunctionTableQueryType = FunctionTableQueryTypes.Single;
 
             queryBuilder.AppendFrom(
@@ -413,7 +418,7 @@ namespace Pelvevan.BusinessEntities
                             if (bep.Mapping.Source.OnUpdate)
                             {
                                 var tep = baseEntity.Properties.Find(p => p.Mapping.BaseEntityPropertyName == bep.Base.Mapping.BaseEntityPropertyName);
-                                var evaluator = new ValueEvaluator(evaluatorContext, "PelvevanOleDBBusinessObject.Update: ");
+                                var evaluator = new ValueEvaluator(evaluatorContext, "SilverOleDBBusinessObject.Update: ");
                                 if (
                                     evaluator.EvaluateBasementCall(
                                         bep.Mapping.Source.Identifier,
@@ -490,10 +495,10 @@ namespace Pelvevan.BusinessEntities
                         updateBuilder.PrimaryKeyColumns.Add(CreateKeyColumn(keyProperty, updateBuilder.SQLNameQualifier));
                     }
 
-                    Pelvevan.Security.Encryptor encryptor = null;
+                    Silver.Security.Encryptor encryptor = null;
                     if (baseEntity.Properties.Exists(p => p.Mapping.InputControl.UseEncryption) && primaryKeyProperty.ValueToString.Length > 0)
                     {
-                        encryptor = new Pelvevan.Security.Encryptor(GenerateKey(primaryKeyProperty.ValueToString));
+                        encryptor = new Silver.Security.Encryptor(GenerateKey(primaryKeyProperty.ValueToString));
                     }
 
                     var entityPropertiesForUpdate = GetBaseEntityProperties(baseEntity, businessEntity);
@@ -540,7 +545,7 @@ namespace Pelvevan.BusinessEntities
                 }
                 catch (Exception exc)
                 {
-                    errors.Add(new Error("PelvevanOleDBBusinessObject[" + baseEntity.Configuration.Name + "].Update: " + exc.Message + " - " + errormessage));
+                    errors.Add(new Error("SilverOleDBBusinessObject[" + baseEntity.Configuration.Name + "].Update: " + exc.Message + " - " + errormessage));
                 }
             }
             return success;
@@ -573,12 +578,12 @@ namespace Pelvevan.BusinessEntities
                     }
                     catch (Exception e)
                     {
-                        errors.Add(new Error("PelvevanOleDBBusinessObject[" + searchEntity.Configuration.Name + "].Delete: " + e.Message + " - SQL: " + sql));
+                        errors.Add(new Error("SilverOleDBBusinessObject[" + searchEntity.Configuration.Name + "].Delete: " + e.Message + " - SQL: " + sql));
                     }
                 }
                 else
                 {
-                    errors.Add(new Error("PelvevanOleDBBusinessObject[" + searchEntity.Configuration.Name + "].Delete: Key property value is null"));
+                    errors.Add(new Error("SilverOleDBBusinessObject[" + searchEntity.Configuration.Name + "].Delete: Key property value is null"));
                 }
             }
 
@@ -595,7 +600,7 @@ namespace Pelvevan.BusinessEntities
             {
                 var conn = new OleDbConnection(baseEntity.Configuration.BaseEntity.Domains.OleDB.ConnectionString);
 
-                var queryBuilder = new PelvevanQueryBuilder(baseEntity.Configuration.BaseEntity.Domains.OleDB.Type, true);
+                var queryBuilder = new SilverQueryBuilder(baseEntity.Configuration.BaseEntity.Domains.OleDB.Type, true);
 
                 queryBuilder.AppendFrom(
                     queryBuilder.SQLNameQualifier.QualifyTableName(
@@ -680,7 +685,7 @@ namespace Pelvevan.BusinessEntities
             set { userAccessTokenProvider = value; }
         }
 
-        #endregion IPelvevanBusinessObject Members
+        #endregion ISilverBusinessObject Members
 
         #region Utility methods
 

@@ -1,0 +1,8 @@
+
+namespace Silver.Basement
+{
+    public enum SegmentTypes
+    {
+        KeyValuePair
+    }
+}

@@ -1,0 +1,7 @@
+
+namespace Silver.Cache.Interfaces
+{
+    public interface ICacheable
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using Silver.Configuration.OleDB;
+
+namespace Silver.Configuration.ESERepository
+{
+    public class BusinessEntityListQueryExtensions
+    {
+        public BusinessEntityListQueryExtensionsWhere Where { get; set; }
+    }
+}

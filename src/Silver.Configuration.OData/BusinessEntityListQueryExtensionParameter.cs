@@ -1,0 +1,8 @@
+
+namespace Silver.Configuration.OData
+{
+    public class BusinessEntityListQueryExtensionParameter
+    {
+        public string PropertyName { get; set; } = "";
+    }
+}

@@ -1,0 +1,8 @@
+
+namespace Silver.Configuration.OData
+{
+    public class BusinessEntityListQueryExtensionsOrderByAppend
+    {
+        public string PropertyName { get; set; } = "";
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using Silver.Configuration.OleDB;
+
+namespace Silver.Configuration.OData
+{
+    public class BusinessEntityListQueryExtensionsWhere
+    {
+        public List<BusinessEntityListQueryExtensionsWhereAppend> Appends { get; set; } = new List<BusinessEntityListQueryExtensionsWhereAppend>();
+    }
+}

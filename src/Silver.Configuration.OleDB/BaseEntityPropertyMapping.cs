@@ -1,0 +1,8 @@
+
+namespace Silver.Configuration.OleDB
+{
+    public class BaseEntityPropertyMapping
+    {
+        public string DataColumnName { get; set; } = "";
+    }
+}

@@ -1,0 +1,8 @@
+
+namespace Silver.Configuration.OleDB
+{
+    public class BusinessEntityListQueryExtensionParameter
+    {
+        public string PropertyName { get; set; } = "";
+    }
+}

@@ -1,0 +1,8 @@
+
+namespace Silver.Configuration.OleDB
+{
+    public class BusinessEntityListQueryExtensionsOrderByAppend
+    {
+        public string PropertyName { get; set; } = "";
+    }
+}

@@ -1,0 +1,9 @@
+
+namespace Silver.Configuration
+{
+    public enum AddNewModes
+    {
+        IfNotFound,
+        IfNotFoundOrSignatureChange
+    }
+}

@@ -1,0 +1,9 @@
+
+namespace Silver.Configuration
+{
+    public class BaseEntityConfigurationDomainsExactOnline
+    {
+        public string TopicItemName { get; set; } = "";
+        public string TopicName { get; set; } = "";
+    }
+}

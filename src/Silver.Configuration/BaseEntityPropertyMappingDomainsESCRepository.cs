@@ -1,0 +1,8 @@
+
+namespace Silver.Configuration
+{
+    public class BaseEntityPropertyMappingDomainsESCRepository
+    {
+        public string DataColumnName { get; set; } = "";
+    }
+}

@@ -1,0 +1,8 @@
+
+namespace Silver.Configuration
+{
+    public class BaseEntityPropertyMappingDomainsESERepository
+    {
+        public string DataColumnName { get; set; } = "";
+    }
+}

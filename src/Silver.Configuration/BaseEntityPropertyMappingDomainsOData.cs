@@ -1,0 +1,8 @@
+
+namespace Silver.Configuration
+{
+    public class BaseEntityPropertyMappingDomainsOData
+    {
+        public string PropertyName { get; set; } = "";
+    }
+}

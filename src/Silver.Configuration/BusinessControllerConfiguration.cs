@@ -1,0 +1,8 @@
+
+namespace Silver.Configuration
+{
+    public class BusinessControllerConfiguration
+    {
+        public string UiName { get; set; } = "";
+    }
+}

@@ -1,0 +1,8 @@
+
+namespace Silver.Configuration
+{
+    public class BusinessEntityListConfigurationDomainsESERepository
+    {
+        public ESERepository.BusinessEntityListQueryExtensions QueryExtensions { get; set; }
+    }
+}

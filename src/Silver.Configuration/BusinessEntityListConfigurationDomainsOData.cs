@@ -1,0 +1,8 @@
+
+namespace Silver.Configuration
+{
+    public class BusinessEntityListConfigurationDomainsOData
+    {
+        public OData.BusinessEntityListQueryExtensions QueryExtensions { get; set; }
+    }
+}

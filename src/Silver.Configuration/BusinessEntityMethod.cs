@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+
+namespace Silver.Configuration
+{
+    public class BusinessEntityMethod
+    {
+        public string Name { get; set; } = "";
+        public List<BusinessEntityMethodParameter> Parameters { get; set; } = new List<BusinessEntityMethodParameter>();
+        public BusinessEntityMethodPreValidation PreValidation { get; set; }
+        public bool PreValidationResult { get; set; }
+    }
+}

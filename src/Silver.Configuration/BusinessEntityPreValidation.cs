@@ -1,0 +1,7 @@
+
+namespace Silver.Configuration
+{
+    public class BusinessEntityPreValidation
+    {
+    }
+}

@@ -1,0 +1,8 @@
+
+namespace Silver.Configuration
+{
+    public class BusinessEntityPropertyMappingHideFromUIMethod
+    {
+        public bool IsActive { get; set; }
+    }
+}

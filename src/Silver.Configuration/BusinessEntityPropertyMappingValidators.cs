@@ -1,0 +1,8 @@
+
+namespace Silver.Configuration
+{
+    public class BusinessEntityPropertyMappingValidators
+    {
+        public bool RequiredField { get; set; }
+    }
+}

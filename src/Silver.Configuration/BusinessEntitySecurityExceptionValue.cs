@@ -1,0 +1,8 @@
+
+namespace Silver.Configuration
+{
+    public class BusinessEntitySecurityExceptionValue
+    {
+        public string Value { get; set; } = "";
+    }
+}

@@ -1,0 +1,8 @@
+
+namespace Silver.Configuration
+{
+    public class BusinessEntitySecurityFilterValue
+    {
+        public string Value { get; set; } = "";
+    }
+}

@@ -1,0 +1,8 @@
+
+namespace Silver.Configuration
+{
+    public enum BusinessEntityTriggerCrudAction
+    {
+        Retrieve
+    }
+}

@@ -1,0 +1,11 @@
+
+namespace Silver.Configuration
+{
+    public class BusinessObjectConfiguration
+    {
+        public string Domain { get; set; } = "";
+        public BusinessObjectConfigurationDomains Domains { get; set; }
+        public string Name { get; set; } = "";
+        public string Version { get; set; } = "";
+    }
+}

@@ -1,0 +1,8 @@
+
+namespace Silver.Configuration
+{
+    public class BusinessObjectConfigurationDomainOleDB
+    {
+        public object ConnectionString { get; set; }
+    }
+}

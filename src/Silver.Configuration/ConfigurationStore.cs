@@ -1,0 +1,8 @@
+
+namespace Silver.Configuration
+{
+    public class ConfigurationStore
+    {
+        public static ConfigurationStore Session { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+
+namespace Silver.Configuration
+{
+    public interface IBusinessEntityListQueryExtensionsOrderByAppend
+    {
+        string Direction { get; }
+        string PropertyName { get; }
+    }
+}

@@ -1,0 +1,9 @@
+
+namespace Silver.Configuration
+{
+    public interface IBusinessEntityListQueryExtensionsWhereAppend
+    {
+        object PropertyName { get; }
+        string PropertyValue { get; }
+    }
+}

@@ -1,0 +1,8 @@
+
+namespace Silver.Configuration
+{
+    public class InputControlConfiguration
+    {
+        public LookUpConfiguration LookUp { get; set; }
+    }
+}

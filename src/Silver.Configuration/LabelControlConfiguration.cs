@@ -1,0 +1,8 @@
+
+namespace Silver.Configuration
+{
+    public class LabelControlConfiguration
+    {
+        public LookUpConfiguration LookUp { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using Silver.Core;
+
+namespace Silver.Configuration
+{
+    public class LookUpConfiguration
+    {
+        public string Domain { get; set; } = "";
+        public LookUpConfigurationDomains Domains { get; set; }
+        public Errors Errors { get; set; }
+        public LookUpDomainBase LookUpDomainBase { get; set; }
+        public LookupType LookupType { get; set; }
+        public string Name { get; set; } = "";
+    }
+}

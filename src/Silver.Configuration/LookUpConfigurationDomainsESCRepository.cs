@@ -1,0 +1,9 @@
+
+namespace Silver.Configuration
+{
+    public class LookUpConfigurationDomainsESCRepository
+    {
+        public string ConnectionString { get; set; } = "";
+        public string OleDBType { get; set; } = "";
+    }
+}

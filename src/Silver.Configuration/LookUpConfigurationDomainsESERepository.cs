@@ -1,0 +1,9 @@
+
+namespace Silver.Configuration
+{
+    public class LookUpConfigurationDomainsESERepository
+    {
+        public string ConnectionString { get; set; } = "";
+        public string OleDBType { get; set; } = "";
+    }
+}

@@ -1,0 +1,8 @@
+
+namespace Silver.Configuration
+{
+    public class LookUpConfigurationDomainsExactOnline
+    {
+        public string ServiceRootURL { get; set; } = "";
+    }
+}

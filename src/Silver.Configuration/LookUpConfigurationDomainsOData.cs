@@ -1,0 +1,8 @@
+
+namespace Silver.Configuration
+{
+    public class LookUpConfigurationDomainsOData
+    {
+        public string ServiceRootURL { get; set; } = "";
+    }
+}

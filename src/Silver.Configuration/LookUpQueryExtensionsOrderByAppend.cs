@@ -1,0 +1,9 @@
+
+namespace Silver.Configuration
+{
+    public class LookUpQueryExtensionsOrderByAppend
+    {
+        public QueryOrderByDirections Direction { get; set; }
+        public string FieldName { get; set; } = "";
+    }
+}

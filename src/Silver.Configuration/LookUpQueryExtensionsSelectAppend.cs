@@ -1,0 +1,8 @@
+
+namespace Silver.Configuration
+{
+    public class LookUpQueryExtensionsSelectAppend
+    {
+        public string FieldName { get; set; } = "";
+    }
+}

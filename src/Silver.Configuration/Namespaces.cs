@@ -1,0 +1,2 @@
+// Namespaces that the library's files import; their types live elsewhere in the product.
+namespace Silver.Configuration.Interfaces { }

@@ -1,0 +1,12 @@
+
+namespace Silver.Configuration
+{
+    public enum OrderPropertyDefaultSortOrder
+    {
+        ASC,
+        Ascending,
+        Descending,
+        None,
+        Unsorted
+    }
+}

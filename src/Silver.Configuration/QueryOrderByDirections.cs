@@ -1,0 +1,10 @@
+
+namespace Silver.Configuration
+{
+    public enum QueryOrderByDirections
+    {
+        ASC,
+        Asc,
+        DESC
+    }
+}

@@ -1,0 +1,9 @@
+
+namespace Silver.Configuration
+{
+    public class SilverBusinessEntityConfiguration
+    {
+        public BusinessEntityConfiguration Base { get; set; }
+        public string Name { get; set; } = "";
+    }
+}

@@ -1,0 +1,8 @@
+
+namespace Silver.Configuration
+{
+    public class SilverBusinessEntityConfigurationMapping
+    {
+        public bool UseLazyLoad { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+
+namespace Silver.Configuration
+{
+    public class SilverBusinessEntityListConfigurationDomainsESE
+    {
+        public ESE.BusinessEntityListQueryExtensions QueryExtensions { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+
+namespace Silver.Configuration
+{
+    public class SilverBusinessEntityListConfigurationDomainsESERepository
+    {
+        public ESERepository.BusinessEntityListQueryExtensions QueryExtensions { get; set; }
+    }
+}

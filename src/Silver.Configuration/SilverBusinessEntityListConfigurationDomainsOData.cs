@@ -1,0 +1,8 @@
+
+namespace Silver.Configuration
+{
+    public class SilverBusinessEntityListConfigurationDomainsOData
+    {
+        public OData.BusinessEntityListQueryExtensions QueryExtensions { get; set; }
+    }
+}

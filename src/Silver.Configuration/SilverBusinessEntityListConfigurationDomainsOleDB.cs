@@ -1,0 +1,8 @@
+
+namespace Silver.Configuration
+{
+    public class SilverBusinessEntityListConfigurationDomainsOleDB
+    {
+        public OleDB.BusinessEntityListQueryExtensions QueryExtensions { get; set; }
+    }
+}

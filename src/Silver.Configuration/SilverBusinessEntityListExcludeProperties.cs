@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace Silver.Configuration
+{
+    public class SilverBusinessEntityListExcludeProperties : List<SilverBusinessEntityListExcludeProperty>
+    {
+    }
+}

@@ -1,0 +1,8 @@
+
+namespace Silver.Configuration
+{
+    public class SilverBusinessEntityListExcludeProperty
+    {
+        public string Name { get; set; } = "";
+    }
+}

@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace Silver.Configuration
+{
+    public class SilverCopyActionConstraints : List<SilverCopyActionConstraint>
+    {
+    }
+}

@@ -1,0 +1,9 @@
+
+namespace Silver.Configuration
+{
+    public class SilverExport
+    {
+        public string basementDomain { get; set; } = "";
+        public string basementIdentifier { get; set; } = "";
+    }
+}

@@ -1,0 +1,12 @@
+
+namespace Silver.Configuration
+{
+    public class SilverSolutionDomainOData
+    {
+        public string AuthorizationProfileId { get; set; } = "";
+        public string BaseURL { get; set; } = "";
+        public SilverSolutionDomainODataExtendedProperties ExtendedProperties { get; set; }
+        public string Identifier { get; set; } = "";
+        public string ODataType { get; set; } = "";
+    }
+}

@@ -1,0 +1,9 @@
+
+namespace Silver.Core
+{
+    public enum ErrorType
+    {
+        Error,
+        Fatal
+    }
+}

@@ -1,0 +1,7 @@
+
+namespace Silver.Rules.Interfaces
+{
+    public interface IRuleBusinessObjects
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Silver.Rules.Interfaces
+{
+    public interface IRuleSilverBusinessEntity
+    {
+        IRuleSilverBusinessEntity MakeSearchEntity();
+        IRuleBusinessEntity Data { get; }
+    }
+}

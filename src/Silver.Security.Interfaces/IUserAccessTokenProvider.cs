@@ -1,0 +1,10 @@
+using System;
+using Silver.Security;
+
+namespace Silver.Security.Interfaces
+{
+    public interface IUserAccessTokenProvider
+    {
+        SilverUserAccessToken GetUserAccessToken(string domain, object identifier);
+    }
+}

@@ -1,0 +1,7 @@
+
+namespace Silver.Security.Interfaces
+{
+    public interface IWebServiceTokenProvider
+    {
+    }
+}

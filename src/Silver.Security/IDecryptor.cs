@@ -1,0 +1,9 @@
+using System;
+
+namespace Silver.Security
+{
+    public interface IDecryptor
+    {
+        object Decrypt(string valueToString);
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Silver.Security
+{
+    public interface IEncryptor
+    {
+        object Encrypt(string valueToString);
+    }
+}

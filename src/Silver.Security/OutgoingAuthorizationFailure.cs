@@ -1,0 +1,8 @@
+
+namespace Silver.Security
+{
+    public enum OutgoingAuthorizationFailure
+    {
+        AccessTokenRequired
+    }
+}

@@ -1,0 +1,9 @@
+
+namespace Silver.Security
+{
+    public class PrivilegedActionSecurity : PrivilegedActionBase
+    {
+        public string Client { get; set; } = "";
+        public string SolutionName { get; set; } = "";
+    }
+}

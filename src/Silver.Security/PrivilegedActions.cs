@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace Silver.Security
+{
+    public class PrivilegedActions : List<PrivilegedActionBase>
+    {
+    }
+}

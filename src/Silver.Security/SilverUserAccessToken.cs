@@ -1,0 +1,14 @@
+
+namespace Silver.Security
+{
+    public class SilverUserAccessToken
+    {
+        public string AuthorizationProfileId { get; set; } = "";
+        public string Domain { get; set; } = "";
+        public string Identifier { get; set; } = "";
+        public string ODataType { get; set; } = "";
+        public object SolutionId { get; set; }
+        public string SolutionName { get; set; } = "";
+        public bool Trace { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+
+namespace Silver.WebServices
+{
+    public class SilverWebServiceClient
+    {
+    }
+}
