@@ -3,10 +3,17 @@ namespace Silver.Core
 {
     public class Error
     {
-        public Error(string v)
+        public Error(string message)
+        {
+            Message = message;
+        }
+
+        // XmlSerializer needs this and the setters: configuration classes it loads hold Errors lists
+        private Error()
         {
         }
-        public ErrorType ErrorType { get; set; }
-        public string Message { get; set; } = "";
+
+        public ErrorType ErrorType { get; set; } = ErrorType.Error;
+        public string Message { get; set; }
     }
 }

@@ -4,6 +4,7 @@ namespace Silver.Core
     public enum ErrorType
     {
         Error,
-        Fatal
+        Fatal,
+        Warning
     }
 }

@@ -3,8 +3,9 @@ namespace Silver.Core
 {
     public class FatalError : Error
     {
-        public FatalError(string v) : base(v)
+        public FatalError(string message) : base(message)
         {
+            ErrorType = ErrorType.Fatal;
         }
     }
 }
