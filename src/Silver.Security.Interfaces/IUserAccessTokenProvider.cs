@@ -1,4 +1,3 @@
-using System;
 using Silver.Security;
 
 namespace Silver.Security.Interfaces

@@ -1,4 +1,3 @@
-using System;
 
 namespace Silver.Security
 {
