@@ -1,22 +1,34 @@
+using System.Collections.Concurrent;
 using Silver.BusinessEntities;
-using System;
 using Silver.Cache.Interfaces;
 
 namespace Silver.Cache
 {
+    /// <summary>
+    /// The evaluated DataFetchStrategy objects of one solution.
+    /// </summary>
     public class DataFetchStrategyCache
     {
+        private static readonly ConcurrentDictionary<string, DataFetchStrategyCache> caches = new ConcurrentDictionary<string, DataFetchStrategyCache>();
+        private readonly ConcurrentDictionary<string, ICacheable> items = new ConcurrentDictionary<string, ICacheable>();
+
         public void Add(string v, DataFetchStrategy result)
         {
-            throw new NotImplementedException();
+            items[v] = result;
         }
+
+        /// <summary>
+        /// The item added under this key, or null.
+        /// </summary>
         public ICacheable Get(string v)
         {
-            throw new NotImplementedException();
+            items.TryGetValue(v, out ICacheable item);
+            return item;
         }
+
         public static DataFetchStrategyCache GetCache(string solutionName)
         {
-            throw new NotImplementedException();
+            return caches.GetOrAdd(solutionName ?? "", name => new DataFetchStrategyCache());
         }
     }
 }
