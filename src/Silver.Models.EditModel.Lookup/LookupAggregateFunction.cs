@@ -1,14 +1,17 @@
 
 namespace Silver.Models.EditModel.Lookup
 {
+    /// <summary>
+    /// Callers spell the extremes both ways; Max and Maximum (Min and Minimum) are one value.
+    /// </summary>
     public enum LookupAggregateFunction
     {
-        Average,
         Count,
-        Max,
-        Maximum,
+        Sum,
+        Average,
         Min,
-        Minimum,
-        Sum
+        Minimum = Min,
+        Max,
+        Maximum = Max
     }
 }
