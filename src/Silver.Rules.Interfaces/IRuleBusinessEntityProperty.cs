@@ -3,5 +3,9 @@ namespace Silver.Rules.Interfaces
 {
     public interface IRuleBusinessEntityProperty
     {
+        string MappingPropertyName { get; }
+        string BaseMappingFullName { get; }
+        string MappingDataType { get; }
+        string ValueToString { get; }
     }
 }
