@@ -1,7 +1,0 @@
-
-namespace Silver.WebServices
-{
-    public class SilverWebServiceClient
-    {
-    }
-}
