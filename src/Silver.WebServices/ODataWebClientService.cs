@@ -159,8 +159,7 @@ namespace Silver.WebServices
                 using (HttpRequestMessage request = new HttpRequestMessage(method, uri))
                 {
                     request.Headers.Accept.ParseAdd(contentType);
-                    // Until Silver.Security.SilverUserAccessToken has AccessToken in this tree; then: userAccessToken.AccessToken
-                    string accessToken = userAccessToken?.GetType().GetProperty("AccessToken")?.GetValue(userAccessToken) as string;
+                    string accessToken = userAccessToken?.AccessToken;
                     if (!string.IsNullOrEmpty(accessToken))
                     {
                         request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
@@ -196,8 +195,7 @@ namespace Silver.WebServices
             Errors.Add(new Error("ODataWebClientService [" + uri + "]: " + exception.Message));
             if (webClientExceptionHandler != null)
             {
-                // Until Silver.Security.Interfaces.IWebClientExceptionHandler has HandleException in this tree; then: webClientExceptionHandler.HandleException(uri, exception);
-                ((dynamic)webClientExceptionHandler).HandleException(uri, exception);
+                webClientExceptionHandler.HandleException(uri, exception);
             }
         }
     }
