@@ -1,0 +1,139 @@
+using System;
+using System.Globalization;
+using Silver.BusinessEntities.OData;
+using Xunit;
+
+namespace Silver.BusinessEntities.Tests
+{
+    public class ODataRequestTests
+    {
+        private const string Root = "http://127.0.0.1:5000/odata";
+        private const string Id = "6f9619ff-8b86-d011-b42d-00c04fc964ff";
+
+        [Fact]
+        public void Request_WithSelectFilterOrderTopAndSkip()
+        {
+            SilverODataRequestBuilder rb = new SilverODataRequestBuilder(Root, "Orders");
+            rb.AppendSelect("Id");
+            rb.AppendSelect("Name");
+            rb.AppendSelect("Id");
+            rb.AppendFilter("Name", "string", "A&B's", "EQ");
+            OData.OrBuilder either = new OData.OrBuilder();
+            either.AppendFilter("Qty", "int", 1, "EQ");
+            either.AppendFilter("Qty", "int", 2, "EQ");
+            rb.AppendFilter(either);
+            rb.AppendOrderBy("Name", "DESC");
+            rb.AppendOrderBy("Id", "");
+            rb.TopRows = 10;
+            rb.SkipRows = 20;
+
+            Assert.Equal(Root + "/Orders?$top=10&$skip=20&$select=Id,Name"
+                + "&$filter=Name%20eq%20'A%26B''s'%20and%20(Qty%20eq%201%20or%20Qty%20eq%202)&$orderby=Name%20desc,Id",
+                rb.Request().AbsoluteUri);
+        }
+
+        [Fact]
+        public void Request_Count_KeepsOnlyTheFilter()
+        {
+            SilverODataRequestBuilder rb = new SilverODataRequestBuilder(Root + "/", "Orders");
+            rb.Count = true;
+            rb.AppendSelect("Id");
+            rb.AppendFilter("Qty", "int", 5, "GT");
+            rb.AppendOrderBy("Id", "asc");
+            rb.TopRows = 10;
+            rb.SkipRows = 20;
+
+            Assert.Equal(Root + "/Orders/$count?$filter=Qty%20gt%205", rb.Request().AbsoluteUri);
+        }
+
+        [Theory]
+        [InlineData("6F9619FF-8B86-D011-B42D-00C04FC964FF", "guid", "Orders(guid'6f9619ff-8b86-d011-b42d-00c04fc964ff')")]
+        [InlineData("O'Neil", "string", "Orders('O''Neil')")]
+        [InlineData("42", "int", "Orders(42)")]
+        public void Request_Key_AddressesOneEntityWithoutFilterOrOrder(string key, string dataType, string path)
+        {
+            SilverODataRequestBuilder rb = new SilverODataRequestBuilder(Root, "Orders");
+            rb.PrimaryKey(key, dataType);
+            rb.AppendFilter("Qty", "int", 5, "GT");
+            rb.AppendOrderBy("Id", "asc");
+
+            Assert.Equal(Root + "/" + path, rb.Request().AbsoluteUri);
+        }
+
+        [Fact]
+        public void Request_Apply_TakesTheFilterAsFirstStep()
+        {
+            SilverODataRequestBuilder rb = new SilverODataRequestBuilder(Root, "Orders");
+            rb.ApplyExpression = "groupby((City),aggregate(Qty with sum as Total))";
+            rb.AppendFilter("Qty", "int", 3, "GT");
+
+            Assert.Equal(Root + "/Orders?$apply=filter(Qty%20gt%203)/groupby((City),aggregate(Qty%20with%20sum%20as%20Total))",
+                rb.Request().AbsoluteUri);
+        }
+
+        [Theory]
+        [InlineData("string", "ab", "CONTAINS", 3, "substringof('ab',Name) eq true")]
+        [InlineData("string", "ab", "CONTAINS", 4, "contains(Name,'ab')")]
+        [InlineData("string", "ab", "NOTCONTAINS", 3, "substringof('ab',Name) eq false")]
+        [InlineData("string", "ab", "NOTCONTAINS", 4, "contains(Name,'ab') eq false")]
+        [InlineData("string", "ab", "STARTSWITH", 4, "startswith(Name,'ab') eq true")]
+        [InlineData("guid", "6F9619FF-8B86-D011-B42D-00C04FC964FF", "EQ", 3, "Name eq guid'6f9619ff-8b86-d011-b42d-00c04fc964ff'")]
+        [InlineData("guid", Id, "NE", 4, "Name ne " + Id)]
+        [InlineData("", null, "ISNULL", 4, "Name eq null")]
+        [InlineData("", "", "NEVER", 4, "1 eq 2")]
+        public void Filter_FormsByOperatorAndVersion(string dataType, object value, string op, int version, string expected)
+        {
+            Assert.Equal(expected, new FilterPredicate("Name", dataType, value, op, version).Filter());
+        }
+
+        [Theory]
+        [InlineData("date", "2024-03-05", "EQ", "(D ge datetime'2024-03-05' and D lt datetime'2024-03-06')")]
+        [InlineData("date", "2024-03-05", "NE", "(D lt datetime'2024-03-05' or D ge datetime'2024-03-06')")]
+        [InlineData("datetime", "2024-03-05T14:30:00", "EQ", "(D ge datetime'2024-03-05' and D lt datetime'2024-03-06')")]
+        [InlineData("datetime", "2024-03-05T14:30:00", "GT", "D gt datetime'2024-03-05T14:30:00'")]
+        public void Filter_DateForms(string dataType, string value, string op, string expected)
+        {
+            DateTime date = DateTime.Parse(value, CultureInfo.InvariantCulture);
+
+            Assert.Equal(expected, new FilterPredicate("D", dataType, date, op, 4).Filter());
+        }
+
+        [Fact]
+        public void Filter_DateBetween_IncludesTheLastDay()
+        {
+            FilterPredicate between = new FilterPredicate("D", "date", new DateTime(2024, 1, 1), new DateTime(2024, 1, 3), "BETWEEN");
+
+            Assert.Equal("(D ge datetime'2024-01-01' and D lt datetime'2024-01-04')", between.Filter());
+        }
+
+        // An untyped Int32 is inferred as int (FilterPredicate.cs:113 names it "System.Int").
+        [Theory]
+        [InlineData("int")]
+        [InlineData("")]
+        public void Filter_IntBetween(string dataType)
+        {
+            Assert.Equal("(Qty ge 1 and Qty le 5)", new FilterPredicate("Qty", dataType, 1, 5, "BETWEEN").Filter());
+        }
+
+        // In-predicates for one property become one in-list, joined to the rest by the builder's
+        // operator (FilterPredicate gives no fragment of its own for In; BuilderBase.cs:62).
+        [Fact]
+        public void Filter_InList_MergesValuesOfOneProperty()
+        {
+            OData.AndBuilder and = new OData.AndBuilder();
+            and.AppendFilter("Code", "string", "a", "In");
+            and.AppendFilter("Code", "string", "b", "In");
+            and.AppendFilter("Qty", "int", 5, "GT");
+
+            Assert.Equal("(Code in ('a','b') and Qty gt 5)", and.Filter());
+        }
+
+        [Theory]
+        [InlineData("guid", "GT")]
+        [InlineData("int", "LIKE")]
+        public void Filter_UnsupportedOperator_Throws(string dataType, string op)
+        {
+            Assert.Throws<Exception>(() => new FilterPredicate("Name", dataType, Id, op, 4).Filter());
+        }
+    }
+}
