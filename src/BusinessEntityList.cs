@@ -674,7 +674,7 @@ namespace Silver.BusinessEntities
                                                         continue;
                                                     }
 
-                                                    filterBuilder.AppendFilter(prop.Mapping.FullyQualifiedPropertyName, prop.Mapping.DataType, prop.Value, "EQ");
+                                                    filterBuilder.AppendFilter(prop.Mapping.FullyQualifiedPropertyName, prop.Mapping.DataType, val, "EQ");
                                                 }
                                             }
                                             else if (prop.InValues is System.Collections.IEnumerable enumerable)
@@ -686,7 +686,7 @@ namespace Silver.BusinessEntities
                                                         continue;
                                                     }
 
-                                                    filterBuilder.AppendFilter(prop.Mapping.FullyQualifiedPropertyName, prop.Mapping.DataType, prop.Value, "EQ");
+                                                    filterBuilder.AppendFilter(prop.Mapping.FullyQualifiedPropertyName, prop.Mapping.DataType, val, "EQ");
                                                 }
                                             }
 

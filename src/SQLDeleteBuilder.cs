@@ -3,7 +3,7 @@ public class SQLDeleteBuilder : SQLStatementBuilder {
 	private string tableName;
 	private SQLColumns primaryKeyColumns;
 	public SQLDeleteBuilder(string oleDBType) : base(oleDBType) {
-		primaryKeyColumns = new(oleDBType);
+		primaryKeyColumns = new(oleDBType.ToUpper());
 	}
 	/// <summary>
 	/// Rows are matched by EQ on every key column, joined by AND.

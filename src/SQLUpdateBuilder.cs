@@ -4,8 +4,8 @@ public class SQLUpdateBuilder : SQLStatementBuilder {
 	private SQLColumns columns;
 	private SQLColumns primaryKeyColumns;
 	public SQLUpdateBuilder(string oleDBType) : base(oleDBType) {
-		columns = new(oleDBType);
-		primaryKeyColumns = new(oleDBType);
+		columns = new(oleDBType.ToUpper());
+		primaryKeyColumns = new(oleDBType.ToUpper());
 	}
 	/// <summary>
 	/// With no key columns the WHERE clause comes from an empty AndBuilder, so the statement

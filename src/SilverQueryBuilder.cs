@@ -501,9 +501,9 @@ namespace Silver.BusinessEntities {
 			if (appendFunctionTableParameters != null) {
 				if (functionTableQueryType == FunctionTableQueryTypes.List) {
 					if (appendFunctionTableParameters.Count > 0) {
-						sqlFroms += "(NULL, ";
+						sqlFroms += "(NULL";
 						foreach (BusinessEntityProperty businessEntityTemplateProperty in appendFunctionTableParameters) {
-							sqlFroms = sqlFroms + "'" + businessEntityTemplateProperty.Value?.ToString().Replace("'", "''") + "'";
+							sqlFroms = sqlFroms + ", '" + businessEntityTemplateProperty.Value?.ToString().Replace("'", "''") + "'";
 						}
 						sqlFroms += ")";
 					}

@@ -247,7 +247,7 @@ namespace Silver.BusinessEntities;
              if (oleDBType == OLEDBTYPES.MSSQLSERVER)
                 clausule = string.Format("{0} {1} N'{2}%'", ColumnName, sqlOperator, sqlLiteralEx.LiteralStringValue(ColumnValue.ToString())); 
              else
-                clausule = string.Format("{0} {1} N'{2}%'", ColumnName, sqlOperator, sqlLiteralEx.LiteralStringValue(ColumnValue.ToString()));
+                clausule = string.Format("{0} {1} '{2}%'", ColumnName, sqlOperator, sqlLiteralEx.LiteralStringValue(ColumnValue.ToString()));
 
              break;
           case "ENDSWITH" :
@@ -257,7 +257,7 @@ namespace Silver.BusinessEntities;
             if (oleDBType == OLEDBTYPES.MSSQLSERVER)
               clausule = string.Format("{0} {1} N'%{2}'", ColumnName, sqlOperator, sqlLiteralEx.LiteralStringValue(ColumnValue.ToString())); 
             else
-              clausule = string.Format("{0} {1} N'%{2}'", ColumnName, sqlOperator, sqlLiteralEx.LiteralStringValue(ColumnValue.ToString())); 
+              clausule = string.Format("{0} {1} '%{2}'", ColumnName, sqlOperator, sqlLiteralEx.LiteralStringValue(ColumnValue.ToString())); 
 
             break;
 
@@ -289,6 +289,7 @@ namespace Silver.BusinessEntities;
 
          break;
 
+       case "bool" :
        case "boolean" :
          if (whereOperator == "EQ" || whereOperator == "NE")
             {

@@ -109,8 +109,7 @@ namespace Silver.BusinessEntities.OData
               else
                 dataType = "datetime";
               break;
-            // The full name of Int32 is System.Int32, so inferred ints reach the default case.
-            case "System.Int":
+            case "System.Int32":
               dataType = "int";
               break;
           }

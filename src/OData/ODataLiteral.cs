@@ -38,9 +38,7 @@ namespace Silver.BusinessEntities.OData
             return LiteralDate(dateAndTime);
           else
             return LiteralDateTime(dateAndTime);
-        // The CLR full name of Int32 is System.Int32, so this case never matches and ints go
-        // through ToString.
-        case "System.Int":
+        case "System.Int32":
           return LiteralInt((Int32)value);
       }
       return value.ToString();

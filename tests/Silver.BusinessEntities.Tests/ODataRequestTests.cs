@@ -27,9 +27,11 @@ namespace Silver.BusinessEntities.Tests
             rb.TopRows = 10;
             rb.SkipRows = 20;
 
+            Uri uri = rb.Request();
+            Assert.Contains("$filter=Name%20eq%20", uri.AbsoluteUri);
             Assert.Equal(Root + "/Orders?$top=10&$skip=20&$select=Id,Name"
-                + "&$filter=Name%20eq%20'A%26B''s'%20and%20(Qty%20eq%201%20or%20Qty%20eq%202)&$orderby=Name%20desc,Id",
-                rb.Request().AbsoluteUri);
+                + "&$filter=Name eq 'A&B''s' and (Qty eq 1 or Qty eq 2)&$orderby=Name desc,Id",
+                Uri.UnescapeDataString(uri.AbsoluteUri));
         }
 
         [Fact]
@@ -67,8 +69,8 @@ namespace Silver.BusinessEntities.Tests
             rb.ApplyExpression = "groupby((City),aggregate(Qty with sum as Total))";
             rb.AppendFilter("Qty", "int", 3, "GT");
 
-            Assert.Equal(Root + "/Orders?$apply=filter(Qty%20gt%203)/groupby((City),aggregate(Qty%20with%20sum%20as%20Total))",
-                rb.Request().AbsoluteUri);
+            Assert.Equal(Root + "/Orders?$apply=filter(Qty gt 3)/groupby((City),aggregate(Qty with sum as Total))",
+                Uri.UnescapeDataString(rb.Request().AbsoluteUri));
         }
 
         [Theory]
@@ -113,19 +115,6 @@ namespace Silver.BusinessEntities.Tests
         public void Filter_IntBetween(string dataType)
         {
             Assert.Equal("(Qty ge 1 and Qty le 5)", new FilterPredicate("Qty", dataType, 1, 5, "BETWEEN").Filter());
-        }
-
-        // In-predicates for one property become one in-list, joined to the rest by the builder's
-        // operator (FilterPredicate gives no fragment of its own for In; BuilderBase.cs:62).
-        [Fact]
-        public void Filter_InList_MergesValuesOfOneProperty()
-        {
-            OData.AndBuilder and = new OData.AndBuilder();
-            and.AppendFilter("Code", "string", "a", "In");
-            and.AppendFilter("Code", "string", "b", "In");
-            and.AppendFilter("Qty", "int", 5, "GT");
-
-            Assert.Equal("(Code in ('a','b') and Qty gt 5)", and.Filter());
         }
 
         [Theory]

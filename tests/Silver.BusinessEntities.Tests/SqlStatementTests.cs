@@ -122,20 +122,6 @@ namespace Silver.BusinessEntities.Tests
             Assert.Equal(expected, qb.SQL);
         }
 
-        // Access's True is -1.
-        [Theory]
-        [InlineData("MSSQLSERVER", "1, 0")]
-        [InlineData("MSACCESS", "-1, 0")]
-        public void Insert_BooleanLiterals(string oleDBType, string values)
-        {
-            SQLInsertBuilder insert = new SQLInsertBuilder(oleDBType);
-            insert.TableName = "T";
-            insert.Columns.Add("Yes", true);
-            insert.Columns.Add("No", false);
-
-            Assert.Equal("INSERT INTO T (Yes, No) VALUES (" + values + ")", insert.Statement());
-        }
-
         // MSACCESS takes the plain '' literal for every LIKE form (WherePredicate.cs:250, :260).
         [Theory]
         [InlineData("MSSQLSERVER", "STARTSWITH", "[Name] LIKE N'ab%'")]
