@@ -184,10 +184,7 @@ namespace Silver.BusinessEntities
                             httpReq.UserAgent = "Mozilla/4.0 (compatible; MSIE 8.0; Windows NT 6.0; SLCC1; .NET CLR 2.0.50727)";
                             httpReq.Method = "POST";
                             httpReq.UseDefaultCredentials = true;
-                            // ContentLength is the character count of the XML. It equals the byte
-                            // count written only while the text is single-byte in the writer's
-                            // encoding.
-                            httpReq.ContentLength = outgoingMessage.OuterXml.Length;
+                            httpReq.ContentLength = System.Text.Encoding.UTF8.GetByteCount(outgoingMessage.OuterXml);
                             httpReq.ContentType = "text/xml";
 
                             StreamWriter streamWriter = new StreamWriter(httpReq.GetRequestStream());
@@ -413,7 +410,7 @@ namespace Silver.BusinessEntities
                             httpReq.UserAgent = "Mozilla/4.0 (compatible; MSIE 8.0; Windows NT 6.0)";
                             httpReq.Method = "POST";
                             httpReq.UseDefaultCredentials = true;
-                            httpReq.ContentLength = outgoingMessage.OuterXml.Length;
+                            httpReq.ContentLength = System.Text.Encoding.UTF8.GetByteCount(outgoingMessage.OuterXml);
                             httpReq.ContentType = "text/xml";
                             StreamWriter streamWriter = new StreamWriter(httpReq.GetRequestStream());
                             streamWriter.Write(outgoingMessage.OuterXml);

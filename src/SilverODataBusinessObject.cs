@@ -118,6 +118,20 @@ namespace Silver.BusinessEntities
                             // so a read-only key still reaches the service.
                             if ((!bep.Mapping.InputControl.ReadOnly) || (bep.Mapping.PrimaryKey))
                             {
+                                // An empty Guid key is generated here, so the new key goes into the JSON.
+                                if (bep.Mapping.DataType.ToLower() == "guid")
+                                {
+                                    if (bep.ValueToString.Length == 0 && bep.Mapping.PrimaryKey)
+                                    {
+                                        bep.Value = Guid.NewGuid();
+                                        if (baseEntity.BehaviourIsMain)
+                                        {
+                                            // Only the main base entity passes its generated key
+                                            // to the business entity.
+                                            businessEntity.KeyProperty.Value = bep.Value;
+                                        }
+                                    }
+                                }
                                 // Null values are left out of the JSON, so the service applies its
                                 // own default for them.
                                 if (bep.Value != null) // Skip to default of the bet
@@ -131,21 +145,6 @@ namespace Silver.BusinessEntities
                                     else {
                                         jsonDictionary.Add(bep.Name, bep.Value);
                                     }                                                
-                                }
-                                // The Guid key is generated after the dictionary has been filled,
-                                // so the new key is not in this request's JSON.
-                                if (bep.Mapping.DataType.ToLower() == "guid")
-                                {
-                                    if (bep.ValueToString.Length == 0 && bep.Mapping.PrimaryKey)
-                                    {
-                                        bep.Value = Guid.NewGuid();
-                                        if (baseEntity.BehaviourIsMain)
-                                        {
-                                            // Only the main base entity passes its generated key
-                                            // to the business entity.
-                                            businessEntity.KeyProperty.Value = bep.Value;
-                                        }
-                                    }
                                 }
                                 createEntityProperties.Add(bep);
                             }
