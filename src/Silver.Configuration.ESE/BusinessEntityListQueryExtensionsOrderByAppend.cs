@@ -1,8 +1,12 @@
+using System.Xml.Serialization;
 
 namespace Silver.Configuration.ESE
 {
-    public class BusinessEntityListQueryExtensionsOrderByAppend
+    [XmlType("ESEBusinessEntityListQueryExtensionsOrderByAppend")]
+    public class BusinessEntityListQueryExtensionsOrderByAppend : IBusinessEntityListQueryExtensionsOrderByAppend
     {
+        /// <summary>"ASC" or "DESC".</summary>
+        public string Direction { get; set; } = "ASC";
         public string PropertyName { get; set; } = "";
     }
 }

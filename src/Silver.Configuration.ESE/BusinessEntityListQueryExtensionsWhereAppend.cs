@@ -1,7 +1,9 @@
+using System.Xml.Serialization;
 
 namespace Silver.Configuration.ESE
 {
-    public class BusinessEntityListQueryExtensionsWhereAppend
+    [XmlType("ESEBusinessEntityListQueryExtensionsWhereAppend")]
+    public class BusinessEntityListQueryExtensionsWhereAppend : IBusinessEntityListQueryExtensionsWhereAppend
     {
         public string DataType { get; set; } = "";
         public string InLookUp { get; set; } = "";

@@ -1,9 +1,10 @@
-using Silver.Configuration.OleDB;
+using System.Xml.Serialization;
 
 namespace Silver.Configuration.ESERepository
 {
+    [XmlType("ESERepositoryBusinessEntityListQueryExtensions")]
     public class BusinessEntityListQueryExtensions
     {
-        public BusinessEntityListQueryExtensionsWhere Where { get; set; }
+        public BusinessEntityListQueryExtensionsWhere Where { get; set; } = new BusinessEntityListQueryExtensionsWhere();
     }
 }

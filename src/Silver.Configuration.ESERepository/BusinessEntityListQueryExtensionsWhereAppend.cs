@@ -1,7 +1,9 @@
+using System.Xml.Serialization;
 
 namespace Silver.Configuration.ESERepository
 {
-    public class BusinessEntityListQueryExtensionsWhereAppend
+    [XmlType("ESERepositoryBusinessEntityListQueryExtensionsWhereAppend")]
+    public class BusinessEntityListQueryExtensionsWhereAppend : IBusinessEntityListQueryExtensionsWhereAppend
     {
         public string Operator { get; set; } = "";
         public string PropertyName { get; set; } = "";

@@ -1,12 +1,13 @@
 using System.Collections.Generic;
-using Silver.Configuration.OleDB;
+using System.Xml.Serialization;
 
 namespace Silver.Configuration.OData
 {
+    [XmlType("ODataBusinessEntityListQueryExtensions")]
     public class BusinessEntityListQueryExtensions
     {
         public BusinessEntityListQueryExtensionsOrderBy OrderBy { get; set; }
-        public List<BusinessEntityListQueryExtensionParameter> Parameters { get; set; } = new List<BusinessEntityListQueryExtensionParameter>();
-        public BusinessEntityListQueryExtensionsWhere Where { get; set; }
+        public List<BusinessEntityListQueryExtensionParameter> Parameters { get; set; }
+        public BusinessEntityListQueryExtensionsWhere Where { get; set; } = new BusinessEntityListQueryExtensionsWhere();
     }
 }

@@ -1,8 +1,9 @@
 using System.Collections.Generic;
-using Silver.Configuration.OleDB;
+using System.Xml.Serialization;
 
 namespace Silver.Configuration.OData
 {
+    [XmlType("ODataBusinessEntityListQueryExtensionsOrderBy")]
     public class BusinessEntityListQueryExtensionsOrderBy
     {
         public List<BusinessEntityListQueryExtensionsOrderByAppend> Appends { get; set; } = new List<BusinessEntityListQueryExtensionsOrderByAppend>();

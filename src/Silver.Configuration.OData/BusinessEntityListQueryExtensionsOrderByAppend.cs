@@ -1,8 +1,12 @@
+using System.Xml.Serialization;
 
 namespace Silver.Configuration.OData
 {
-    public class BusinessEntityListQueryExtensionsOrderByAppend
+    [XmlType("ODataBusinessEntityListQueryExtensionsOrderByAppend")]
+    public class BusinessEntityListQueryExtensionsOrderByAppend : IBusinessEntityListQueryExtensionsOrderByAppend
     {
+        /// <summary>"ASC" or "DESC".</summary>
+        public string Direction { get; set; } = "ASC";
         public string PropertyName { get; set; } = "";
     }
 }

@@ -1,7 +1,9 @@
+using System.Xml.Serialization;
 
 namespace Silver.Configuration.OData
 {
-    public class BusinessEntityListQueryExtensionsWhereAppend
+    [XmlType("ODataBusinessEntityListQueryExtensionsWhereAppend")]
+    public class BusinessEntityListQueryExtensionsWhereAppend : IBusinessEntityListQueryExtensionsWhereAppend
     {
         public string DataType { get; set; } = "";
         public string Operator { get; set; } = "";

@@ -1,8 +1,12 @@
+using System.Xml.Serialization;
 
 namespace Silver.Configuration.OleDB
 {
-    public class BusinessEntityListQueryExtensionsOrderByAppend
+    [XmlType("OleDBBusinessEntityListQueryExtensionsOrderByAppend")]
+    public class BusinessEntityListQueryExtensionsOrderByAppend : IBusinessEntityListQueryExtensionsOrderByAppend
     {
+        /// <summary>"ASC" or "DESC".</summary>
+        public string Direction { get; set; } = "ASC";
         public string PropertyName { get; set; } = "";
     }
 }

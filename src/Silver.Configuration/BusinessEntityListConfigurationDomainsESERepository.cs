@@ -3,6 +3,6 @@ namespace Silver.Configuration
 {
     public class BusinessEntityListConfigurationDomainsESERepository
     {
-        public ESERepository.BusinessEntityListQueryExtensions QueryExtensions { get; set; }
+        public ESERepository.BusinessEntityListQueryExtensions QueryExtensions { get; set; } = new ESERepository.BusinessEntityListQueryExtensions();
     }
 }

@@ -3,6 +3,6 @@ namespace Silver.Configuration
 {
     public class BusinessEntityListConfigurationDomainsOData
     {
-        public OData.BusinessEntityListQueryExtensions QueryExtensions { get; set; }
+        public OData.BusinessEntityListQueryExtensions QueryExtensions { get; set; } = new OData.BusinessEntityListQueryExtensions();
     }
 }

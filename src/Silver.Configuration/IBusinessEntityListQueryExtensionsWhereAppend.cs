@@ -3,7 +3,7 @@ namespace Silver.Configuration
 {
     public interface IBusinessEntityListQueryExtensionsWhereAppend
     {
-        object PropertyName { get; }
+        string PropertyName { get; }
         string PropertyValue { get; }
     }
 }

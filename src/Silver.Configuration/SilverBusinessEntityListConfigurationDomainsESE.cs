@@ -3,6 +3,6 @@ namespace Silver.Configuration
 {
     public class SilverBusinessEntityListConfigurationDomainsESE
     {
-        public ESE.BusinessEntityListQueryExtensions QueryExtensions { get; set; }
+        public ESE.BusinessEntityListQueryExtensions QueryExtensions { get; set; } = new ESE.BusinessEntityListQueryExtensions();
     }
 }

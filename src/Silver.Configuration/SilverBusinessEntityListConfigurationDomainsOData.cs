@@ -3,6 +3,6 @@ namespace Silver.Configuration
 {
     public class SilverBusinessEntityListConfigurationDomainsOData
     {
-        public OData.BusinessEntityListQueryExtensions QueryExtensions { get; set; }
+        public OData.BusinessEntityListQueryExtensions QueryExtensions { get; set; } = new OData.BusinessEntityListQueryExtensions();
     }
 }

@@ -3,6 +3,6 @@ namespace Silver.Configuration
 {
     public class SilverBusinessEntityListConfigurationDomainsOleDB
     {
-        public OleDB.BusinessEntityListQueryExtensions QueryExtensions { get; set; }
+        public OleDB.BusinessEntityListQueryExtensions QueryExtensions { get; set; } = new OleDB.BusinessEntityListQueryExtensions();
     }
 }
