@@ -3,6 +3,7 @@ namespace Silver.Configuration
 {
     public enum AddNewModes
     {
+        None,
         IfNotFound,
         IfNotFoundOrSignatureChange
     }

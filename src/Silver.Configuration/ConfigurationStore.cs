@@ -1,8 +1,12 @@
 
 namespace Silver.Configuration
 {
-    public class ConfigurationStore
+    /// <summary>
+    /// Where the configuration in use is kept: the normal store, or the user's session.
+    /// </summary>
+    public enum ConfigurationStore
     {
-        public static ConfigurationStore Session { get; set; }
+        Default,
+        Session
     }
 }

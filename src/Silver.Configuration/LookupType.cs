@@ -3,6 +3,7 @@ namespace Silver.Configuration
 {
     public enum LookupType
     {
+        Default,
         Aggregate
     }
 }

@@ -3,10 +3,10 @@ namespace Silver.Configuration
 {
     public enum OrderPropertyDefaultSortOrder
     {
-        ASC,
-        Ascending,
-        Descending,
         None,
-        Unsorted
+        Unsorted = None,
+        Ascending,
+        ASC = Ascending,
+        Descending
     }
 }

@@ -4,7 +4,8 @@ namespace Silver.Configuration
     public enum QueryOrderByDirections
     {
         ASC,
-        Asc,
-        DESC
+        Asc = ASC,
+        DESC,
+        Desc = DESC
     }
 }
