@@ -1,16 +1,7 @@
-using System;
 
 namespace Silver.Configuration
 {
-    public class SilverSolutionDomainODataExtendedProperties
+    public class SilverSolutionDomainODataExtendedProperties : SilverNameValueCollection
     {
-        public string Get(string v)
-        {
-            throw new NotImplementedException();
-        }
-        public void Set(string v, string division)
-        {
-            throw new NotImplementedException();
-        }
     }
 }
