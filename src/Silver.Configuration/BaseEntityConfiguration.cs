@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Silver.Configuration.OleDB;
 
 namespace Silver.Configuration
 {
@@ -8,7 +7,7 @@ namespace Silver.Configuration
         public string BusinessObjectName { get; set; } = "";
         public string Domain { get; set; } = "";
         public string DomainIdentifier { get; set; } = "";
-        public BaseEntityConfigurationDomains Domains { get; set; }
+        public BaseEntityConfigurationDomains Domains { get; set; } = new BaseEntityConfigurationDomains();
         public string Name { get; set; } = "";
         public List<BaseEntityPropertyMapping> PropertyMappings { get; set; } = new List<BaseEntityPropertyMapping>();
         public string Version { get; set; } = "";

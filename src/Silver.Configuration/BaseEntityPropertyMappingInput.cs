@@ -4,7 +4,6 @@ namespace Silver.Configuration
     public class BaseEntityPropertyMappingInput : InputControlConfiguration
     {
         public string ControlType { get; set; } = "";
-        public LookUpConfiguration LookUp { get; set; }
         public bool ReadOnly { get; set; }
         public bool Required { get; set; }
         public bool SaveEncoded { get; set; }

@@ -6,6 +6,5 @@ namespace Silver.Configuration
         public string ControlType { get; set; } = "";
         public string HyperlinkType { get; set; } = "";
         public string LabelText { get; set; } = "";
-        public LookUpConfiguration LookUp { get; set; }
     }
 }

@@ -1,7 +1,8 @@
+using System.Collections.Generic;
 
 namespace Silver.Configuration
 {
-    public class BaseEntityPropertyMappings
+    public class BaseEntityPropertyMappings : List<BaseEntityPropertyMapping>
     {
     }
 }

@@ -12,7 +12,7 @@ namespace Silver.Configuration
         public string Name { get; set; } = "";
         public List<BusinessEntityPropertyMapping> PropertyMappings { get; set; } = new List<BusinessEntityPropertyMapping>();
         public List<BusinessEntitySearch> Searches { get; set; } = new List<BusinessEntitySearch>();
-        public BusinessEntityConfigurationSecurity Security { get; set; }
+        public BusinessEntityConfigurationSecurity Security { get; set; } = new BusinessEntityConfigurationSecurity();
         public string SolutionName { get; set; } = "";
         public List<BusinessEntityTrigger> Triggers { get; set; } = new List<BusinessEntityTrigger>();
         public string UiName { get; set; } = "";

@@ -3,9 +3,9 @@ namespace Silver.Configuration
 {
     public class BusinessEntityListConfiguration
     {
-        public BusinessEntityListConfigurationDomains Domains { get; set; }
-        public BusinessEntityConfiguration EntityConfiguration { get; set; }
-        public SilverBusinessEntityListExcludeProperties ExcludeProperties { get; set; }
+        public BusinessEntityListConfigurationDomains Domains { get; set; } = new BusinessEntityListConfigurationDomains();
+        public BusinessEntityConfiguration EntityConfiguration { get; set; } = new BusinessEntityConfiguration();
+        public SilverBusinessEntityListExcludeProperties ExcludeProperties { get; set; } = new SilverBusinessEntityListExcludeProperties();
         public string Name { get; set; } = "";
         public string SilverBusinessControllerConfigurationFileName { get; set; } = "";
         public string SilverConfigurationServerAddress { get; set; } = "";

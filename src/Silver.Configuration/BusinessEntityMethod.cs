@@ -6,7 +6,7 @@ namespace Silver.Configuration
     {
         public string Name { get; set; } = "";
         public List<BusinessEntityMethodParameter> Parameters { get; set; } = new List<BusinessEntityMethodParameter>();
-        public BusinessEntityMethodPreValidation PreValidation { get; set; }
+        public BusinessEntityMethodPreValidation PreValidation { get; set; } = new BusinessEntityMethodPreValidation();
         public bool PreValidationResult { get; set; }
     }
 }

@@ -1,11 +1,10 @@
 using System.Collections.Generic;
-using Silver.Configuration.OleDB;
 
 namespace Silver.Configuration
 {
     public class BusinessEntityPropertyMapping
     {
-        public BaseEntityPropertyMapping Base { get; set; }
+        public BaseEntityPropertyMapping Base { get; set; } = new BaseEntityPropertyMapping();
         public string DataStorage { get; set; } = "";
         public string DataType { get; set; } = "";
         public string Domain { get; set; } = "";
@@ -19,15 +18,15 @@ namespace Silver.Configuration
         public BusinessEntityPropertyMappingHideFromUIMethod HideFromUIMethod { get; set; }
         public string Identifier { get; set; } = "";
         public int IdentifierPart { get; set; }
-        public BusinessEntityPropertyMappingInput Input { get; set; }
+        public BusinessEntityPropertyMappingInput Input { get; set; } = new BusinessEntityPropertyMappingInput();
         public bool IsForeignKeySegment { get; set; }
-        public BusinessEntityPropertyMappingLabel Label { get; set; }
-        public BusinessEntityPropertyMappingList List { get; set; }
-        public BusinessEntityPropertyMappingOrder Order { get; set; }
+        public BusinessEntityPropertyMappingLabel Label { get; set; } = new BusinessEntityPropertyMappingLabel();
+        public BusinessEntityPropertyMappingList List { get; set; } = new BusinessEntityPropertyMappingList();
+        public BusinessEntityPropertyMappingOrder Order { get; set; } = new BusinessEntityPropertyMappingOrder();
         public int OrdinalPosition { get; set; }
         public bool Promote { get; set; }
-        public string PropertyName { get; set; } = "";
-        public BusinessEntityPropertyMappingSearch Search { get; set; }
+        public string PropertyName { get; set; }
+        public BusinessEntityPropertyMappingSearch Search { get; set; } = new BusinessEntityPropertyMappingSearch();
         public BusinessEntityPropertyMappingSource Source { get; set; }
         public string SynchMasterPropertyName { get; set; } = "";
         public string Type { get; set; } = "";

@@ -1,10 +1,9 @@
-using System.Net.Mail;
 
 namespace Silver.Configuration
 {
     public class BusinessEntityTriggerEmailRecipient
     {
-        public MailAddress EmailAddress { get; set; }
+        public string EmailAddress { get; set; } = "";
         public bool EmailBodyIsHtml { get; set; }
         public string EmailSubject { get; set; } = "";
         public string FailureMessage { get; set; } = "";

@@ -3,6 +3,6 @@ namespace Silver.Configuration
 {
     public class BusinessObjectConfigurationDomainOleDB
     {
-        public object ConnectionString { get; set; }
+        public string ConnectionString { get; set; } = "";
     }
 }

@@ -3,9 +3,9 @@ namespace Silver.Configuration
 {
     public class BusinessObjectConfigurationDomains
     {
-        public BusinessObjectConfigurationDomainsESCRepository ESCRepository { get; set; }
-        public BusinessObjectConfigurationDomainsESERepository ESERepository { get; set; }
-        public BusinessObjectConfigurationDomainsOData OData { get; set; }
-        public BusinessObjectConfigurationDomainOleDB OleDB { get; set; }
+        public BusinessObjectConfigurationDomainsESCRepository ESCRepository { get; set; } = new BusinessObjectConfigurationDomainsESCRepository();
+        public BusinessObjectConfigurationDomainsESERepository ESERepository { get; set; } = new BusinessObjectConfigurationDomainsESERepository();
+        public BusinessObjectConfigurationDomainsOData OData { get; set; } = new BusinessObjectConfigurationDomainsOData();
+        public BusinessObjectConfigurationDomainOleDB OleDB { get; set; } = new BusinessObjectConfigurationDomainOleDB();
     }
 }

@@ -9,7 +9,7 @@ namespace Silver.Configuration
         public string ClassName { get; set; } = "";
         public string DataType { get; set; } = "";
         public string Operator { get; set; } = "";
-        public object PropertyName { get; set; }
+        public string PropertyName { get; set; } = "";
         public ConstraintBasePropertyNameParameter PropertyNameParameter { get; set; }
         public string PropertyValue { get; set; } = "";
         public BasementCallConfiguration PropertyValueBasementCall { get; set; }

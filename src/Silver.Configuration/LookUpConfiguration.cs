@@ -1,3 +1,4 @@
+using System.Xml.Serialization;
 using Silver.Core;
 
 namespace Silver.Configuration
@@ -5,8 +6,9 @@ namespace Silver.Configuration
     public class LookUpConfiguration
     {
         public string Domain { get; set; } = "";
-        public LookUpConfigurationDomains Domains { get; set; }
-        public Errors Errors { get; set; }
+        public LookUpConfigurationDomains Domains { get; set; } = new LookUpConfigurationDomains();
+        [XmlIgnore]
+        public Errors Errors { get; set; } = new Errors();
         public LookUpDomainBase LookUpDomainBase { get; set; }
         public LookupType LookupType { get; set; }
         public string Name { get; set; } = "";

@@ -12,7 +12,7 @@ namespace Silver.Configuration
         public string DisplayDataColumnAlias { get; set; } = "";
         public string DisplayDataColumnName { get; set; } = "";
         public string Identifier { get; set; } = "";
-        public LookUpQueryExtensions QueryExtensions { get; set; }
+        public LookUpQueryExtensions QueryExtensions { get; set; } = new LookUpQueryExtensions();
         public bool UseCalculatedDisplayData { get; set; }
     }
 }

@@ -5,8 +5,8 @@ namespace Silver.Configuration
     {
         public LookUpQueryExtensionsAggregate Aggregate { get; set; }
         public LookUpQueryExtensionsGroupBy GroupBy { get; set; }
-        public LookUpQueryExtensionsOrderBy OrderBy { get; set; }
-        public LookUpQueryExtensionsSelect Select { get; set; }
-        public LookUpQueryExtensionsWhere Where { get; set; }
+        public LookUpQueryExtensionsOrderBy OrderBy { get; set; } = new LookUpQueryExtensionsOrderBy();
+        public LookUpQueryExtensionsSelect Select { get; set; } = new LookUpQueryExtensionsSelect();
+        public LookUpQueryExtensionsWhere Where { get; set; } = new LookUpQueryExtensionsWhere();
     }
 }

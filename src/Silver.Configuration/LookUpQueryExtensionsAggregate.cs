@@ -1,11 +1,13 @@
 using System.Collections.Generic;
+using System.Xml.Serialization;
 using Silver.Core;
 
 namespace Silver.Configuration
 {
     public class LookUpQueryExtensionsAggregate
     {
-        public List<LookUpQueryExtensionsAggregateColumn> Columns { get; set; } = new List<LookUpQueryExtensionsAggregateColumn>();
-        public Errors Errors { get; set; }
+        public List<LookUpQueryExtensionsAggregateColumn> Columns { get; set; }
+        [XmlIgnore]
+        public Errors Errors { get; set; } = new Errors();
     }
 }

@@ -1,3 +1,4 @@
+using System.Xml.Serialization;
 using Silver.Core;
 using Silver.Models.EditModel.Lookup;
 
@@ -6,7 +7,8 @@ namespace Silver.Configuration
     public class LookUpQueryExtensionsAggregateColumn
     {
         public string Alias { get; set; } = "";
-        public Errors Errors { get; set; }
+        [XmlIgnore]
+        public Errors Errors { get; set; } = new Errors();
         public string FieldName { get; set; } = "";
         public LookupAggregateFunction Function { get; set; }
     }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Xml.Serialization;
 using Silver.Core;
 
 namespace Silver.Configuration
@@ -6,6 +7,7 @@ namespace Silver.Configuration
     public class LookUpQueryExtensionsGroupBy
     {
         public List<LookUpQueryExtensionsGroupByColumn> Columns { get; set; } = new List<LookUpQueryExtensionsGroupByColumn>();
-        public Errors Errors { get; set; }
+        [XmlIgnore]
+        public Errors Errors { get; set; } = new Errors();
     }
 }

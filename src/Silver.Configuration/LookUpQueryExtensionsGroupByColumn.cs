@@ -1,10 +1,12 @@
+using System.Xml.Serialization;
 using Silver.Core;
 
 namespace Silver.Configuration
 {
     public class LookUpQueryExtensionsGroupByColumn
     {
-        public Errors Errors { get; set; }
+        [XmlIgnore]
+        public Errors Errors { get; set; } = new Errors();
         public string FieldName { get; set; } = "";
     }
 }

@@ -3,7 +3,7 @@ namespace Silver.Configuration
 {
     public class SilverBusinessEntityConfiguration
     {
-        public BusinessEntityConfiguration Base { get; set; }
+        public BusinessEntityConfiguration Base { get; set; } = new BusinessEntityConfiguration();
         public string Name { get; set; } = "";
     }
 }

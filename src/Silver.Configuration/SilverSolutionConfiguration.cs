@@ -1,12 +1,11 @@
-using System.Net.Mail;
 
 namespace Silver.Configuration
 {
     public class SilverSolutionConfiguration
     {
-        public SilverSolutionConfigurationDomains Domains { get; set; }
-        public object ID { get; set; }
-        public MailAddress MailFromAddress { get; set; }
+        public SilverSolutionConfigurationDomains Domains { get; set; } = new SilverSolutionConfigurationDomains();
+        public string ID { get; set; } = "";
+        public string MailFromAddress { get; set; } = "";
         public string Name { get; set; } = "";
         public string SmtpServerAddress { get; set; } = "";
         public string SmtpServerPassword { get; set; } = "";
