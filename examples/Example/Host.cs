@@ -1,0 +1,162 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Xml.Serialization;
+using Silver.BusinessEntities;
+using Silver.Cache;
+using Silver.Configuration;
+using Silver.Security;
+using Silver.Security.Interfaces;
+
+namespace Example
+{
+    /// <summary>
+    /// The library's caller: loads the configuration from the XML files in a folder, hands in what the
+    /// library asks of its host (entity construction, access tokens, web client failures) and creates
+    /// the business objects per domain. Settings such as {database} in the XML are replaced first.
+    /// </summary>
+    public class Host : IControllerMethods, IUserAccessTokenProvider, IWebClientExceptionHandler
+    {
+        public SilverApplicationConfiguration Application;
+        public SilverSolutionConfiguration Solution;
+        public List<BaseEntityConfiguration> BaseEntities;
+        public List<BusinessEntityConfiguration> Entities;
+        public List<SilverBusinessEntityListConfiguration> Lists;
+        public SilverBusinessObjects BusinessObjects = new SilverBusinessObjects();
+        public BusinessEntityProperties SecurityProperties = new BusinessEntityProperties();
+        public SilverDataObjectCacheController DataObjectCache = new SilverDataObjectCacheController();
+        public List<string> WebClientFailures = new List<string>();
+
+        private readonly string folder;
+        private readonly Dictionary<string, string> settings;
+
+        public Host(string folder, Dictionary<string, string> settings)
+        {
+            this.folder = folder;
+            this.settings = settings;
+
+            Application = Load<SilverApplicationConfiguration>("Application.xml", null);
+            SilverApplicationConfiguration.StaticApplicationConfiguration = Application;
+            Solution = Application.Solutions[0];
+            BaseEntities = Load<List<BaseEntityConfiguration>>("BaseEntities.xml", "BaseEntities");
+            Entities = Load<List<BusinessEntityConfiguration>>("Entities.xml", "Entities");
+            Lists = Load<List<SilverBusinessEntityListConfiguration>>("Lists.xml", "Lists") ?? new List<SilverBusinessEntityListConfiguration>();
+
+            // The XML names a base entity, a base property or an entity by name; join the names to their definitions.
+            foreach (BusinessEntityConfiguration entity in Entities)
+            {
+                foreach (BaseEntityConfigurationMapping mapping in entity.BaseEntityMappings)
+                {
+                    mapping.BaseEntity = BaseEntities.Find(p => p.Name == mapping.BaseEntity.Name);
+                }
+                foreach (BusinessEntityPropertyMapping propertyMapping in entity.PropertyMappings)
+                {
+                    propertyMapping.Base = BaseEntities.Find(p => p.Name == propertyMapping.Base.BaseEntityName)
+                        .PropertyMappings.Find(p => p.BaseEntityPropertyName == propertyMapping.Base.BaseEntityPropertyName);
+                }
+            }
+            foreach (SilverBusinessEntityListConfiguration list in Lists)
+            {
+                list.Base.EntityConfiguration = Entity(list.Base.EntityConfiguration.Name);
+                list.EntityConfiguration = new SilverBusinessEntityConfiguration { Name = list.Base.EntityConfiguration.Name, Base = list.Base.EntityConfiguration };
+            }
+
+            foreach (BusinessObjectConfiguration configuration in Load<List<BusinessObjectConfiguration>>("BusinessObjects.xml", "BusinessObjects"))
+            {
+                switch (configuration.Domain)
+                {
+                    case "OleDB":
+                        BusinessObjects.Add(new SilverOleDBBusinessObject(configuration, DataObjectCache, this));
+                        break;
+                }
+            }
+        }
+
+        public BusinessEntityConfiguration Entity(string name)
+        {
+            return Entities.Find(p => p.Name == name);
+        }
+
+        /// <summary>
+        /// A session property as the security checks read it (UserHID, SilverUserID, AccessControllerType, ...).
+        /// </summary>
+        public void SetSessionProperty(string name, object value)
+        {
+            BusinessEntityProperty property = SecurityProperties.Find(p => p.Mapping.PropertyName == name);
+            if (property == null)
+            {
+                property = new BusinessEntityProperty(new BusinessEntityPropertyMapping { PropertyName = name });
+                SecurityProperties.Add(property);
+            }
+            property.Value = value;
+        }
+
+        /// <summary>
+        /// The recipe of BusinessEntityList.InstantiateBusinessEntity: the host's caches and tokens, one base
+        /// entity per mapping, then the configuration.
+        /// </summary>
+        public IBusinessEntity InstantiateBusinessEntity(BusinessEntityConfiguration businessEntityConfig, bool addNew)
+        {
+            BusinessEntity entity = new BusinessEntity(businessEntityConfig, addNew);
+            entity.SessionSecurityProperties = SecurityProperties;
+            entity.SolutionConfiguration = Solution;
+            entity.DataObjectCacheController = DataObjectCache;
+            entity.UserAccessTokenProvider = this;
+            entity.WebClientExceptionHandler = this;
+            foreach (BaseEntityConfigurationMapping mapping in businessEntityConfig.BaseEntityMappings)
+            {
+                entity.BaseEntities.Add(new BaseEntity(mapping));
+            }
+            entity.Configuration = businessEntityConfig;
+            return entity;
+        }
+
+        public BusinessEntity NewEntity(string name)
+        {
+            return (BusinessEntity)InstantiateBusinessEntity(Entity(name), true);
+        }
+
+        public BusinessEntity Fetch(string name, string primaryKeyValue)
+        {
+            BusinessEntity entity = NewEntity(name);
+            // A screen shows every lookup's display value.
+            entity.IncludeAllLookUpValues = true;
+            entity.Fetch(primaryKeyValue, BusinessObjects, null, false, false);
+            return entity;
+        }
+
+        public ISilverBusinessObject BusinessObject(IBaseEntity baseEntity)
+        {
+            return BusinessObjects.Find(p => p.Name == baseEntity.Configuration.BaseEntity.BusinessObjectName && p.Configuration.Domain == baseEntity.Domain);
+        }
+
+        public SilverUserAccessToken GetUserAccessToken(string domain, object identifier)
+        {
+            return new SilverUserAccessToken { Domain = domain, Identifier = Convert.ToString(identifier), SolutionName = Solution.Name, AccessToken = "example-token" };
+        }
+
+        public void HandleException(Uri uri, Exception exception)
+        {
+            WebClientFailures.Add(uri + ": " + exception.Message);
+        }
+
+        private T Load<T>(string fileName, string root)
+        {
+            string path = Path.Combine(folder, fileName);
+            if (!File.Exists(path))
+            {
+                return default(T);
+            }
+            string text = File.ReadAllText(path);
+            foreach (KeyValuePair<string, string> setting in settings)
+            {
+                text = text.Replace("{" + setting.Key + "}", setting.Value);
+            }
+            XmlSerializer serializer = root == null ? new XmlSerializer(typeof(T)) : new XmlSerializer(typeof(T), new XmlRootAttribute(root));
+            using (StringReader reader = new StringReader(text))
+            {
+                return (T)serializer.Deserialize(reader);
+            }
+        }
+    }
+}
