@@ -38,9 +38,9 @@ namespace Example
             Application = Load<SilverApplicationConfiguration>("Application.xml", null);
             SilverApplicationConfiguration.StaticApplicationConfiguration = Application;
             Solution = Application.Solutions[0];
-            BaseEntities = Load<List<BaseEntityConfiguration>>("BaseEntities.xml", "BaseEntities");
-            Entities = Load<List<BusinessEntityConfiguration>>("Entities.xml", "Entities");
-            Lists = Load<List<SilverBusinessEntityListConfiguration>>("Lists.xml", "Lists") ?? new List<SilverBusinessEntityListConfiguration>();
+            BaseEntities = LoadAll<BaseEntityConfiguration>("BaseEntities");
+            Entities = LoadAll<BusinessEntityConfiguration>("Entities");
+            Lists = LoadAll<SilverBusinessEntityListConfiguration>("Lists");
 
             // The XML names a base entity, a base property or an entity by name; join the names to their definitions.
             foreach (BusinessEntityConfiguration entity in Entities)
@@ -61,12 +61,21 @@ namespace Example
                 list.EntityConfiguration = new SilverBusinessEntityConfiguration { Name = list.Base.EntityConfiguration.Name, Base = list.Base.EntityConfiguration };
             }
 
-            foreach (BusinessObjectConfiguration configuration in Load<List<BusinessObjectConfiguration>>("BusinessObjects.xml", "BusinessObjects"))
+            foreach (BusinessObjectConfiguration configuration in LoadAll<BusinessObjectConfiguration>("BusinessObjects"))
             {
                 switch (configuration.Domain)
                 {
                     case "OleDB":
                         BusinessObjects.Add(new SilverOleDBBusinessObject(configuration, DataObjectCache, this));
+                        break;
+                    case "OData":
+                        BusinessObjects.Add(new SilverODataBusinessObject(configuration, DataObjectCache, this, this));
+                        break;
+                    case "ESERepository":
+                        BusinessObjects.Add(new SilverESERepositoryBusinessObject(configuration));
+                        break;
+                    case "ESCRepository":
+                        BusinessObjects.Add(new SilverESCRepositoryBusinessObject(configuration));
                         break;
                 }
             }
@@ -140,14 +149,24 @@ namespace Example
             WebClientFailures.Add(uri + ": " + exception.Message);
         }
 
+        /// <summary>
+        /// The items of every file named Kind.xml or Kind.*.xml (root element Kind), in file name order.
+        /// </summary>
+        private List<T> LoadAll<T>(string kind)
+        {
+            List<T> items = new List<T>();
+            List<string> files = new List<string>(Directory.GetFiles(folder, kind + ".*xml"));
+            files.Sort(StringComparer.Ordinal);
+            foreach (string file in files)
+            {
+                items.AddRange(Load<List<T>>(Path.GetFileName(file), kind));
+            }
+            return items;
+        }
+
         private T Load<T>(string fileName, string root)
         {
-            string path = Path.Combine(folder, fileName);
-            if (!File.Exists(path))
-            {
-                return default(T);
-            }
-            string text = File.ReadAllText(path);
+            string text = File.ReadAllText(Path.Combine(folder, fileName));
             foreach (KeyValuePair<string, string> setting in settings)
             {
                 text = text.Replace("{" + setting.Key + "}", setting.Value);

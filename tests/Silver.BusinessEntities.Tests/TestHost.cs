@@ -1,0 +1,31 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Example;
+
+namespace Silver.BusinessEntities.Tests
+{
+    /// <summary>
+    /// The example's host over a new SQLite database with the example's tables, for one test.
+    /// </summary>
+    public static class TestHost
+    {
+        public static Host Create(Dictionary<string, string> settings = null)
+        {
+            string database = Path.Combine(Path.GetTempPath(), "silver-test-" + Guid.NewGuid().ToString("N") + ".db");
+            File.WriteAllBytes(database, new byte[0]);
+            settings = settings ?? new Dictionary<string, string>();
+            settings["database"] = database;
+            if (!settings.ContainsKey("smtp-port"))
+            {
+                settings["smtp-port"] = "25";
+            }
+            Host host = new Host(Path.Combine(AppContext.BaseDirectory, "Configuration"), settings);
+            host.SetSessionProperty("UserHID", "1");
+            host.SetSessionProperty("SilverUserID", Guid.NewGuid().ToString());
+            host.SetSessionProperty("AccessControllerType", "I");
+            OleDbJobs.CreateTables(host);
+            return host;
+        }
+    }
+}
