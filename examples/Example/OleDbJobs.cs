@@ -1,5 +1,7 @@
 using System;
+using System.Data.OleDb;
 using Silver.BusinessEntities;
+using Silver.Cache;
 
 namespace Example
 {
@@ -28,7 +30,89 @@ namespace Example
             BusinessEntity fetched = host.Fetch("Customer", key);
             Program.PrintErrors("fetch", fetched.Errors);
             Program.Print("fetch", fetched.Property("Name").ValueToString + ", country " + fetched.Property("CountryCode").ValueToString
-                + " (" + fetched.Property("CountryCode").Base.LookUpValue + "), secret " + fetched.Property("Secret").ValueToString);
+                + " (" + fetched.Property("CountryCode").Base.LookUpValue + "), secret " + fetched.Property("Secret").ValueToString
+                + " (stored " + RawColumn(host, "Customer", "Secret", "ID", key) + ")");
+
+            fetched.Property("Name").Value = "Alpha Ltd";
+            fetched.Property("Balance").Value = 250;
+            Save(host, fetched);
+            NewRequest(host);
+            BusinessEntity updated = host.Fetch("Customer", key);
+            Program.Print("update", updated.Property("Name").ValueToString + ", balance " + updated.Property("Balance").ValueToString);
+
+            BusinessEntity search = host.NewEntity("Customer").MakeSearchEntity();
+            search.Property("CountryCode").Value = "NL";
+            Program.Print("count", "customers in NL: " + host.BusinessObject(search.BaseEntities[0]).Count(search.BaseEntities[0]));
+
+            BusinessEntity duplicate = host.NewEntity("Customer");
+            duplicate.Property("Name").Value = "Alpha Ltd";
+            Program.Print("validate", "new customer named Alpha Ltd: " + (Validate(host, duplicate, "Name", "create") ? "accepted" : "refused")
+                + "; Alpha Ltd itself on update: " + (Validate(host, updated, "Name", "update") ? "accepted" : "refused"));
+
+            BusinessEntity belgium = host.Fetch("Country", "BE");
+            bool deleted = belgium.DeletePermission() && host.BusinessObject(belgium.BaseEntities[0]).Delete(belgium.BaseEntities[0]);
+            NewRequest(host);
+            Program.Print("delete", "BE " + (deleted ? "deleted" : "not deleted") + ", fetch after: " + string.Join("; ", host.Fetch("Country", "BE").Errors.ConvertAll(p => p.Message)));
+
+            BusinessEntity missing = host.Fetch("Customer", Guid.Empty.ToString());
+            Program.Print("mistake", "fetch of an absent key: " + string.Join("; ", missing.Errors.ConvertAll(p => p.Message)));
+        }
+
+        /// <summary>
+        /// What the host does for each request: business objects over a new data cache, so that rows read
+        /// before a write are read again after it.
+        /// </summary>
+        public static void NewRequest(Host host)
+        {
+            host.DataObjectCache = new SilverDataObjectCacheController();
+            for (int i = 0; i < host.BusinessObjects.Count; i++)
+            {
+                if (host.BusinessObjects[i] is SilverOleDBBusinessObject)
+                {
+                    host.BusinessObjects[i] = new SilverOleDBBusinessObject(host.BusinessObjects[i].Configuration, host.DataObjectCache, host);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Writes each base entity of the entity through its business object, as the host does on save.
+        /// </summary>
+        public static bool Save(Host host, BusinessEntity entity)
+        {
+            bool success = true;
+            foreach (IBaseEntity baseEntity in entity.BaseEntities)
+            {
+                ISilverBusinessObject businessObject = host.BusinessObject(baseEntity);
+                success &= businessObject.Update(baseEntity, entity, false);
+                Program.PrintErrors("update", businessObject.Errors);
+                businessObject.Errors.Clear();
+            }
+            return success;
+        }
+
+        /// <summary>
+        /// Whether the value of the named property is unique in the table of the entity's main base entity.
+        /// </summary>
+        public static bool Validate(Host host, BusinessEntity entity, string propertyName, string crudMethod)
+        {
+            IBaseEntity baseEntity = entity.BaseEntities[0];
+            BaseEntityProperties validationProperties = new BaseEntityProperties();
+            validationProperties.Add(entity.Property(propertyName).Base);
+            return host.BusinessObject(baseEntity).Validate(baseEntity, validationProperties, crudMethod);
+        }
+
+        /// <summary>
+        /// One column of one row as the table holds it, read past the library.
+        /// </summary>
+        public static string RawColumn(Host host, string table, string column, string keyColumn, string key)
+        {
+            using (OleDbConnection connection = new OleDbConnection(host.Solution.Domains.OleDB[0].ConnectionString))
+            {
+                OleDbCommand command = new OleDbCommand("SELECT [" + column + "] FROM [" + table + "] WHERE [" + keyColumn + "] = ?", connection);
+                command.Parameters.Add(new OleDbParameter { Value = key });
+                connection.Open();
+                return Convert.ToString(command.ExecuteScalar());
+            }
         }
 
         /// <summary>
