@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
 using Silver.BusinessEntities;
-using Silver.Cache;
 using Silver.Configuration;
 using Silver.Security;
 using Silver.Security.Interfaces;
@@ -14,6 +13,7 @@ namespace Example
     /// The library's caller: loads the configuration from the XML files in a folder, hands in what the
     /// library asks of its host (entity construction, access tokens, web client failures) and creates
     /// the business objects per domain. Settings such as {database} in the XML are replaced first.
+    /// Data object caches are left to each entity (created per fetch), so a read after a write sees it.
     /// </summary>
     public class Host : IControllerMethods, IUserAccessTokenProvider, IWebClientExceptionHandler
     {
@@ -24,7 +24,6 @@ namespace Example
         public List<SilverBusinessEntityListConfiguration> Lists;
         public SilverBusinessObjects BusinessObjects = new SilverBusinessObjects();
         public BusinessEntityProperties SecurityProperties = new BusinessEntityProperties();
-        public SilverDataObjectCacheController DataObjectCache = new SilverDataObjectCacheController();
         public List<string> WebClientFailures = new List<string>();
 
         private readonly string folder;
@@ -66,10 +65,10 @@ namespace Example
                 switch (configuration.Domain)
                 {
                     case "OleDB":
-                        BusinessObjects.Add(new SilverOleDBBusinessObject(configuration, DataObjectCache, this));
+                        BusinessObjects.Add(new SilverOleDBBusinessObject(configuration, null, this));
                         break;
                     case "OData":
-                        BusinessObjects.Add(new SilverODataBusinessObject(configuration, DataObjectCache, this, this));
+                        BusinessObjects.Add(new SilverODataBusinessObject(configuration, null, this, this));
                         break;
                     case "ESERepository":
                         BusinessObjects.Add(new SilverESERepositoryBusinessObject(configuration));
@@ -109,7 +108,6 @@ namespace Example
             BusinessEntity entity = new BusinessEntity(businessEntityConfig, addNew);
             entity.SessionSecurityProperties = SecurityProperties;
             entity.SolutionConfiguration = Solution;
-            entity.DataObjectCacheController = DataObjectCache;
             entity.UserAccessTokenProvider = this;
             entity.WebClientExceptionHandler = this;
             foreach (BaseEntityConfigurationMapping mapping in businessEntityConfig.BaseEntityMappings)

@@ -36,7 +36,6 @@ namespace Example
             fetched.Property("Name").Value = "Alpha Ltd";
             fetched.Property("Balance").Value = 250;
             Save(host, fetched);
-            NewRequest(host);
             BusinessEntity updated = host.Fetch("Customer", key);
             Program.Print("update", updated.Property("Name").ValueToString + ", balance " + updated.Property("Balance").ValueToString);
 
@@ -51,27 +50,10 @@ namespace Example
 
             BusinessEntity belgium = host.Fetch("Country", "BE");
             bool deleted = belgium.DeletePermission() && host.BusinessObject(belgium.BaseEntities[0]).Delete(belgium.BaseEntities[0]);
-            NewRequest(host);
             Program.Print("delete", "BE " + (deleted ? "deleted" : "not deleted") + ", fetch after: " + string.Join("; ", host.Fetch("Country", "BE").Errors.ConvertAll(p => p.Message)));
 
             BusinessEntity missing = host.Fetch("Customer", Guid.Empty.ToString());
             Program.Print("mistake", "fetch of an absent key: " + string.Join("; ", missing.Errors.ConvertAll(p => p.Message)));
-        }
-
-        /// <summary>
-        /// What the host does for each request: business objects over a new data cache, so that rows read
-        /// before a write are read again after it.
-        /// </summary>
-        public static void NewRequest(Host host)
-        {
-            host.DataObjectCache = new SilverDataObjectCacheController();
-            for (int i = 0; i < host.BusinessObjects.Count; i++)
-            {
-                if (host.BusinessObjects[i] is SilverOleDBBusinessObject)
-                {
-                    host.BusinessObjects[i] = new SilverOleDBBusinessObject(host.BusinessObjects[i].Configuration, host.DataObjectCache, host);
-                }
-            }
         }
 
         /// <summary>

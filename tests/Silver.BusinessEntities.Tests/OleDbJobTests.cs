@@ -47,7 +47,6 @@ namespace Silver.BusinessEntities.Tests
             fetched.Property("Balance").Value = 250;
 
             Assert.True(OleDbJobs.Save(host, fetched));
-            OleDbJobs.NewRequest(host);
             BusinessEntity updated = host.Fetch("Customer", key);
 
             Assert.Empty(updated.Errors);
@@ -65,7 +64,6 @@ namespace Silver.BusinessEntities.Tests
 
             Assert.True(belgium.DeletePermission());
             Assert.True(host.BusinessObject(belgium.BaseEntities[0]).Delete(belgium.BaseEntities[0]));
-            OleDbJobs.NewRequest(host);
 
             Assert.Contains(host.Fetch("Country", "BE").Errors, p => p.Message.Contains("Record not found [Country pk:BE]"));
         }
