@@ -63,7 +63,7 @@ namespace Example
 
         public static SilverLookUpDataObject LookUps(Host host)
         {
-            return new SilverLookUpDataObject(host.SecurityProperties, host.DataObjectCache, host, host);
+            return new SilverLookUpDataObject(host.SecurityProperties, null, host, host);
         }
 
         /// <summary>
