@@ -9,7 +9,7 @@
 //   Retrieve or Update child holding Properties/Property (@name, @value):
 //     Create   stores the sent values as a new record; an empty or missing key gets the next number (a new guid when
 //              the existing keys are not numbers); a key already present is an error.
-//     Retrieve answers the first record whose values equal every sent value.
+//     Retrieve answers the first record whose values equal every sent value; one without values answers an empty record.
 //     Update   finds the record by its key (so the base entity needs one) and sets the sent values.
 //   The answer is Response/BaseEntity/<Create|Retrieve|Update executionResult="true|false">/Properties/Property
 //   holding the record as stored.
@@ -209,6 +209,11 @@ namespace Silver.Stubs.Services
             else if (method.Name == "Create")
             {
                 record = Create(name, table, values, errors);
+            }
+            else if (method.Name == "Retrieve" && values.Count == 0)
+            {
+                // A new entity is fetched with nothing to search by: it gets an empty record, not the first one stored.
+                record = new Dictionary<string, string>();
             }
             else if (method.Name == "Retrieve")
             {
