@@ -34,6 +34,7 @@ namespace Example
             OleDbJobs.CreateTables(host);
             OleDbJobs.Run(host);
             EngineJobs.Run(host);
+            if (settings.ContainsKey("entityserver")) EntityServerJobs.Run(host);
             return 0;
         }
 
