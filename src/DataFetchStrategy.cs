@@ -412,6 +412,7 @@ namespace Silver.BusinessEntities
                     {
                         result = (propertyMapping.Source.IsSignature == false);
                     }
+                    else result = true;
                 }
                 else result = true;
             }
