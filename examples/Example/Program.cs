@@ -33,6 +33,7 @@ namespace Example
 
             OleDbJobs.CreateTables(host);
             OleDbJobs.Run(host);
+            ListJobs.Run(host);
             return 0;
         }
 
