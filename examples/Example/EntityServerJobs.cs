@@ -53,29 +53,12 @@ namespace Example
         /// </summary>
         public static SilverBusinessEntityList List(Host host, string listName, params object[] search)
         {
-            SilverBusinessEntityListConfiguration configuration = host.Lists.Find(p => p.Name == listName);
-            BusinessEntityList baseList = new BusinessEntityList(configuration.Base.EntityConfiguration);
-            baseList.ListConfiguration = configuration.Base;
-            baseList.ControllerMethods = host;
-            baseList.SecurityProperties = host.SecurityProperties;
-            baseList.DataObjectCacheController = host.DataObjectCache;
-            baseList.UserAccessTokenProvider = host;
-            baseList.WebClientExceptionHandler = host;
-
-            BusinessEntity searchData = host.NewEntity(configuration.Base.EntityConfiguration.Name);
+            SilverBusinessEntityList list = host.NewList(listName);
+            SilverBusinessEntity searchEntity = host.NewSearchEntity(list.Configuration);
             for (int i = 0; i + 1 < search.Length; i += 2)
             {
-                searchData.Property((string)search[i]).Value = search[i + 1];
+                searchEntity.Data.Property((string)search[i]).Value = search[i + 1];
             }
-            SilverBusinessEntity searchEntity = new SilverBusinessEntity();
-            searchEntity.Configuration = configuration.EntityConfiguration;
-            searchEntity.BusinessObjects = host.BusinessObjects;
-            searchEntity.Data = searchData;
-
-            SilverBusinessEntityList list = new SilverBusinessEntityList();
-            list.Base = baseList;
-            list.Configuration = configuration;
-            list.EntityConfiguration = configuration.EntityConfiguration;
             list.GetEntities(searchEntity, host.BusinessObjects, 0, 10);
             Program.PrintErrors("list", list.Errors);
             return list;

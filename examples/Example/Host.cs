@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
 using Silver.BusinessEntities;
+using Silver.Cache;
 using Silver.Configuration;
 using Silver.Security;
 using Silver.Security.Interfaces;
@@ -130,6 +131,38 @@ namespace Example
             entity.IncludeAllLookUpValues = true;
             entity.Fetch(primaryKeyValue, BusinessObjects, null, false, false);
             return entity;
+        }
+
+        /// <summary>
+        /// A list as the controller sets it up: the list and entity configurations, and a base list that
+        /// builds its rows through the 
+        /// </summary>
+        public SilverBusinessEntityList NewList(string listName)
+        {
+            SilverBusinessEntityListConfiguration configuration = Lists.Find(p => p.Name == listName);
+            SilverBusinessEntityList list = new SilverBusinessEntityList();
+            list.Configuration = configuration;
+            list.EntityConfiguration = configuration.EntityConfiguration;
+            list.Base = new BusinessEntityList(configuration.EntityConfiguration.Base);
+            list.Base.Name = configuration.Name;
+            list.Base.ListConfiguration = configuration.Base;
+            list.Base.ControllerMethods = this;
+            list.Base.SecurityProperties = SecurityProperties;
+            list.Base.DataObjectCacheController = new SilverDataObjectCacheController();
+            list.Base.UserAccessTokenProvider = this;
+            list.Base.WebClientExceptionHandler = this;
+            return list;
+        }
+
+        /// <summary>
+        /// An empty entity of the list's entity configuration, made into a search entity for that list.
+        /// </summary>
+        public SilverBusinessEntity NewSearchEntity(SilverBusinessEntityListConfiguration configuration)
+        {
+            SilverBusinessEntity search = new SilverBusinessEntity(configuration.EntityConfiguration);
+            search.BusinessObjects = BusinessObjects;
+            search.Data = InstantiateBusinessEntity(configuration.EntityConfiguration.Base, false);
+            return search.MakeSearchEntity(configuration);
         }
 
         public ISilverBusinessObject BusinessObject(IBaseEntity baseEntity)

@@ -33,7 +33,7 @@ namespace Example
             SilverBusinessEntityList beyond = Page(host, "Customers", "CountryCode", "EQ", "NL", 3, 2);
             Program.Print("list", "Customers page 3 beyond MaxPages " + host.Lists.Find(p => p.Name == "Customers").MaxPages + ": " + beyond.Count + " rows");
 
-            SilverBusinessEntity search = NewSearchEntity(host, host.Lists.Find(p => p.Name == "CustomerNotes"));
+            SilverBusinessEntity search = host.NewSearchEntity(host.Lists.Find(p => p.Name == "CustomerNotes"));
             search.Data.PrepareDefaultSearchValues();
             Program.Print("search", "CustomerNotes defaults: CountryCode " + search.Data.Property("CountryCode").DefaultSearchValue
                 + ", Author " + search.Data.Property("Author").DefaultSearchValue);
@@ -60,44 +60,12 @@ namespace Example
         /// </summary>
         public static SilverBusinessEntityList Page(Host host, string listName, string searchProperty, string searchOperator, object searchValue, int pageNumber, int pageSize)
         {
-            SilverBusinessEntityList list = NewList(host, listName);
-            SilverBusinessEntity search = NewSearchEntity(host, list.Configuration);
+            SilverBusinessEntityList list = host.NewList(listName);
+            SilverBusinessEntity search = host.NewSearchEntity(list.Configuration);
             search.Data.Property(searchProperty).Value = searchValue;
             search.Data.Property(searchProperty).SearchOperator = searchOperator;
             list.GetEntities(search, host.BusinessObjects, (pageNumber - 1) * pageSize, pageSize);
             return list;
-        }
-
-        /// <summary>
-        /// A list as the controller sets it up: the list and entity configurations, and a base list that
-        /// builds its rows through the host.
-        /// </summary>
-        public static SilverBusinessEntityList NewList(Host host, string listName)
-        {
-            SilverBusinessEntityListConfiguration configuration = host.Lists.Find(p => p.Name == listName);
-            SilverBusinessEntityList list = new SilverBusinessEntityList();
-            list.Configuration = configuration;
-            list.EntityConfiguration = configuration.EntityConfiguration;
-            list.Base = new BusinessEntityList(configuration.EntityConfiguration.Base);
-            list.Base.Name = configuration.Name;
-            list.Base.ListConfiguration = configuration.Base;
-            list.Base.ControllerMethods = host;
-            list.Base.SecurityProperties = host.SecurityProperties;
-            list.Base.DataObjectCacheController = host.DataObjectCache;
-            list.Base.UserAccessTokenProvider = host;
-            list.Base.WebClientExceptionHandler = host;
-            return list;
-        }
-
-        /// <summary>
-        /// An empty entity of the list's entity configuration, made into a search entity for that list.
-        /// </summary>
-        public static SilverBusinessEntity NewSearchEntity(Host host, SilverBusinessEntityListConfiguration configuration)
-        {
-            SilverBusinessEntity search = new SilverBusinessEntity(configuration.EntityConfiguration);
-            search.BusinessObjects = host.BusinessObjects;
-            search.Data = host.InstantiateBusinessEntity(configuration.EntityConfiguration.Base, false);
-            return search.MakeSearchEntity(configuration);
         }
 
         /// <summary>

@@ -80,7 +80,7 @@ namespace Silver.BusinessEntities.Tests
         {
             Host host = TestHost.Create();
             host.SetSessionProperty("UserHID", "42");
-            SilverBusinessEntity search = ListJobs.NewSearchEntity(host, host.Lists.Find(p => p.Name == "CustomerNotes"));
+            SilverBusinessEntity search = host.NewSearchEntity(host.Lists.Find(p => p.Name == "CustomerNotes"));
 
             search.Data.PrepareDefaultSearchValues();
 

@@ -2,6 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Example;
+using Xunit;
+
+// The library keeps process-wide state (the application configuration, the fetch strategy and domain
+// caches), as its host does; tests that each build a host run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Silver.BusinessEntities.Tests
 {
