@@ -33,6 +33,7 @@ namespace Example
 
             OleDbJobs.CreateTables(host);
             OleDbJobs.Run(host);
+            if (settings.ContainsKey("odata")) ODataJobs.Run(host);
             return 0;
         }
 
