@@ -36,6 +36,7 @@ namespace Example
             EngineJobs.Run(host);
             ListJobs.Run(host);
             if (settings.ContainsKey("entityserver")) EntityServerJobs.Run(host);
+            if (settings.ContainsKey("odata")) ODataJobs.Run(host);
             return 0;
         }
 
