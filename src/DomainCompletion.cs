@@ -91,9 +91,7 @@ namespace Silver.BusinessEntities
                                 }
                                 else if (divisions.Count == 1)
                                 {
-                                    // The value written is the local division read above, which is
-                                    // still empty at this point.
-                                    domainOData.ExtendedProperties.Set("division", division);
+                                    domainOData.ExtendedProperties.Set("division", Convert.ToString(divisions[0]["Code"]));
                                     completedDomainIdentifiers.Add(domainOData.Identifier);
                                 }
                                 else
