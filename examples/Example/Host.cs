@@ -141,7 +141,15 @@ namespace Example
 
         public SilverUserAccessToken GetUserAccessToken(string domain, object identifier)
         {
-            return new SilverUserAccessToken { Domain = domain, Identifier = Convert.ToString(identifier), SolutionName = Solution.Name, AccessToken = "example-token" };
+            SilverUserAccessToken token = new SilverUserAccessToken { Domain = domain, Identifier = Convert.ToString(identifier), SolutionName = Solution.Name, AccessToken = "example-token" };
+            // A token for one of the solution's OData domains carries that domain's type and authorization profile.
+            SilverSolutionDomainOData odata = Solution.Domains.OData.Find(p => p.Identifier == token.Identifier);
+            if (odata != null)
+            {
+                token.ODataType = odata.ODataType;
+                token.AuthorizationProfileId = odata.AuthorizationProfileId;
+            }
+            return token;
         }
 
         public void HandleException(Uri uri, Exception exception)

@@ -33,6 +33,7 @@ namespace Example
 
             OleDbJobs.CreateTables(host);
             OleDbJobs.Run(host);
+            if (settings.ContainsKey("exactonline")) ExactOnlineJobs.Run(host, settings["exactonline"]);
             return 0;
         }
 
