@@ -37,6 +37,7 @@ namespace Example
             ListJobs.Run(host);
             if (settings.ContainsKey("entityserver")) EntityServerJobs.Run(host);
             if (settings.ContainsKey("odata")) ODataJobs.Run(host);
+            if (settings.ContainsKey("exactonline")) ExactOnlineJobs.Run(host, settings["exactonline"]);
             return 0;
         }
 
