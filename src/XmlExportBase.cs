@@ -146,6 +146,7 @@ namespace Silver.BusinessEntities
                      }
                      XmlDeclaration xmlDeclaration = parentDoc.CreateXmlDeclaration(version, encoding, string.Empty);
                      xmlDeclaration.InnerText = xmlNodeItem.InnerText;
+                     parentDoc.AppendChild(xmlDeclaration);
                      break;
                   }
                case XmlNodeType.Element:
