@@ -38,6 +38,7 @@ namespace Example
             if (settings.ContainsKey("entityserver")) EntityServerJobs.Run(host);
             if (settings.ContainsKey("odata")) ODataJobs.Run(host);
             if (settings.ContainsKey("exactonline")) ExactOnlineJobs.Run(host, settings["exactonline"]);
+            OutputJobs.Run(host);
             return 0;
         }
 
