@@ -113,7 +113,15 @@ namespace Example
             entity.WebClientExceptionHandler = this;
             foreach (BaseEntityConfigurationMapping mapping in businessEntityConfig.BaseEntityMappings)
             {
-                entity.BaseEntities.Add(new BaseEntity(mapping));
+                BaseEntity baseEntity = new BaseEntity(mapping);
+                if (baseEntity.Domain == "OData")
+                {
+                    // An OData base entity's address is that of the business object that serves it.
+                    BusinessObjectConfigurationDomainsOData domain = BusinessObject(baseEntity).Configuration.Domains.OData;
+                    baseEntity.Domains.OData.ServiceRootURL = domain.ServiceRootURL;
+                    baseEntity.Domains.OData.ResourcePath = domain.ResourcePath;
+                }
+                entity.BaseEntities.Add(baseEntity);
             }
             entity.Configuration = businessEntityConfig;
             return entity;

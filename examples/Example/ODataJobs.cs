@@ -23,7 +23,7 @@ namespace Example
             }
             Program.Print("list", "BOOK by price desc, page " + list.Base.PageIndex + " of " + list.Base.PageCount + " (" + list.Base.SelectCount + " found): " + string.Join(", ", rows));
 
-            SilverLookUpDataObject lookUps = new SilverLookUpDataObject(host.SecurityProperties, host.DataObjectCache, host, host);
+            SilverLookUpDataObject lookUps = new SilverLookUpDataObject(host.SecurityProperties, null, host, host);
             LookUpConfiguration categories = host.BaseEntities.Find(p => p.Name == "Product").PropertyMappings.Find(p => p.BaseEntityPropertyName == "CategoryCode").InputControl.LookUp;
             List<string> items = new List<string>();
             foreach (DataRow row in lookUps.RetrieveDataSet(categories, false).Tables[0].Rows)
@@ -34,7 +34,7 @@ namespace Example
             Program.PrintErrors("lookup", lookUps.Errors);
             Program.Print("lookup", "categories: " + string.Join(", ", items) + "; TOOL is " + lookUps.SingleValueLookUpRetrieve(lookUp));
 
-            BusinessEntity added = Entity(host, "Product");
+            BusinessEntity added = host.NewEntity("Product");
             added.Fetch("", host.BusinessObjects, null, false, false);
             added.Property("Code").Value = "P100";
             added.Property("Name").Value = "Wrench";
@@ -44,7 +44,7 @@ namespace Example
             string key = added.KeyProperty.ValueToString;
             Program.Print("add", "P100 " + key + (created ? " created" : " not created"));
 
-            BusinessEntity product = Fetch(host, key);
+            BusinessEntity product = host.Fetch("Product", key);
             Program.PrintErrors("fetch", product.Errors);
             Program.Print("fetch", product.Property("Code").ValueToString + " " + product.Property("Name").ValueToString + ", price " + product.Property("Price").ValueToString
                 + ", category " + product.Property("CategoryCode").ValueToString + " (" + product.Property("CategoryCode").Base.LookUpValue + ")");
@@ -53,7 +53,7 @@ namespace Example
             bool updated = Save(host, "update", product, p => p.Update(product.BaseEntities[0], product, false));
             Program.Print("update", "P100 price 22: " + (updated ? "saved" : "not saved"));
 
-            BusinessEntity duplicate = Entity(host, "Product");
+            BusinessEntity duplicate = host.NewEntity("Product");
             IBaseEntity duplicateBase = duplicate.BaseEntities[0];
             duplicateBase.Properties.Find(p => p.Name == "Code").Value = "P001";
             ISilverBusinessObject products = host.BusinessObject(duplicateBase);
@@ -63,33 +63,6 @@ namespace Example
 
             bool deleted = Save(host, "delete", product, p => p.Delete(product.BaseEntities[0]));
             Program.Print("delete", "P100: " + (deleted ? "deleted" : "not deleted"));
-        }
-
-        /// <summary>
-        /// A new entity whose OData base entities know their service address, which the host takes from
-        /// the business object that serves them.
-        /// </summary>
-        public static BusinessEntity Entity(Host host, string name)
-        {
-            BusinessEntity entity = host.NewEntity(name);
-            foreach (IBaseEntity baseEntity in entity.BaseEntities)
-            {
-                if (baseEntity.Domain == "OData")
-                {
-                    BusinessObjectConfigurationDomainsOData domain = host.BusinessObject(baseEntity).Configuration.Domains.OData;
-                    baseEntity.Domains.OData.ServiceRootURL = domain.ServiceRootURL;
-                    baseEntity.Domains.OData.ResourcePath = domain.ResourcePath;
-                }
-            }
-            return entity;
-        }
-
-        public static BusinessEntity Fetch(Host host, string key)
-        {
-            BusinessEntity entity = Entity(host, "Product");
-            entity.IncludeAllLookUpValues = true;
-            entity.Fetch(key, host.BusinessObjects, null, false, false);
-            return entity;
         }
 
         /// <summary>
@@ -109,23 +82,12 @@ namespace Example
         /// </summary>
         public static SilverBusinessEntityList List(Host host, string listName, string filterProperty, object filterValue, string orderProperty, int startRowIndex, int pageSize)
         {
-            SilverBusinessEntityListConfiguration configuration = host.Lists.Find(p => p.Name == listName);
-            BusinessEntity search = Entity(host, configuration.Base.EntityConfiguration.Name).MakeSearchEntity(configuration);
-            search.Property(filterProperty).Value = filterValue;
-            search.Property(orderProperty).RuntimeOrderFieldActive = true;
-            search.Property(orderProperty).RuntimeOrderDirection = OrderPropertyDefaultSortOrder.Descending;
-
-            SilverBusinessEntityList list = new SilverBusinessEntityList();
-            list.Configuration = configuration;
-            list.EntityConfiguration = configuration.EntityConfiguration;
-            list.Base = new BusinessEntityList(configuration.Base.EntityConfiguration);
-            list.Base.ListConfiguration = configuration.Base;
-            list.Base.ControllerMethods = host;
-            list.Base.UserAccessTokenProvider = host;
-            list.Base.WebClientExceptionHandler = host;
-            list.Base.DataObjectCacheController = host.DataObjectCache;
-            list.Base.SecurityProperties = host.SecurityProperties;
-            list.GetEntities(new SilverBusinessEntity(configuration.EntityConfiguration) { Data = search, BusinessObjects = host.BusinessObjects }, host.BusinessObjects, startRowIndex, pageSize);
+            SilverBusinessEntityList list = host.NewList(listName);
+            SilverBusinessEntity search = host.NewSearchEntity(list.Configuration);
+            search.Data.Property(filterProperty).Value = filterValue;
+            search.Data.Property(orderProperty).RuntimeOrderFieldActive = true;
+            search.Data.Property(orderProperty).RuntimeOrderDirection = OrderPropertyDefaultSortOrder.Descending;
+            list.GetEntities(search, host.BusinessObjects, startRowIndex, pageSize);
             return list;
         }
     }

@@ -57,7 +57,7 @@ namespace Silver.BusinessEntities.Tests
         [Fact]
         public void Fetch_ReadsTheProductWithItsCategoryName()
         {
-            BusinessEntity product = ODataJobs.Fetch(fixture.Host(), Hammer);
+            BusinessEntity product = fixture.Host().Fetch("Product", Hammer);
 
             Assert.Empty(product.Errors);
             Assert.Equal("Hammer", product.Property("Name").ValueToString);
@@ -68,7 +68,7 @@ namespace Silver.BusinessEntities.Tests
         public void Create_StoresTheProductUnderItsGeneratedKey()
         {
             Host host = fixture.Host();
-            BusinessEntity product = ODataJobs.Entity(host, "Product");
+            BusinessEntity product = host.NewEntity("Product");
             product.Fetch("", host.BusinessObjects, null, false, false);
             product.Property("Code").Value = "P200";
             product.Property("Name").Value = "Pliers";
@@ -76,7 +76,7 @@ namespace Silver.BusinessEntities.Tests
 
             Assert.True(ODataJobs.Save(host, "add", product, p => p.Create(product.BaseEntities[0], product)));
 
-            BusinessEntity stored = ODataJobs.Fetch(fixture.Host(), product.KeyProperty.ValueToString);
+            BusinessEntity stored = fixture.Host().Fetch("Product", product.KeyProperty.ValueToString);
             Assert.Empty(stored.Errors);
             Assert.Equal("Pliers", stored.Property("Name").ValueToString);
         }
@@ -85,23 +85,23 @@ namespace Silver.BusinessEntities.Tests
         public void Update_ChangesTheStoredValue()
         {
             Host host = fixture.Host();
-            BusinessEntity product = ODataJobs.Fetch(host, Saw);
+            BusinessEntity product = host.Fetch("Product", Saw);
             product.Property("Price").Value = 31;
 
             Assert.True(ODataJobs.Save(host, "update", product, p => p.Update(product.BaseEntities[0], product, false)));
 
-            Assert.Equal("31", ODataJobs.Fetch(fixture.Host(), Saw).Property("Price").ValueToString);
+            Assert.Equal("31", fixture.Host().Fetch("Product", Saw).Property("Price").ValueToString);
         }
 
         [Fact]
         public void Delete_RemovesTheProduct()
         {
             Host host = fixture.Host();
-            BusinessEntity product = ODataJobs.Fetch(host, Coffee);
+            BusinessEntity product = host.Fetch("Product", Coffee);
 
             Assert.True(ODataJobs.Save(host, "delete", product, p => p.Delete(product.BaseEntities[0])));
 
-            Assert.Contains(ODataJobs.Fetch(fixture.Host(), Coffee).Errors, e => e.Message.Contains("Record not found"));
+            Assert.Contains(fixture.Host().Fetch("Product", Coffee).Errors, e => e.Message.Contains("Record not found"));
         }
 
         [Theory]
@@ -111,7 +111,7 @@ namespace Silver.BusinessEntities.Tests
         public void Validate_RefusesACodeAnotherProductHas(string code, string crudMethod, bool expected)
         {
             Host host = fixture.Host();
-            BusinessEntity product = ODataJobs.Entity(host, "Product");
+            BusinessEntity product = host.NewEntity("Product");
             IBaseEntity baseEntity = product.BaseEntities[0];
             baseEntity.Properties.Find(p => p.Name == "ID").Value = Hammer;
             baseEntity.Properties.Find(p => p.Name == "Code").Value = code;
@@ -139,7 +139,7 @@ namespace Silver.BusinessEntities.Tests
         {
             Host host = fixture.Host();
             LookUpConfiguration categories = host.BaseEntities.Find(p => p.Name == "Product").PropertyMappings.Find(p => p.BaseEntityPropertyName == "CategoryCode").InputControl.LookUp;
-            SilverLookUpDataObject lookUps = new SilverLookUpDataObject(host.SecurityProperties, host.DataObjectCache, host, host);
+            SilverLookUpDataObject lookUps = new SilverLookUpDataObject(host.SecurityProperties, null, host, host);
 
             DataTable rows = lookUps.RetrieveDataSet(categories, false).Tables[0];
             string name = lookUps.SingleValueLookUpRetrieve(new BaseEntityPropertyLookUp { Configuration = categories, FieldValue = "FOOD" });
