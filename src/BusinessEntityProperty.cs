@@ -478,11 +478,12 @@ namespace Silver.BusinessEntities
                 this.value = this.ValueToString;
             } // custom input
          }
+        private string uiValue = null;
         public string UIValue
         {
-            get { return FormatValue(); }
-            // Read-only in practice; assignments are discarded.
-            set { }
+            // What SilverDataFormatter prepared; until then the formatted value.
+            get { return uiValue ?? FormatValue(); }
+            set { uiValue = value; }
         }
         public string LinkValue
         {
