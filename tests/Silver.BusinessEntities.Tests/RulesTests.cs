@@ -1,0 +1,240 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Xml;
+using Example;
+using Silver.Configuration;
+using Silver.Core;
+using Silver.Models.SilverModels;
+using Silver.Stubs.Services;
+using Xunit;
+
+namespace Silver.BusinessEntities.Tests
+{
+    public class RulesTests
+    {
+        [Fact]
+        public void RetrieveTrigger_MailsTheSinkAndRunsItsMethod()
+        {
+            using (SmtpSink sink = new SmtpSink())
+            {
+                sink.Start(0);
+                Host host = TestHost.Create(new Dictionary<string, string> { { "smtp-port", sink.Port.ToString() } });
+                string key = RulesJobs.AddCustomers(host);
+
+                BusinessEntity card = host.Fetch("CustomerCard", key);
+
+                SmtpSinkMessage message = Assert.Single(sink.Messages);
+                Assert.Equal("example@localhost", message.From);
+                Assert.Equal(new[] { "sales@example.org" }, message.To);
+                Assert.Equal("Notification | Example | Customer card | Beta | Opened", message.Subject);
+                Assert.Equal(new[] { "Notification sent", "Method Activate succeeded" }, Messages(card.TriggerNotifications));
+                Assert.Equal(true, card.Property("Active").Value);
+            }
+        }
+
+        // A mail that cannot be delivered is reported to a recipient who asks for errors, and the
+        // trigger's method still runs.
+        [Fact]
+        public void RetrieveTrigger_ReportsAFailedMailAndStillRunsItsMethod()
+        {
+            int closedPort;
+            using (SmtpSink sink = new SmtpSink())
+            {
+                sink.Start(0);
+                closedPort = sink.Port;
+            }
+            Host host = TestHost.Create(new Dictionary<string, string> { { "smtp-port", closedPort.ToString() } });
+            string key = RulesJobs.AddCustomers(host);
+
+            BusinessEntity card = host.Fetch("CustomerCard", key);
+
+            Assert.StartsWith("Notification failed: ", Assert.Single(card.TriggerErrors).Message);
+            Assert.Equal(true, card.Property("Active").Value);
+        }
+
+        [Fact]
+        public void Fetch_IgnoringTriggersSendsNothingAndRunsNothing()
+        {
+            using (SmtpSink sink = new SmtpSink())
+            {
+                sink.Start(0);
+                Host host = TestHost.Create(new Dictionary<string, string> { { "smtp-port", sink.Port.ToString() } });
+                string key = RulesJobs.AddCustomers(host);
+                BusinessEntity card = host.NewEntity("CustomerCard");
+
+                card.Fetch(key, host.BusinessObjects, null, false, true);
+
+                Assert.Empty(sink.Messages);
+                Assert.Empty(card.TriggerNotifications);
+                Assert.Equal(false, card.Property("Active").Value);
+            }
+        }
+
+        [Fact]
+        public void PrepareUIValues_KeepsWhatTheFormatterWrites()
+        {
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            Host host = TestHost.Create();
+            string key = RulesJobs.AddCustomers(host);
+            BusinessEntity card = host.Fetch("CustomerCard", key);
+
+            card.PrepareUIValues(new SilverDataFormatter { SilverSolutionDateTimeFormat = "dd-MM-yyyy HH:mm" });
+
+            Assert.True(card.Property("ID").HideFromUI);
+            Assert.False(card.Property("ID").SearchField);
+            Assert.True(card.Property("Name").Required);
+            Assert.True(card.Property("Active").RecalculationTriggerField);
+            Assert.Equal("<a href='CustomerPage.aspx?ID=" + key + "'>Beta</a>", card.Property("Name").UIValue);
+            Assert.Equal("Germany", card.Property("CountryCode").UIValue);
+            Assert.Equal("<a href='mailto:beta@example.org' target='_blank'>beta@example.org</a>", card.Property("Email").UIValue);
+            Assert.Equal("1,250", card.Property("Balance").UIValue);
+            Assert.Equal("True", card.Property("Active").UIValue);
+            Assert.Equal("02-01-2026 03:04", card.Property("CreatedOn").UIValue);
+        }
+
+        // Each operator family once; the operands come from the entity, the session or the configuration.
+        [Theory]
+        [InlineData(SilverParameterType.BUSINESS_ENTITY_PROPERTY, "Name", "EQ", SilverParameterType.LITARAL, "Beta", "string", true)]
+        [InlineData(SilverParameterType.SECURITY_PROPERTY, "AccessControllerType", "NE", SilverParameterType.LITARAL, "I", "string", false)]
+        [InlineData(SilverParameterType.BUSINESS_ENTITY_PROPERTY, "Balance", "GE", SilverParameterType.LITARAL, "1000", "int", true)]
+        [InlineData(SilverParameterType.LITARAL, "1000", "LT", SilverParameterType.BUSINESS_ENTITY_PROPERTY, "Balance", "int", true)]
+        [InlineData(SilverParameterType.BUSINESS_ENTITY_PROPERTY, "Email", "Contains", SilverParameterType.LITARAL, "@example", "string", true)]
+        [InlineData(SilverParameterType.LITARAL, "I", "StartsWith", SilverParameterType.SECURITY_PROPERTY, "AccessControllerType", "string", true)]
+        [InlineData(SilverParameterType.BUSINESS_ENTITY_PROPERTY, "Email", "EndsWith", SilverParameterType.LITARAL, ".com", "string", false)]
+        public void Evaluate_ComparesTheConfiguredOperands(SilverParameterType nameType, string name, string op, SilverParameterType valueType, string value, string dataType, bool expected)
+        {
+            Host host = TestHost.Create();
+            BusinessEntity card = host.Fetch("CustomerCard", RulesJobs.AddCustomers(host));
+            ConstraintEvaluator evaluator = new ConstraintEvaluator(new List<ConstraintBase> { RulesJobs.Constraint(nameType, name, op, valueType, value, dataType) });
+
+            Assert.Equal(expected, evaluator.Evaluate(card));
+        }
+
+        [Fact]
+        public void Evaluate_FailsOnAnUnknownPropertyWithAnError()
+        {
+            Host host = TestHost.Create();
+            BusinessEntity card = host.Fetch("CustomerCard", RulesJobs.AddCustomers(host));
+            ConstraintEvaluator evaluator = new ConstraintEvaluator(new List<ConstraintBase>
+            {
+                RulesJobs.Constraint(SilverParameterType.BUSINESS_ENTITY_PROPERTY, "Nickname", "EQ", SilverParameterType.LITARAL, "Bee", "string")
+            });
+
+            Assert.False(evaluator.Evaluate(card));
+            Assert.Equal("Example: Configured property [Nickname] not found", Assert.Single(evaluator.Errors).Message);
+        }
+
+        [Theory]
+        [InlineData("05", "5", "int", "EQ", true)]
+        [InlineData("2.5", "2.25", "float", "GT", true)]
+        [InlineData("1", "true", "boolean", "EQ", true)]
+        [InlineData("2026-01-02 08:00", "2026-01-02 18:00", "datetime", "EQ", true)]
+        [InlineData("Beta", "beta", "string", "StartsWith", false)]
+        public void EvaluateCondition_ConvertsBothOperandsToTheDataType(string value1, string value2, string dataType, string op, bool expected)
+        {
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+
+            Assert.Equal(expected, new ConstraintEvaluator().EvaluateCondition(value1, value2, dataType, op));
+        }
+
+        [Theory]
+        [InlineData("a", "b", "string", "GT")]
+        [InlineData("1", "2", "int", "Contains")]
+        [InlineData("one", "1", "int", "EQ")]
+        [InlineData("a", "a", "string", "LIKE")]
+        public void EvaluateCondition_RejectsWhatItCannotCompare(string value1, string value2, string dataType, string op)
+        {
+            Assert.Throws<InvalidOperationException>(() => new ConstraintEvaluator().EvaluateCondition(value1, value2, dataType, op));
+        }
+
+        [Fact]
+        public void GetErrorList_CollectsTheEntityThenEachBaseEntityAndItsBinder()
+        {
+            Host host = TestHost.Create();
+            BusinessEntity missing = host.Fetch("CustomerCard", Guid.NewGuid().ToString());
+            BaseEntity baseEntity = (BaseEntity)missing.BaseEntities[0];
+            baseEntity.Fetch((IBusinessEntity)null);
+            baseEntity.DataBinder.BaseEntityPropertiesToDictionary(baseEntity.Properties, "Paper");
+
+            List<string> errors = Messages(new NotificationCollector().GetErrorList(missing));
+
+            Assert.Equal(Messages(missing.Errors), errors.GetRange(0, missing.Errors.Count));
+            Assert.StartsWith("BusinessObject [Record not found [CustomerCard pk:", errors[0]);
+            Assert.Equal(new[] { "BusinessEntity null-reference on Fetch", "DataBinder.BaseEntityPropertiesToDictionary: Domain [Paper] not supported" },
+                errors.GetRange(missing.Errors.Count, 2));
+        }
+
+        [Fact]
+        public void GetRulesXML_HasEveryPropertyWithItsValue()
+        {
+            Host host = TestHost.Create();
+            BusinessEntity card = host.Fetch("CustomerCard", RulesJobs.AddCustomers(host));
+
+            XmlDocument rules = card.GetRulesXML();
+
+            Assert.Equal(card.Properties.Count, rules.SelectNodes("/Properties/Property").Count);
+            XmlElement balance = (XmlElement)rules.SelectSingleNode("/Properties/Property[@name='Balance']");
+            Assert.Equal("CustomerCard.Balance", balance.GetAttribute("fullName"));
+            Assert.Equal("int", balance.GetAttribute("dataType"));
+            Assert.Equal("1250", balance.GetAttribute("value"));
+        }
+
+        [Fact]
+        public void Bind_MainFillsItsLinkedListAndExtendedListSearchFindsItsRecord()
+        {
+            Host host = TestHost.Create();
+            OleDbJobs.Add(host, "Country", "Code", "NL", "Name", "Netherlands");
+            OleDbJobs.Add(host, "Customer", "Name", "Alpha", "CountryCode", "NL");
+            string key = RulesJobs.AddCustomers(host);
+            Errors errors = new Errors();
+
+            SilverBusinessEntities screen = RulesJobs.Bind(host, key, errors);
+
+            Assert.Empty(errors);
+            Assert.Equal("Beta", screen[0].Data.Property("Name").Value);
+            Assert.Equal(new[] { "Beta", "Gamma" }, Names(Assert.Single(screen[0].LinkedLists)));
+            Assert.Equal("Beta", screen[1].Data.Property("Name").Value);
+            Assert.NotNull(screen[1].Data.KeyProperty.Value);
+            Assert.Empty(screen[1].LinkedLists);
+        }
+
+        // No single hit leaves the screen's record as it was; the search list is still dropped.
+        [Fact]
+        public void Bind_ExtendedListSearchWithoutAHitKeepsTheRecord()
+        {
+            Host host = TestHost.Create();
+            RulesJobs.AddCustomers(host);
+            OleDbJobs.Add(host, "Country", "Code", "NL", "Name", "Netherlands");
+            string key = OleDbJobs.Add(host, "Customer", "Name", "Delta", "CountryCode", "NL").KeyProperty.ValueToString;
+            Errors errors = new Errors();
+
+            SilverBusinessEntities screen = RulesJobs.Bind(host, key, errors);
+
+            Assert.Empty(errors);
+            Assert.Equal(new[] { "Delta" }, Names(screen[0].LinkedLists[0]));
+            Assert.Null(screen[1].Data.KeyProperty.Value);
+            Assert.Empty(screen[1].LinkedLists);
+        }
+
+        private static List<string> Messages(Errors errors)
+        {
+            List<string> messages = new List<string>();
+            foreach (Error error in errors)
+            {
+                messages.Add(error.Message);
+            }
+            return messages;
+        }
+
+        private static List<string> Names(SilverBusinessEntityList list)
+        {
+            List<string> names = new List<string>();
+            foreach (SilverBusinessEntity sbe in list)
+            {
+                names.Add(sbe.Data.Property("Name").ValueToString);
+            }
+            return names;
+        }
+    }
+}
