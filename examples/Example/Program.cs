@@ -39,6 +39,7 @@ namespace Example
             if (settings.ContainsKey("odata")) ODataJobs.Run(host);
             if (settings.ContainsKey("exactonline")) ExactOnlineJobs.Run(host, settings["exactonline"]);
             OutputJobs.Run(host);
+            RulesJobs.Run(host);
             return 0;
         }
 
