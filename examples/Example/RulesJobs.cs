@@ -32,7 +32,7 @@ namespace Example
                 host.Solution.SmtpServerPort = sink.Port;
                 string key = AddCustomers(host);
 
-                BusinessEntity card = host.Fetch("CustomerCard", key);
+                BusinessEntity card = host.Fetch("CustomerScreen", key);
                 Program.Print("trigger", "mail to " + string.Join(", ", sink.Messages[0].To) + " \"" + sink.Messages[0].Subject + "\"; "
                     + Texts(card.TriggerNotifications) + "; Active " + card.Property("Active").ValueToString);
                 Program.Print("runtime", "ID hidden " + card.Property("ID").HideFromUI + ", search field " + card.Property("ID").SearchField
@@ -55,7 +55,7 @@ namespace Example
                     }).Evaluate(card));
                 Program.Print("rules xml", card.GetRulesXML().DocumentElement.FirstChild.OuterXml);
 
-                BusinessEntity missing = host.Fetch("CustomerCard", Guid.NewGuid().ToString());
+                BusinessEntity missing = host.Fetch("CustomerScreen", Guid.NewGuid().ToString());
                 Program.Print("errors", Texts(new NotificationCollector().GetErrorList(missing)));
 
                 Errors errors = new Errors();
@@ -109,7 +109,7 @@ namespace Example
             SilverBusinessEntities screen = new SilverBusinessEntities();
             foreach (string name in new[] { "Card", "Peer" })
             {
-                screen.Add(Instantiate(host, new SilverBusinessEntityConfiguration { Name = name, Base = host.Entity("CustomerCard") }));
+                screen.Add(Instantiate(host, new SilverBusinessEntityConfiguration { Name = name, Base = host.Entity("CustomerScreen") }));
             }
             bool signatureCollision = false;
             foreach (SilverBusinessEntity sbe in screen)
@@ -135,23 +135,10 @@ namespace Example
                 sbe.ConfiguredBehavior = screen[0];
                 for (int i = 1; i < screen.Length; i++)
                 {
-                    sbe.LinkedLists.Add(List(host, screen[i]));
+                    sbe.LinkedLists.Add(host.NewList(screen[i]));
                 }
             }
             return sbe;
-        }
-
-        private static SilverBusinessEntityList List(Host host, string name)
-        {
-            SilverBusinessEntityListConfiguration configuration = host.Lists.Find(p => p.Name == name);
-            BusinessEntityList list = new BusinessEntityList(configuration.Base.EntityConfiguration);
-            list.ListConfiguration = configuration.Base;
-            list.SecurityProperties = host.SecurityProperties;
-            list.DataObjectCacheController = host.DataObjectCache;
-            list.UserAccessTokenProvider = host;
-            list.WebClientExceptionHandler = host;
-            list.ControllerMethods = host;
-            return new SilverBusinessEntityList { Base = list, Configuration = configuration, EntityConfiguration = configuration.EntityConfiguration };
         }
 
         private static string Names(SilverBusinessEntityList list)

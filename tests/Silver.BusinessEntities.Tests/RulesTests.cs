@@ -22,7 +22,7 @@ namespace Silver.BusinessEntities.Tests
                 Host host = TestHost.Create(new Dictionary<string, string> { { "smtp-port", sink.Port.ToString() } });
                 string key = RulesJobs.AddCustomers(host);
 
-                BusinessEntity card = host.Fetch("CustomerCard", key);
+                BusinessEntity card = host.Fetch("CustomerScreen", key);
 
                 SmtpSinkMessage message = Assert.Single(sink.Messages);
                 Assert.Equal("example@localhost", message.From);
@@ -47,7 +47,7 @@ namespace Silver.BusinessEntities.Tests
             Host host = TestHost.Create(new Dictionary<string, string> { { "smtp-port", closedPort.ToString() } });
             string key = RulesJobs.AddCustomers(host);
 
-            BusinessEntity card = host.Fetch("CustomerCard", key);
+            BusinessEntity card = host.Fetch("CustomerScreen", key);
 
             Assert.StartsWith("Notification failed: ", Assert.Single(card.TriggerErrors).Message);
             Assert.Equal(true, card.Property("Active").Value);
@@ -61,7 +61,7 @@ namespace Silver.BusinessEntities.Tests
                 sink.Start(0);
                 Host host = TestHost.Create(new Dictionary<string, string> { { "smtp-port", sink.Port.ToString() } });
                 string key = RulesJobs.AddCustomers(host);
-                BusinessEntity card = host.NewEntity("CustomerCard");
+                BusinessEntity card = host.NewEntity("CustomerScreen");
 
                 card.Fetch(key, host.BusinessObjects, null, false, true);
 
@@ -77,7 +77,7 @@ namespace Silver.BusinessEntities.Tests
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             Host host = TestHost.Create();
             string key = RulesJobs.AddCustomers(host);
-            BusinessEntity card = host.Fetch("CustomerCard", key);
+            BusinessEntity card = host.Fetch("CustomerScreen", key);
 
             card.PrepareUIValues(new SilverDataFormatter { SilverSolutionDateTimeFormat = "dd-MM-yyyy HH:mm" });
 
@@ -105,7 +105,7 @@ namespace Silver.BusinessEntities.Tests
         public void Evaluate_ComparesTheConfiguredOperands(SilverParameterType nameType, string name, string op, SilverParameterType valueType, string value, string dataType, bool expected)
         {
             Host host = TestHost.Create();
-            BusinessEntity card = host.Fetch("CustomerCard", RulesJobs.AddCustomers(host));
+            BusinessEntity card = host.Fetch("CustomerScreen", RulesJobs.AddCustomers(host));
             ConstraintEvaluator evaluator = new ConstraintEvaluator(new List<ConstraintBase> { RulesJobs.Constraint(nameType, name, op, valueType, value, dataType) });
 
             Assert.Equal(expected, evaluator.Evaluate(card));
@@ -115,7 +115,7 @@ namespace Silver.BusinessEntities.Tests
         public void Evaluate_FailsOnAnUnknownPropertyWithAnError()
         {
             Host host = TestHost.Create();
-            BusinessEntity card = host.Fetch("CustomerCard", RulesJobs.AddCustomers(host));
+            BusinessEntity card = host.Fetch("CustomerScreen", RulesJobs.AddCustomers(host));
             ConstraintEvaluator evaluator = new ConstraintEvaluator(new List<ConstraintBase>
             {
                 RulesJobs.Constraint(SilverParameterType.BUSINESS_ENTITY_PROPERTY, "Nickname", "EQ", SilverParameterType.LITARAL, "Bee", "string")
@@ -152,7 +152,7 @@ namespace Silver.BusinessEntities.Tests
         public void GetErrorList_CollectsTheEntityThenEachBaseEntityAndItsBinder()
         {
             Host host = TestHost.Create();
-            BusinessEntity missing = host.Fetch("CustomerCard", Guid.NewGuid().ToString());
+            BusinessEntity missing = host.Fetch("CustomerScreen", Guid.NewGuid().ToString());
             BaseEntity baseEntity = (BaseEntity)missing.BaseEntities[0];
             baseEntity.Fetch((IBusinessEntity)null);
             baseEntity.DataBinder.BaseEntityPropertiesToDictionary(baseEntity.Properties, "Paper");
@@ -160,7 +160,7 @@ namespace Silver.BusinessEntities.Tests
             List<string> errors = Messages(new NotificationCollector().GetErrorList(missing));
 
             Assert.Equal(Messages(missing.Errors), errors.GetRange(0, missing.Errors.Count));
-            Assert.StartsWith("BusinessObject [Record not found [CustomerCard pk:", errors[0]);
+            Assert.StartsWith("BusinessObject [Record not found [CustomerScreen pk:", errors[0]);
             Assert.Equal(new[] { "BusinessEntity null-reference on Fetch", "DataBinder.BaseEntityPropertiesToDictionary: Domain [Paper] not supported" },
                 errors.GetRange(missing.Errors.Count, 2));
         }
@@ -169,13 +169,13 @@ namespace Silver.BusinessEntities.Tests
         public void GetRulesXML_HasEveryPropertyWithItsValue()
         {
             Host host = TestHost.Create();
-            BusinessEntity card = host.Fetch("CustomerCard", RulesJobs.AddCustomers(host));
+            BusinessEntity card = host.Fetch("CustomerScreen", RulesJobs.AddCustomers(host));
 
             XmlDocument rules = card.GetRulesXML();
 
             Assert.Equal(card.Properties.Count, rules.SelectNodes("/Properties/Property").Count);
             XmlElement balance = (XmlElement)rules.SelectSingleNode("/Properties/Property[@name='Balance']");
-            Assert.Equal("CustomerCard.Balance", balance.GetAttribute("fullName"));
+            Assert.Equal("CustomerScreen.Balance", balance.GetAttribute("fullName"));
             Assert.Equal("int", balance.GetAttribute("dataType"));
             Assert.Equal("1250", balance.GetAttribute("value"));
         }
