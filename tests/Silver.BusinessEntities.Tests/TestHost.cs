@@ -17,20 +17,13 @@ namespace Silver.BusinessEntities.Tests
     {
         public static Host Create(Dictionary<string, string> settings = null)
         {
-            string database = Path.Combine(Path.GetTempPath(), "silver-test-" + Guid.NewGuid().ToString("N") + ".db");
-            File.WriteAllBytes(database, new byte[0]);
             settings = settings ?? new Dictionary<string, string>();
-            settings["database"] = database;
+            settings["database"] = Path.Combine(Path.GetTempPath(), "silver-test-" + Guid.NewGuid().ToString("N") + ".db");
             if (!settings.ContainsKey("smtp-port"))
             {
                 settings["smtp-port"] = "25";
             }
-            Host host = new Host(Path.Combine(AppContext.BaseDirectory, "Configuration"), settings);
-            host.SetSessionProperty("UserHID", "1");
-            host.SetSessionProperty("SilverUserID", Guid.NewGuid().ToString());
-            host.SetSessionProperty("AccessControllerType", "I");
-            OleDbJobs.CreateTables(host);
-            return host;
+            return Program.NewHost(settings);
         }
     }
 }
