@@ -1648,6 +1648,7 @@ namespace Silver.BusinessEntities
                 bep.InValues = null;
                 bep.SearchOperator = "";
                 bep.RuntimeOrderFieldActive = (bep.Mapping.Order.OrderField && bep.Mapping.Order.OrderDirection != OrderPropertyDefaultSortOrder.Unsorted);
+                bep.RuntimeOrderDirection = bep.Mapping.Order.OrderDirection;
             }
 
             return this;

@@ -54,9 +54,9 @@ namespace Silver.BusinessEntities.Tests
         }
 
         [Theory]
-        [InlineData("Customers", "Name")]
-        [InlineData("CustomersByBalance", "Balance")]
-        public void MakeSearchEntity_ClearsValuesAndOrdersOnTheListsOrderField(string listName, string orderProperty)
+        [InlineData("Customers", "Name", "ASC")]
+        [InlineData("CustomersByBalance", "Balance", "DESC")]
+        public void MakeSearchEntity_ClearsValuesAndOrdersOnTheListsOrderField(string listName, string orderProperty, string direction)
         {
             Host host = TestHost.Create();
             BusinessEntity customer = OleDbJobs.Add(host, "Customer", "Name", "Alpha", "CountryCode", "NL", "Balance", 100, "Active", true);
@@ -73,6 +73,7 @@ namespace Silver.BusinessEntities.Tests
                 Assert.Equal("", property.SearchOperator);
                 Assert.Equal(property.Name == orderProperty, property.RuntimeOrderFieldActive);
             }
+            Assert.Equal(direction, entity.Data.Property(orderProperty).RuntimeOrderDirectionString);
         }
 
         [Fact]
