@@ -1,11 +1,6 @@
-using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Xml;
 using Silver.BusinessEntities;
-using Silver.Cache;
-using Silver.Core;
-using Silver.Security.Interfaces;
 
 namespace Example
 {
@@ -85,32 +80,6 @@ namespace Example
         private static string Outcome(BusinessEntity entity)
         {
             return entity.AccessDenied ? "denied, " + entity.Errors[entity.Errors.Count - 1].Message : "read " + entity.Property("Name").ValueToString;
-        }
-    }
-}
-
-namespace Silver.Basement
-{
-    /// <summary>
-    /// The example's basement plug-in for the KeyAccount security pre-check: every user reads key
-    /// accounts through the configured row filter.
-    /// </summary>
-    public class EngineSecurity : IBasementCaller
-    {
-        public XmlDocument ApplicationDocument { get; set; }
-        public SilverDataObjectCacheController DataObjectCacheController { get; set; }
-        public string Domain { get; set; }
-        public string DomainIdentifier { get; set; }
-        public Errors Errors { get; } = new Errors();
-        public Guid PublisherID { get; set; }
-        public string SolutionName { get; set; }
-        public Guid TemplateID { get; set; }
-        public IUserAccessTokenProvider UserAccessTokenProvider { get; set; }
-        public IWebClientExceptionHandler WebClientExceptionHandler { get; set; }
-
-        public bool Restricted()
-        {
-            return true;
         }
     }
 }
