@@ -94,7 +94,11 @@ namespace Example
             BusinessEntityProperty property = SecurityProperties.Find(p => p.Mapping.PropertyName == name);
             if (property == null)
             {
-                property = new BusinessEntityProperty(new BusinessEntityPropertyMapping { PropertyName = name });
+                BusinessEntityPropertyMapping mapping = new BusinessEntityPropertyMapping { PropertyName = name };
+                mapping.Base.DataType = "string";
+                property = new BusinessEntityProperty(mapping);
+                // Basement calls take an untyped session value's type from its base mapping.
+                property.Base.Mapping = mapping.Base;
                 SecurityProperties.Add(property);
             }
             property.Value = value;
