@@ -24,16 +24,14 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using System.Xml;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace Silver.Stubs.Services
 {
-    public class EntityServer : IDisposable
+    public class EntityServer : HttpStandIn
     {
         private class Table
         {
@@ -42,7 +40,6 @@ namespace Silver.Stubs.Services
         }
 
         private readonly Dictionary<string, Table> tables = new Dictionary<string, Table>();
-        private HttpListener listener;
 
         public EntityServer(string dataFile)
         {
@@ -71,53 +68,7 @@ namespace Silver.Stubs.Services
             }
         }
 
-        public int Port { get; private set; }
-
-        public string BaseAddress { get; private set; }
-
-        public void Start(int port)
-        {
-            if (port == 0)
-            {
-                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-            }
-            Port = port;
-            BaseAddress = "http://127.0.0.1:" + port + "/";
-            listener = new HttpListener();
-            listener.Prefixes.Add(BaseAddress);
-            listener.Start();
-            new Thread(Listen) { IsBackground = true }.Start();
-        }
-
-        public void Dispose()
-        {
-            if (listener != null)
-            {
-                listener.Close();
-            }
-        }
-
-        private void Listen()
-        {
-            while (listener.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = listener.GetContext();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                ThreadPool.QueueUserWorkItem(_ => Handle(context));
-            }
-        }
-
-        private void Handle(HttpListenerContext context)
+        protected override void Handle(HttpListenerContext context)
         {
             try
             {

@@ -21,10 +21,8 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -33,14 +31,13 @@ namespace Silver.Stubs.Services
     /// <summary>
     /// An in-memory OData v4 service over the entity sets of a JSON data file.
     /// </summary>
-    public class ODataService : IDisposable
+    public class ODataService : HttpStandIn
     {
         private static readonly Regex AggregateWith = new Regex(@"^\s*([\w/]+)\s+with\s+(\w+)\s+as\s+(\w+)\s*$");
         private static readonly Regex AggregateCount = new Regex(@"^\s*\$count\s+as\s+(\w+)\s*$");
 
         private readonly Dictionary<string, EntitySet> sets = new Dictionary<string, EntitySet>(StringComparer.OrdinalIgnoreCase);
         private readonly object gate = new object();
-        private HttpListener listener;
 
         private class EntitySet
         {
@@ -76,56 +73,7 @@ namespace Silver.Stubs.Services
             }
         }
 
-        public int Port { get; private set; }
-
-        public string BaseAddress { get; private set; }
-
-        public void Start(int port)
-        {
-            if (port == 0)
-            {
-                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-            }
-            Port = port;
-            BaseAddress = "http://127.0.0.1:" + port + "/";
-            listener = new HttpListener();
-            listener.Prefixes.Add(BaseAddress);
-            listener.Start();
-            Thread loop = new Thread(Listen);
-            loop.IsBackground = true;
-            loop.Start();
-        }
-
-        public void Dispose()
-        {
-            if (listener != null && listener.IsListening)
-            {
-                listener.Stop();
-                listener.Close();
-            }
-        }
-
-        private void Listen()
-        {
-            while (listener.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = listener.GetContext();
-                }
-                catch (Exception)
-                {
-                    break;
-                }
-                ThreadPool.QueueUserWorkItem(_ => Handle(context));
-            }
-        }
-
-        private void Handle(HttpListenerContext context)
+        protected override void Handle(HttpListenerContext context)
         {
             HttpListenerResponse response = context.Response;
             try
