@@ -18,14 +18,12 @@ namespace Example
     /// </summary>
     public class Host : IControllerMethods, IUserAccessTokenProvider, IWebClientExceptionHandler
     {
-        public SilverApplicationConfiguration Application;
         public SilverSolutionConfiguration Solution;
         public List<BaseEntityConfiguration> BaseEntities;
         public List<BusinessEntityConfiguration> Entities;
         public List<SilverBusinessEntityListConfiguration> Lists;
         public SilverBusinessObjects BusinessObjects = new SilverBusinessObjects();
         public BusinessEntityProperties SecurityProperties = new BusinessEntityProperties();
-        public List<string> WebClientFailures = new List<string>();
 
         private readonly string folder;
         private readonly Dictionary<string, string> settings;
@@ -35,9 +33,9 @@ namespace Example
             this.folder = folder;
             this.settings = settings;
 
-            Application = Load<SilverApplicationConfiguration>("Application.xml", null);
-            SilverApplicationConfiguration.StaticApplicationConfiguration = Application;
-            Solution = Application.Solutions[0];
+            SilverApplicationConfiguration application = Load<SilverApplicationConfiguration>("Application.xml", null);
+            SilverApplicationConfiguration.StaticApplicationConfiguration = application;
+            Solution = application.Solutions[0];
             BaseEntities = LoadAll<BaseEntityConfiguration>("BaseEntities");
             Entities = LoadAll<BusinessEntityConfiguration>("Entities");
             Lists = LoadAll<SilverBusinessEntityListConfiguration>("Lists");
@@ -105,7 +103,7 @@ namespace Example
         }
 
         /// <summary>
-        /// The recipe of BusinessEntityList.InstantiateBusinessEntity: the host's caches and tokens, one base
+        /// The recipe of BusinessEntityList.InstantiateBusinessEntity: the host's session and tokens, one base
         /// entity per mapping, then the configuration.
         /// </summary>
         public IBusinessEntity InstantiateBusinessEntity(BusinessEntityConfiguration businessEntityConfig, bool addNew)
@@ -197,7 +195,7 @@ namespace Example
 
         public void HandleException(Uri uri, Exception exception)
         {
-            WebClientFailures.Add(uri + ": " + exception.Message);
+            Program.Print("web client", uri + ": " + exception.Message);
         }
 
         /// <summary>
