@@ -19,21 +19,24 @@ namespace Silver.Configuration
         {
             get
             {
-                List<IBusinessEntityListQueryExtensionsOrderByAppend> appends = new List<IBusinessEntityListQueryExtensionsOrderByAppend>();
-                if (OleDB?.QueryExtensions?.OrderBy != null)
-                {
-                    appends.AddRange(OleDB.QueryExtensions.OrderBy.Appends);
-                }
-                if (ESE?.QueryExtensions?.OrderBy != null)
-                {
-                    appends.AddRange(ESE.QueryExtensions.OrderBy.Appends);
-                }
-                if (OData?.QueryExtensions?.OrderBy != null)
-                {
-                    appends.AddRange(OData.QueryExtensions.OrderBy.Appends);
-                }
-                return appends;
+                return Gather(OleDB?.QueryExtensions?.OrderBy?.Appends, ESE?.QueryExtensions?.OrderBy?.Appends, OData?.QueryExtensions?.OrderBy?.Appends);
             }
+        }
+
+        /// <summary>
+        /// The appends of the lists that are there, in the order given.
+        /// </summary>
+        internal static List<IBusinessEntityListQueryExtensionsOrderByAppend> Gather(params IEnumerable<IBusinessEntityListQueryExtensionsOrderByAppend>[] lists)
+        {
+            List<IBusinessEntityListQueryExtensionsOrderByAppend> appends = new List<IBusinessEntityListQueryExtensionsOrderByAppend>();
+            foreach (IEnumerable<IBusinessEntityListQueryExtensionsOrderByAppend> list in lists)
+            {
+                if (list != null)
+                {
+                    appends.AddRange(list);
+                }
+            }
+            return appends;
         }
     }
 }

@@ -18,20 +18,7 @@ namespace Silver.Configuration
         {
             get
             {
-                List<IBusinessEntityListQueryExtensionsOrderByAppend> appends = new List<IBusinessEntityListQueryExtensionsOrderByAppend>();
-                if (OleDB?.QueryExtensions?.OrderBy != null)
-                {
-                    appends.AddRange(OleDB.QueryExtensions.OrderBy.Appends);
-                }
-                if (ESE?.QueryExtensions?.OrderBy != null)
-                {
-                    appends.AddRange(ESE.QueryExtensions.OrderBy.Appends);
-                }
-                if (OData?.QueryExtensions?.OrderBy != null)
-                {
-                    appends.AddRange(OData.QueryExtensions.OrderBy.Appends);
-                }
-                return appends;
+                return BusinessEntityListConfigurationDomains.Gather(OleDB?.QueryExtensions?.OrderBy?.Appends, ESE?.QueryExtensions?.OrderBy?.Appends, OData?.QueryExtensions?.OrderBy?.Appends);
             }
         }
     }
