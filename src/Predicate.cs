@@ -44,9 +44,8 @@ namespace Silver.BusinessEntities
             }
 			else if (oleDBType == OLEDBTYPES.MSSQLSERVER && this.Collation.Length > 0)
 			{
-				// Collation is passed as a fourth argument but the format has no {3}, so the
-				// output matches the plain branch.
-				return string.Format("{0} {1} {2}", this.ColumnName, "=", this.ColumnNameRHS, this.Collation);
+				// Sources that differ in collation are joined under the given one.
+				return string.Format("{0} {1} {2} COLLATE {3}", this.ColumnName, "=", this.ColumnNameRHS, this.Collation);
 			}
 			else
 			{

@@ -433,7 +433,7 @@ namespace Silver.BusinessEntities {
 					if (sqlFroms.Length > 0) {
 						sqlFroms += ", ";
 					}
-					sqlFroms = sqlFroms + from.Trim() + TableHints;
+					sqlFroms = sqlFroms + from.Trim() + (appendFunctionTableParameters == null ? TableHints : "");
 				}
 			}
 			// Create the inner join string.
@@ -524,6 +524,8 @@ namespace Silver.BusinessEntities {
 						sqlFroms += ")";
 					}
 				}
+				// The table hint follows the function table's argument list.
+				sqlFroms += TableHints;
 			}
 			string sqlPredicateComment = "";
 			if (oleDBType == OLEDBTYPES.MSSQLSERVER || oleDBType == OLEDBTYPES.MSACCESS) {

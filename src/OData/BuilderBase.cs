@@ -60,6 +60,11 @@ namespace Silver.BusinessEntities.OData
         // IN predicates are rendered first as a block; their own Filter returns empty, so they add
         // nothing in the loop.
         returnValue +=  GetInFilterResult();
+        if (returnValue.Length > 0)
+        {
+          _operator = " " + this.Operator + " ";
+          ctr++;
+        }
 
         foreach (FilterPredicate filterPredicate in filterPredicates)
         {
@@ -68,8 +73,7 @@ namespace Silver.BusinessEntities.OData
           // not advisable, but possible: blank Filter-predicate filter
           if (filterFragment.Length > 0)
           {
-            // The separator is only set after the first fragment, so there is no leading operator,
-            // and the IN block text is joined without one.
+            // The separator is only set after the first fragment, so there is no leading operator.
             returnValue = returnValue + _operator + filterFragment;
             _operator = " " + this.Operator + " ";
             ctr++;
@@ -89,8 +93,8 @@ namespace Silver.BusinessEntities.OData
     {
       System.Collections.Generic.List<string> inFilterResults = new List<string>();
 
-      // Matches only the exact operator text "In", so other spellings do not go into this block.
-      var inFilterPredicates = filterPredicates.Where(x => x.Operator == "In");
+      // The operator is matched in any case, as FilterPredicate does.
+      var inFilterPredicates = filterPredicates.Where(x => string.Equals(x.Operator, "IN", StringComparison.OrdinalIgnoreCase));
 
       if (inFilterPredicates != null)
       {

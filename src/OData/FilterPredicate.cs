@@ -74,6 +74,9 @@ namespace Silver.BusinessEntities.OData
             return (PropertyName + " eq null");
           if (compOperator == "ISNOTNULL")
             return (PropertyName + " ne null");
+          // IN predicates are rendered once by BuilderBase.GetInFilterResult.
+          if (compOperator == "IN")
+            return "";
         }
         else
           compOperator = "EQ";
@@ -328,10 +331,11 @@ namespace Silver.BusinessEntities.OData
                                     ODataLiteral.LiteralDateTime(timeTillEq));
                 break;
               case "NOTBETWEEN":
-                // Both bounds are widened by one day, so values within a day outside the range
-                // still count as inside it.
-                DateTime time1 = ((DateTime)this.PropertyValue).AddDays(-1);
-                DateTime time2 = ((DateTime)this.PropertyValueRangeEnd).AddDays(1);
+                // The complement of BETWEEN: an end at midnight is widened to the next midnight.
+                DateTime time1 = (DateTime)this.PropertyValue;
+                DateTime time2 = (DateTime)this.PropertyValueRangeEnd;
+                if (time2 == time2.Date)
+                  time2 = time2.Date.AddDays(1);
                 returnValue = String.Format(@"({0} lt {1} or {0} gt {2})",
                                     PropertyName,
                                     ODataLiteral.LiteralDateTime(time1),

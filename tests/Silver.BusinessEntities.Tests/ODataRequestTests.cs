@@ -100,12 +100,30 @@ namespace Silver.BusinessEntities.Tests
             Assert.Equal(expected, new FilterPredicate("D", dataType, date, op, 4).Filter());
         }
 
-        [Fact]
-        public void Filter_DateBetween_IncludesTheLastDay()
+        // NOTBETWEEN is the complement of BETWEEN: the bounds stay, an end at midnight takes in that day.
+        [Theory]
+        [InlineData("date", "2024-01-01", "2024-01-03", "BETWEEN", "(D ge datetime'2024-01-01' and D lt datetime'2024-01-04')")]
+        [InlineData("datetime", "2024-03-05T10:00:00", "2024-03-07T12:00:00", "NOTBETWEEN", "(D lt datetime'2024-03-05T10:00:00' or D gt datetime'2024-03-07T12:00:00')")]
+        [InlineData("datetime", "2024-03-05T10:00:00", "2024-03-07", "NOTBETWEEN", "(D lt datetime'2024-03-05T10:00:00' or D gt datetime'2024-03-08T00:00:00')")]
+        public void Filter_DateRanges(string dataType, string from, string till, string op, string expected)
         {
-            FilterPredicate between = new FilterPredicate("D", "date", new DateTime(2024, 1, 1), new DateTime(2024, 1, 3), "BETWEEN");
+            FilterPredicate range = new FilterPredicate("D", dataType, DateTime.Parse(from, CultureInfo.InvariantCulture), DateTime.Parse(till, CultureInfo.InvariantCulture), op);
 
-            Assert.Equal("(D ge datetime'2024-01-01' and D lt datetime'2024-01-04')", between.Filter());
+            Assert.Equal(expected, range.Filter());
+        }
+
+        // IN values render once as a block, joined to the other fragments by the builder's operator.
+        [Theory]
+        [InlineData("In")]
+        [InlineData("IN")]
+        public void Filter_InBlock_JoinsTheOtherFragments(string op)
+        {
+            OData.AndBuilder both = new OData.AndBuilder();
+            both.AppendFilter("Code", "string", "a", op);
+            both.AppendFilter("Code", "string", "b", op);
+            both.AppendFilter("Qty", "int", 1, "GT");
+
+            Assert.Equal("(Code in ('a','b') and Qty gt 1)", both.Filter());
         }
 
         // An untyped Int32 is inferred as int (FilterPredicate.cs:113 names it "System.Int").

@@ -101,7 +101,7 @@ namespace Silver.BusinessEntities.Tests
         }
 
         [Theory]
-        [InlineData("MSSQLSERVER", "SELECT TOP 60 o.Name AS N FROM Orders AS o WITH(NOLOCK)  LEFT JOIN Lines AS l WITH(NOLOCK) ON o.Id = l.OrderId "
+        [InlineData("MSSQLSERVER", "SELECT TOP 60 o.Name AS N FROM Orders AS o WITH(NOLOCK)  LEFT JOIN Lines AS l WITH(NOLOCK) ON o.Id = l.OrderId COLLATE Latin1_General_CI_AS "
             + "WHERE (o.Code = N'x' AND o.Id = '6f9619ff-8b86-d011-b42d-00c04fc964ff')")]
         [InlineData("MSACCESS", "SELECT TOP 60 o.Name AS N FROM Orders AS o  LEFT JOIN Lines AS l ON o.Id = l.OrderId "
             + "WHERE (o.Code = 'x' AND o.Id = '6f9619ff-8b86-d011-b42d-00c04fc964ff')")]
@@ -114,7 +114,7 @@ namespace Silver.BusinessEntities.Tests
             qb.AppendSelect("o.Name", "N");
             qb.AppendFrom("Orders", "o");
             AndBuilder on = new AndBuilder();
-            on.AppendWhere(new JoinPredicate("o.Id", "l.OrderId"));
+            on.AppendWhere(new JoinPredicate("o.Id", "l.OrderId", "Latin1_General_CI_AS"));
             qb.AppendJoin(JoinType.LeftOuter, "Lines", "l", on);
             qb.AppendWhere("o.Code", "string", "x", "EQ");
             qb.AppendWhere("o.Id", "guid", Id, "EQ");
@@ -207,18 +207,18 @@ namespace Silver.BusinessEntities.Tests
             Assert.Throws<ArgumentException>(() => qb.AppendAggregate(Silver.Models.EditModel.Lookup.LookupAggregateFunction.Sum, "Qty", "Sum Qty"));
         }
 
-        // Each function-table argument is its own literal (SilverQueryBuilder.cs:506).
+        // Each function-table argument is its own literal (SilverQueryBuilder.cs:506), and the
+        // table hint follows the argument list.
         [Fact]
         public void Select_FunctionTableList_SeparatesArguments()
         {
             SilverQueryBuilder qb = new SilverQueryBuilder("MSSQLSERVER");
-            qb.NoLock = false;
             qb.AppendSelect("[Id]");
             qb.AppendFrom("[dbo].[fnOrders]");
             qb.AppendFunctionTableParameter(new BusinessEntityProperty { Value = "a" });
             qb.AppendFunctionTableParameter(new BusinessEntityProperty { Value = "O'Neil" });
 
-            Assert.Equal("SELECT [Id] FROM [dbo].[fnOrders](NULL, 'a', 'O''Neil')", qb.SQL);
+            Assert.Equal("SELECT [Id] FROM [dbo].[fnOrders](NULL, 'a', 'O''Neil') WITH(NOLOCK)", qb.SQL);
         }
     }
 }
