@@ -213,7 +213,7 @@ namespace Silver.BusinessEntities
                             xmlDomainODataNode.Attributes.Append(xmlAttributeDivision);
                         }
                         // Commas are removed from the division before it is written.
-                        xmlAttributeDivision.Value = (domainOData.ExtendedProperties.Get("division") ?? "").Replace(",", "");
+                        xmlAttributeDivision.Value = domainOData.ExtendedProperties.Get("division").Replace(",", "");
                     }
                 }
 

@@ -145,7 +145,8 @@ namespace Example
 
         /// <summary>
         /// A list as the controller sets it up: the list and entity configurations, and a base list that
-        /// builds its rows through the 
+        /// builds its rows through the host's controller methods, security properties, token provider and
+        /// web client error handler.
         /// </summary>
         public SilverBusinessEntityList NewList(string listName)
         {

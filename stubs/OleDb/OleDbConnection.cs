@@ -90,16 +90,12 @@ public sealed class OleDbConnection : DbConnection {
 	/// (@@SERVERNAME is rewritten to SERVERNAME()).
 	/// </summary>
 	static void RegisterServerFunctions(SqliteConnection connection, string databaseName) {
-		string version = connection.ServerVersion; // sqlite_version()
 		connection.CreateFunction("SERVERNAME", () => Environment.MachineName);
 		connection.CreateFunction("DB_NAME", () => databaseName);
 		connection.CreateFunction("SCHEMA_NAME", () => "main");
 		connection.CreateFunction("SERVERPROPERTY", (string property) => (property ?? "").ToLowerInvariant() switch {
 			"collation" => "BINARY", // SQLite's default collating sequence
 			"engineedition" => 4, // SQL Server's number for a free, local engine (Express)
-			"edition" => "SQLite",
-			"productversion" => version,
-			"machinename" or "servername" => Environment.MachineName,
 			_ => (object)null,
 		});
 		connection.CreateFunction("DATABASEPROPERTYEX", (string database, string property) =>
@@ -107,8 +103,6 @@ public sealed class OleDbConnection : DbConnection {
 				? null
 				: (property ?? "").ToLowerInvariant() switch {
 					"collation" => "BINARY",
-					"status" => "ONLINE",
-					"updateability" => "READ_WRITE", // opened with Mode=ReadWrite
 					_ => null,
 				});
 	}

@@ -28,7 +28,6 @@ namespace Silver.Stubs.Services
             @")",
             RegexOptions.Compiled);
 
-        private static readonly Regex NamedKeyPart = new Regex(@"^\s*([A-Za-z_][\w]*)\s*=(.*)$", RegexOptions.Singleline);
 
         private readonly List<Token> tokens = new List<Token>();
         private int position;
@@ -80,31 +79,14 @@ namespace Silver.Stubs.Services
 
         /// <summary>
         /// A key predicate, the part between the parentheses of Set(...): a single value compared with
-        /// the key property, or Name=value pairs separated by commas.
+        /// the key property.
         /// </summary>
         public static Func<JObject, bool> ParseKey(string text, string keyName)
         {
-            List<Func<JObject, bool>> parts = new List<Func<JObject, bool>>();
-            foreach (string part in SplitTopLevel(text, ','))
-            {
-                string name = keyName;
-                string valueText = part;
-                Match named = NamedKeyPart.Match(part);
-                if (named.Success)
-                {
-                    name = named.Groups[1].Value;
-                    valueText = named.Groups[2].Value;
-                }
-                else if (string.IsNullOrEmpty(keyName))
-                {
-                    throw new FormatException("The entity set has no key property.");
-                }
-                object value = Parse(valueText)(null);
-                parts.Add(row => Compare(PropertyValue(row, name), value) == 0);
-            }
-            if (parts.Count == 0)
-                throw new FormatException("Invalid key '" + text + "'.");
-            return row => parts.All(p => p(row));
+            if (string.IsNullOrEmpty(keyName))
+                throw new FormatException("The entity set has no key property.");
+            object value = Parse(text)(null);
+            return row => Compare(PropertyValue(row, keyName), value) == 0;
         }
 
         /// <summary>

@@ -11,8 +11,8 @@
 // such name winning, so a service root with its own path in front (or a Beta/ segment) still finds
 // "Customers".
 //
-// Requests: GET Set (with $filter, $orderby, $top, $skip, $select, $count=true, $apply), GET Set/$count
-// (text/plain), GET/PATCH/PUT/DELETE Set(key) or Set(Name=value) or Set(guid'...'), POST Set (create,
+// Requests: GET Set (with $filter, $orderby, $top, $skip, $select, $apply), GET Set/$count
+// (text/plain), GET/PATCH/DELETE Set(key) or Set(guid'...'), POST Set (create,
 // answers 201 with the entity; a missing key is generated: the next integer, or a new guid).
 // Any Authorization header is accepted. Errors answer {"error":{"code":"..","message":".."}}.
 using System;
@@ -137,8 +137,6 @@ namespace Silver.Stubs.Services
                             return;
                         }
                         JObject result = new JObject();
-                        if (string.Equals(Option(options, "$count"), "true", StringComparison.OrdinalIgnoreCase))
-                            result["@odata.count"] = total;
                         result["value"] = new JArray(rows.Select(row => row.DeepClone()));
                         Write(response, 200, "application/json", result.ToString(Formatting.None));
                         return;
@@ -166,12 +164,6 @@ namespace Silver.Stubs.Services
                 case "PATCH":
                     foreach (JProperty property in ParseEntity(body).Properties())
                         set.Rows[index][property.Name] = property.Value;
-                    break;
-                case "PUT":
-                    JObject replacement = ParseEntity(body);
-                    if (set.Key.Length > 0)
-                        replacement[set.Key] = set.Rows[index][set.Key];
-                    set.Rows[index] = replacement;
                     break;
                 case "DELETE":
                     set.Rows.RemoveAt(index);
@@ -257,7 +249,7 @@ namespace Silver.Stubs.Services
 
         /// <summary>
         /// The transformations of $apply, separated by '/': filter(..), groupby((p1,p2)[,aggregate(..)])
-        /// and aggregate(a with sum|average|min|max|countdistinct as x, $count as y).
+        /// and aggregate(a with sum|average|min|max as x, $count as y).
         /// </summary>
         private static IEnumerable<JObject> Apply(IEnumerable<JObject> rows, string apply)
         {
@@ -341,9 +333,6 @@ namespace Silver.Stubs.Services
                         break;
                     case "max":
                         result[alias] = tokens.OrderByDescending(t => t, order).FirstOrDefault()?.DeepClone() ?? JValue.CreateNull();
-                        break;
-                    case "countdistinct":
-                        result[alias] = (long)tokens.Select(t => t.ToString(Formatting.None)).Distinct().Count();
                         break;
                     default:
                         throw new FormatException("Unsupported aggregate method '" + with.Groups[2].Value + "'.");

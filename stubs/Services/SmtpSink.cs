@@ -106,14 +106,7 @@ namespace Silver.Stubs.Services
                 switch (command)
                 {
                     case "EHLO":
-                        writer.WriteLine("250-127.0.0.1");
-                        writer.WriteLine("250 AUTH LOGIN PLAIN");
-                        break;
-                    case "HELO":
                         writer.WriteLine("250 127.0.0.1");
-                        break;
-                    case "AUTH":
-                        Authenticate(words, reader, writer);
                         break;
                     case "MAIL":
                         from = Address(line);
@@ -146,14 +139,6 @@ namespace Silver.Stubs.Services
                         message = new SmtpSinkMessage();
                         writer.WriteLine("250 OK");
                         break;
-                    case "RSET":
-                        from = null;
-                        message = new SmtpSinkMessage();
-                        writer.WriteLine("250 OK");
-                        break;
-                    case "NOOP":
-                        writer.WriteLine("250 OK");
-                        break;
                     case "QUIT":
                         writer.WriteLine("221 Bye");
                         return;
@@ -162,39 +147,6 @@ namespace Silver.Stubs.Services
                         break;
                 }
             }
-        }
-
-        /// <summary>
-        /// Accepts any credentials: LOGIN asks for whatever the client has not sent yet, PLAIN takes
-        /// its one answer.
-        /// </summary>
-        private static void Authenticate(string[] words, StreamReader reader, StreamWriter writer)
-        {
-            string mechanism = words.Length > 1 ? words[1].ToUpperInvariant() : "";
-            if (mechanism == "LOGIN")
-            {
-                if (words.Length < 3)
-                {
-                    writer.WriteLine("334 " + Convert.ToBase64String(Encoding.ASCII.GetBytes("Username:")));
-                    ReadLine(reader);
-                }
-                writer.WriteLine("334 " + Convert.ToBase64String(Encoding.ASCII.GetBytes("Password:")));
-                ReadLine(reader);
-            }
-            else if (mechanism == "PLAIN")
-            {
-                if (words.Length < 3)
-                {
-                    writer.WriteLine("334 ");
-                    ReadLine(reader);
-                }
-            }
-            else
-            {
-                writer.WriteLine("504 Unrecognized authentication type");
-                return;
-            }
-            writer.WriteLine("235 Authentication successful");
         }
 
         /// <summary>
