@@ -981,38 +981,6 @@ namespace Silver.BusinessEntities
                 }
             }
 
-            // Now loop through all the LookUpProperties involved, retrieving their values on this occasion. 
-            if (!includeAllLookUpValues) {
-                SilverLookUpDataObject temp = new SilverLookUpDataObject(sessionSecurityProperties, dataObjectCacheController, userAccessTokenProvider, webClientExceptionHandler);
-
-                foreach (BusinessEntityProperty bep in ListFields) {
-                    // In the list fields it is not possible to look up input or labels by default. Therefore catch it, and fill it with what's expected in terms of LookUpValue
-                    BaseEntityPropertyMappingInput personalizedInput = bep.Mapping.Base.InputControl;
-                    BaseEntityPropertyLookUp personalizedInputLookUp = bep.Base.InputLookUp;
-                    if (personalizedInput != null) {
-                        if (personalizedInput.LookUp != null) {
-                            personalizedInputLookUp.FieldValue = bep.Base.ValueToString;
-                            bep.Base.LookUpValue = temp.SingleValueLookUpRetrieve(personalizedInputLookUp);
-                        }
-
-                        // A mapping without a LookUp still copies the code value. This assumes
-                        // InputLookUp or LabelLookUp is not null.
-                        bep.Base.LookUpCodeValue = personalizedInputLookUp.CodeValueToString;
-                    }
-
-                    BaseEntityPropertyMappingLabel personalizedLabel = bep.Mapping.Base.LabelControl;
-                    BaseEntityPropertyLookUp personalizedLabelLookUp = bep.Base.LabelLookUp;
-                    if (personalizedLabel != null) {
-                        if (personalizedLabel.LookUp != null) {
-                            personalizedLabelLookUp.FieldValue = bep.Base.ValueToString;
-                            bep.Base.LookUpValue = temp.SingleValueLookUpRetrieve(personalizedLabelLookUp);
-                        }
-
-                        bep.Base.LookUpCodeValue = personalizedLabelLookUp.CodeValueToString;
-                    }
-                }
-            }
-
             // Now, copy the derived BaseEntities to the master entity
             foreach (BaseEntity bemd in BaseEntities) {
 
@@ -1037,6 +1005,39 @@ namespace Silver.BusinessEntities
                             }
                         }
                     } catch (Exception) {
+                    }
+                }
+            }
+
+            // Now loop through all the LookUpProperties involved, retrieving their values on this occasion,
+            // once the copy above has bound each to its retrieved base property.
+            if (!includeAllLookUpValues) {
+                SilverLookUpDataObject temp = new SilverLookUpDataObject(sessionSecurityProperties, dataObjectCacheController, userAccessTokenProvider, webClientExceptionHandler);
+
+                foreach (BusinessEntityProperty bep in ListFields) {
+                    // In the list fields it is not possible to look up input or labels by default. Therefore catch it, and fill it with what's expected in terms of LookUpValue
+                    BaseEntityPropertyMappingInput personalizedInput = bep.Mapping.Base.InputControl;
+                    BaseEntityPropertyLookUp personalizedInputLookUp = bep.Base.InputLookUp;
+                    if (personalizedInput != null) {
+                        if (personalizedInput.LookUp != null) {
+                            personalizedInputLookUp.FieldValue = bep.Base.ValueToString;
+                            bep.LookUpValue = temp.SingleValueLookUpRetrieve(personalizedInputLookUp);
+                        }
+
+                        // A mapping without a LookUp still copies the code value. This assumes
+                        // InputLookUp or LabelLookUp is not null.
+                        bep.LookUpCodeValue = personalizedInputLookUp.CodeValueToString;
+                    }
+
+                    BaseEntityPropertyMappingLabel personalizedLabel = bep.Mapping.Base.LabelControl;
+                    BaseEntityPropertyLookUp personalizedLabelLookUp = bep.Base.LabelLookUp;
+                    if (personalizedLabel != null) {
+                        if (personalizedLabel.LookUp != null) {
+                            personalizedLabelLookUp.FieldValue = bep.Base.ValueToString;
+                            bep.LookUpValue = temp.SingleValueLookUpRetrieve(personalizedLabelLookUp);
+                        }
+
+                        bep.LookUpCodeValue = personalizedLabelLookUp.CodeValueToString;
                     }
                 }
             }

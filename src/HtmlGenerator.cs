@@ -127,8 +127,9 @@ namespace Silver.BusinessEntities
                         if (basementCall.Valid)
                         {
                             // The full value string is the cache key, so identical calls within
-                            // one run are answered from the cache.
-                            object basementValue = basementCallCache.GetValue(value, settingsDocument, sessionSecurityProperties, businessEntity, "", "", businessEntity.Configuration.SolutionName);
+                            // one run are answered from the cache; a call that reads the entity's
+                            // properties is kept in that entity's own cache.
+                            object basementValue = (value.Contains("BusinessEntityProperty:") ? businessEntity.EntityBasementCallCache : basementCallCache).GetValue(value, settingsDocument, sessionSecurityProperties, businessEntity, "", "", businessEntity.Configuration.SolutionName);
                             result = (basementValue != null ? basementValue.ToString() : "");
                         }
                     }

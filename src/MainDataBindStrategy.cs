@@ -49,7 +49,7 @@ namespace Silver.BusinessEntities
                             // A mismatch between the value calculated from the source and the
                             // stored value as a string counts as a collision; the comparison is
                             // ordinal string equality, so any formatting difference also counts.
-                            if (property.SourceCalculatedValue != property.ValueToString)
+                            if (property.SourceCalculatedValue?.ToString() != property.ValueToString)
                             {
                                 signatureCollision = true;
                                 // One error is added per mismatching property, so a record with

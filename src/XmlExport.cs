@@ -116,7 +116,8 @@ namespace Silver.BusinessEntities
 
                   if (basementCallConstruction.Valid)
                   {
-                     object basementCallEvaluateValue = basementCallCache.GetValue(value, settingsDocument, sessionSecurityProperties, businessEntity,
+                     // A call that reads the entity's properties is kept in that entity's own cache.
+                     object basementCallEvaluateValue = (value.Contains("BusinessEntityProperty:") ? businessEntity.EntityBasementCallCache : basementCallCache).GetValue(value, settingsDocument, sessionSecurityProperties, businessEntity,
                         this.Configuration.basementDomain, this.Configuration.basementIdentifier, businessEntity.Configuration.SolutionName);
                      String dataType = "string";
                      // Maps the CLR type name to the data type name used by XmlEncode. Other

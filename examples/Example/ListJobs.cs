@@ -28,7 +28,8 @@ namespace Example
                 SilverBusinessEntityList list = Page(host, listName, "CountryCode", "EQ", "NL", 2, 2);
                 Program.PrintErrors("list", list.Errors);
                 Program.Print("list", listName + " CountryCode EQ NL, page " + list.Base.PageIndex + " of " + list.Base.PageCount
-                    + " (size " + list.Base.PageSize + ", " + list.Base.SelectCount + " found): " + Names(list));
+                    + " (size " + list.Base.PageSize + ", " + list.Base.SelectCount + " found): " + Names(list)
+                    + ", country " + list[0].Data.Property("CountryCode").LookUpValue);
             }
             SilverBusinessEntityList beyond = Page(host, "Customers", "CountryCode", "EQ", "NL", 3, 2);
             Program.Print("list", "Customers page 3 beyond MaxPages " + host.Lists.Find(p => p.Name == "Customers").MaxPages + ": " + beyond.Count + " rows");
@@ -96,6 +97,8 @@ namespace Example
 
         private static void AddCustomers(Host host)
         {
+            OleDbJobs.Add(host, "Country", "Code", "NL", "Name", "Netherlands");
+            OleDbJobs.Add(host, "Country", "Code", "BE", "Name", "Belgium");
             OleDbJobs.Add(host, "Customer", "Name", "Bravo", "CountryCode", "NL", "Balance", 300);
             OleDbJobs.Add(host, "Customer", "Name", "Charlie", "CountryCode", "BE", "Balance", 200);
             OleDbJobs.Add(host, "Customer", "Name", "Delta", "CountryCode", "NL", "Balance", 50);

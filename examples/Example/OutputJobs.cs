@@ -57,7 +57,8 @@ namespace Example
             string html = Path.Combine(Path.GetTempPath(), "silver-example-card.html");
             HtmlGenerator generator = Html(host, card, countries, html);
             Program.PrintErrors("html", generator.Errors);
-            Program.Print("html", "saved to " + html + ": " + generator.GeneratedHtmlDocument.DocumentNode.SelectSingleNode("//p[@class='greeting']").OuterHtml);
+            Program.Print("html", "saved to " + html + ": " + generator.GeneratedHtmlDocument.DocumentNode.SelectSingleNode("//p[@class='greeting']").OuterHtml
+                + ", last country " + generator.GeneratedHtmlDocument.DocumentNode.SelectSingleNode("//table[@class='countries']//tr[last()]").OuterHtml);
 
             string xml = Path.Combine(Path.GetTempPath(), "silver-example-customers.xml");
             XmlExport export = Xml(host, new List<IBusinessEntity> { card, host.Fetch("CustomerCard", added.KeyProperty.ValueToString) }, xml);
@@ -65,7 +66,7 @@ namespace Example
             XmlDocument saved = new XmlDocument();
             saved.Load(xml);
             Program.Print("xml", "saved to " + xml + ": " + saved.DocumentElement.ChildNodes.Count + " customers, first " + saved.SelectSingleNode("//Customer/Name").OuterXml
-                + " " + saved.SelectSingleNode("//Customer/Printed").OuterXml);
+                + " " + saved.SelectSingleNode("//Customer/Printed").OuterXml + ", last " + saved.SelectSingleNode("//Customer[last()]/Greeting").OuterXml);
         }
 
         /// <summary>

@@ -15,6 +15,7 @@ namespace Silver.BusinessEntities.Tests
         {
             Host host = TestHost.Create();
             ListJobs.CreateTables(host);
+            OleDbJobs.Add(host, "Country", "Code", "NL", "Name", "Netherlands");
             foreach (object[] customer in new[] { new object[] { "Echo", "NL", 400 }, new object[] { "Alpha", "NL", 100 }, new object[] { "Charlie", "BE", 200 },
                 new object[] { "Foxtrot", "NL", 250 }, new object[] { "Bravo", "NL", 300 }, new object[] { "Delta", "NL", 50 } })
             {
@@ -39,6 +40,7 @@ namespace Silver.BusinessEntities.Tests
             Assert.Equal(2, list.Base.PageIndex);
             Assert.Equal(pageCount, list.Base.PageCount);
             Assert.Equal(2, list.Base.PageSize);
+            Assert.Equal("Netherlands", list[0].Data.Property("CountryCode").LookUpValue);
         }
 
         [Fact]

@@ -197,8 +197,8 @@ namespace Silver.BusinessEntities.Tests
             Assert.Contains("<p class=\"name\">Beta</p>", html);
             Assert.Contains("<p class=\"country\">Germany</p>", html);
             Assert.Contains("<p class=\"greeting\">Dear Beta (Example)</p>", html);
-            Assert.Contains("<tr><td>1</td><td>DE</td><td>Germany</td></tr>", html);
-            Assert.Contains("<tr><td>2</td><td>FR</td><td>France</td></tr>", html);
+            Assert.Contains("<tr><td>1</td><td>DE</td><td>Germany</td><td>GERMANY</td></tr>", html);
+            Assert.Contains("<tr><td>2</td><td>FR</td><td>France</td><td>FRANCE</td></tr>", html);
             Assert.Contains("<p class=\"printed-by\">1</p>", html);
         }
 
@@ -222,6 +222,7 @@ namespace Silver.BusinessEntities.Tests
             Assert.Equal("Delta", elements[1]["Name"].InnerText);
             Assert.Equal("Germany", elements[1]["Country"].InnerText);
             Assert.Equal("7", elements[1]["Balance"].InnerText);
+            Assert.Equal("Dear Delta (Example)", elements[1]["Greeting"].InnerText);
             Assert.Equal(XmlConvert.ToString(DateTime.Today, XmlDateTimeSerializationMode.RoundtripKind), elements[1]["Printed"].InnerText);
         }
     }

@@ -199,6 +199,29 @@ namespace Silver.BusinessEntities.Tests
             Assert.Empty(screen[1].LinkedLists);
         }
 
+        // A signature from a session value of the column's type (the int 1250 for Balance) matches the stored value.
+        [Fact]
+        public void Bind_MainSignatureFromATypedSessionValueIsNoCollision()
+        {
+            Host host = TestHost.Create();
+            string key = RulesJobs.AddCustomers(host);
+            host.SetSessionProperty("Tier", 1250);
+            BusinessEntityPropertyMapping balance = host.Entity("CustomerScreen").PropertyMappings.Find(p => p.PropertyName == "Balance");
+            balance.Source = new BusinessEntityPropertyMappingSource { Identifier = "SilverSession.Tier", IsSignature = true };
+            Errors errors = new Errors();
+            try
+            {
+                RulesJobs.Bind(host, key, errors);
+            }
+            finally
+            {
+                // The fetch strategy cache outlives the host and may hold this configuration.
+                balance.Source = null;
+            }
+
+            Assert.Empty(errors);
+        }
+
         // No single hit leaves the screen's record as it was; the search list is still dropped.
         [Fact]
         public void Bind_ExtendedListSearchWithoutAHitKeepsTheRecord()
