@@ -70,7 +70,7 @@ namespace Silver.BusinessEntities
 		{
 			return value.ToString("g", System.Globalization.CultureInfo.InvariantCulture);
 		}
-		public string LiteralFloat(float value)
+		public string LiteralFloat(IFormattable value)
 		{
 			// SQL Azure (SQL 2016) fix (revert to old SQL 2008 format)
 			if (this.oleDBType == OLEDBTYPES.MSSQLSERVER)
@@ -82,15 +82,15 @@ namespace Silver.BusinessEntities
 		}
 		public string LiteralFloat(object value)
 		{
-			return value.ToString();
+			return Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
 		}
 		public string LiteralBoolean(bool value)
 		{
 			// current programme MSACCESS resort of this functionality ...
 			if (this.oleDBType == OLEDBTYPES.MSACCESS)
 			{
-				// Access writes false as -1, not 0, while true stays 1.
-				return (value) ? "1" : "-1";
+				// Access stores true as -1 and false as 0.
+				return (value) ? "-1" : "0";
 			}
 			return (value) ? "1" : "0";
 		}
@@ -108,8 +108,8 @@ namespace Silver.BusinessEntities
 
 				case "System.Single":
 				case "System.Double":
-					// Doubles are narrowed to float, so digits beyond single precision are lost.
-					return this.LiteralFloat(Convert.ToSingle(value));
+					// Each is written in its own precision.
+					return this.LiteralFloat((IFormattable)value);
 
 				case "System.DateTime":
 					var date = (System.DateTime)value;
@@ -124,9 +124,12 @@ namespace Silver.BusinessEntities
 				case "System.String":
 					return this.LiteralString((string)value);
 
+				case "System.Int64":
+				case "System.Decimal":
+					return Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
+
 				default:
-					// Types not listed, including long and decimal, yield an empty string, which
-					// leaves a gap in the SQL.
+					// Types not listed yield an empty string, which leaves a gap in the SQL.
 					return "";
 
 			}
@@ -177,7 +180,7 @@ namespace Silver.BusinessEntities
 		}
 		static public string LiteralFloat(object value)
 		{
-			 return value.ToString();
+			 return Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
 		}
 		static public string LiteralBoolean(bool value, string oleDBType)
 		{
@@ -187,8 +190,8 @@ namespace Silver.BusinessEntities
 			{
 				case "MSACCESS":
 					if (value.ToString().ToLower() == "true")
-						return "1";
-					return "-1";
+						return "-1";
+					return "0";
 				default:
 					if (value.ToString().ToLower() == "true")
 						return "1";

@@ -65,12 +65,9 @@ namespace Silver.BusinessEntities
 		{
 			return QualifiedName(tableName);
 		}
-		/// <summary>
-		/// Unlike the other overloads, a null schema here throws rather than falling back.
-		/// </summary>
 		public string QualifyTableName(string schemaName, string tableName)
 		{
-			if (schemaName.Length > 0) return QualifiedName(schemaName, tableName);
+			if (schemaName != null && schemaName.Length > 0) return QualifiedName(schemaName, tableName);
 			return QualifiedName(tableName);
 		}
 		public string QualifyTableName(string databaseName, string schemaName, string tableName)
@@ -210,7 +207,7 @@ namespace Silver.BusinessEntities
 
 		public static string QualifyTableName(string schemaName, string tableName)
 		{
-			if (schemaName.Length > 0) return string.Format("[{0}].[{1}]", schemaName, tableName);
+			if (schemaName != null && schemaName.Length > 0) return string.Format("[{0}].[{1}]", schemaName, tableName);
 			return QualifyTableName(tableName);
 		}
 

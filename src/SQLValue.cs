@@ -117,9 +117,9 @@ public class SQLValue {
 						case "int":
 							return sqlLiteral.LiteralInt(Value);
 						case "float":
-							// Doubles are narrowed to single precision, so extra digits are lost,
-							// e.g. 0.1234567891 becomes about 0.1234568.
-							return sqlLiteral.LiteralFloat(Convert.ToSingle(Value));
+							// A double keeps its digits and a float its own; other values are
+							// converted to double.
+							return sqlLiteral.LiteralFloat(Value as IFormattable ?? Convert.ToDouble(Value));
 					}
 					break;
 			}

@@ -411,8 +411,8 @@ namespace Silver.BusinessEntities {
 			string sql = "";
 			string sqlSelect = "";
 			if (count) {
-				// A count query drops the select list, GROUP BY and ORDER BY, but keeps joins,
-				// WHERE and paging.
+				// A count query drops the select list, GROUP BY, ORDER BY and paging, but keeps
+				// joins and WHERE.
 				sqlSelect += " COUNT(*) ";
 			}
 			else {
@@ -518,7 +518,7 @@ namespace Silver.BusinessEntities {
 								sqlFroms = sqlFroms + "'" + businessEntityTemplateProperty.ValueToString?.Replace("'", "''") + "'";
 							}
 							else {
-								sqlFroms = sqlFroms + ",'" + businessEntityTemplateProperty.Value.ToString().Replace("'", "''") + "'";
+								sqlFroms = sqlFroms + ",'" + businessEntityTemplateProperty.Value?.ToString().Replace("'", "''") + "'";
 							}
 						}
 						sqlFroms += ")";
@@ -560,7 +560,7 @@ namespace Silver.BusinessEntities {
 			if (sqlOrderBy.Length > 0) {
 				sql = sql + " ORDER BY " + sqlOrderBy;
 			}
-			if (sqlLimit.Length > 0) {
+			if (sqlLimit.Length > 0 && !count) {
 				sql += sqlLimit;
 			}
 			// Every generated SELECT is sent to profiling, with the FROM text as its target.

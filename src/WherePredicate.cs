@@ -401,7 +401,7 @@ namespace Silver.BusinessEntities;
            {
            case "BETWEEN" :
            case "NOTBETWEEN" :
-             clausule = string.Format("{0} {1} {2} AND {3}", ColumnName, sqlOperator, sqlLiteralEx.LiteralFloat(ColumnValue), sqlLiteralEx.LiteralFloat((float)ColumnValueRangeEnd));
+             clausule = string.Format("{0} {1} {2} AND {3}", ColumnName, sqlOperator, sqlLiteralEx.LiteralFloat(ColumnValue), sqlLiteralEx.LiteralFloat((IFormattable)ColumnValueRangeEnd));
              break;
            default :
              if (ComparisonOperator(whereOperator))
@@ -417,7 +417,7 @@ namespace Silver.BusinessEntities;
          break;
 
        default :
-         clausule = string.Format("{0} {1} {2}", ColumnName, sqlOperator, ColumnValue.ToString());
+         clausule = string.Format("{0} {1} {2}", ColumnName, sqlOperator, Convert.ToString(ColumnValue, System.Globalization.CultureInfo.InvariantCulture));
          break;
        }
 

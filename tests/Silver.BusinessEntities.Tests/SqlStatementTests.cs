@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using Silver.Configuration;
 using Xunit;
 
 namespace Silver.BusinessEntities.Tests
@@ -16,14 +18,15 @@ namespace Silver.BusinessEntities.Tests
             insert.Columns.Add("[Name]", "O'Brien");
             insert.Columns.Add("[Qty]", 5);
             insert.Columns.Add("[Price]", 2.5);
+            insert.Columns.Add("[Rate]", 0.1234567891);
             insert.Columns.Add("[Placed]", new DateTime(2024, 3, 5, 14, 30, 0));
             insert.Columns.Add("[Due]", new DateTime(2024, 3, 5));
             insert.Columns.Add("[Photo]", new byte[] { 1, 2 }, "oledbimage");
             insert.Columns.Add("[Note]", DBNull.Value);
             insert.Columns.Add("[Skipped]", null);
 
-            Assert.Equal("INSERT INTO [dbo].[Orders] ([Id], [Name], [Qty], [Price], [Placed], [Due], [Photo], [Note]) "
-                + "VALUES ('" + Id + "', N'O''Brien', 5, CAST(2.5 as float), '2024-03-05T14:30:00', '2024-03-05', ?, NULL)",
+            Assert.Equal("INSERT INTO [dbo].[Orders] ([Id], [Name], [Qty], [Price], [Rate], [Placed], [Due], [Photo], [Note]) "
+                + "VALUES ('" + Id + "', N'O''Brien', 5, CAST(2.5 as float), CAST(0.1234567891 as float), '2024-03-05T14:30:00', '2024-03-05', ?, NULL)",
                 insert.Statement());
         }
 
@@ -88,25 +91,29 @@ namespace Silver.BusinessEntities.Tests
             Assert.Equal("SELECT [Id] FROM [Orders] WITH(NOLOCK)" + tail, qb.SQL);
         }
 
-        [Fact]
-        public void CountQuery_DropsSelectListAndOrder()
+        [Theory]
+        [InlineData(0, 0)]
+        [InlineData(40, 20)]
+        public void CountQuery_DropsSelectListOrderAndPaging(int offset, int pageSize)
         {
             SilverQueryBuilder qb = new SilverQueryBuilder("MSSQLSERVER");
             qb.AppendSelect("[Id]");
             qb.AppendFrom("[Orders]");
             qb.AppendWhere("[Qty]", "int", 5, "GT");
             qb.AppendOrderBy("[Id]", "ASC");
+            qb.Offset = offset;
+            qb.PageSize = pageSize;
 
             Assert.Equal("SELECT  COUNT(*)  FROM [Orders] WITH(NOLOCK) WHERE [Qty] > 5", qb.CountQuery);
         }
 
         [Theory]
         [InlineData("MSSQLSERVER", "SELECT TOP 60 o.Name AS N FROM Orders AS o WITH(NOLOCK)  LEFT JOIN Lines AS l WITH(NOLOCK) ON o.Id = l.OrderId COLLATE Latin1_General_CI_AS "
-            + "WHERE (o.Code = N'x' AND o.Id = '6f9619ff-8b86-d011-b42d-00c04fc964ff')")]
+            + "WHERE (o.Code = N'x' AND o.Id = '6f9619ff-8b86-d011-b42d-00c04fc964ff' AND o.Active = 0)")]
         [InlineData("MSACCESS", "SELECT TOP 60 o.Name AS N FROM Orders AS o  LEFT JOIN Lines AS l ON o.Id = l.OrderId "
-            + "WHERE (o.Code = 'x' AND o.Id = '6f9619ff-8b86-d011-b42d-00c04fc964ff')")]
+            + "WHERE (o.Code = 'x' AND o.Id = '6f9619ff-8b86-d011-b42d-00c04fc964ff' AND o.Active = 0)")]
         [InlineData("SQLBASE", "SELECT TOP 60 o.Name N FROM Orders o  LEFT JOIN Lines l ON @UPPER(o.Id) = @UPPER(l.OrderId) "
-            + "WHERE (@UPPER(o.Code) = 'X' AND @UPPER(o.Id) = '6F9619FF-8B86-D011-B42D-00C04FC964FF')")]
+            + "WHERE (@UPPER(o.Code) = 'X' AND @UPPER(o.Id) = '6F9619FF-8B86-D011-B42D-00C04FC964FF' AND o.Active = 0)")]
         public void Select_DialectForms(string oleDBType, string expected)
         {
             SilverQueryBuilder qb = new SilverQueryBuilder(oleDBType);
@@ -118,6 +125,7 @@ namespace Silver.BusinessEntities.Tests
             qb.AppendJoin(JoinType.LeftOuter, "Lines", "l", on);
             qb.AppendWhere("o.Code", "string", "x", "EQ");
             qb.AppendWhere("o.Id", "guid", Id, "EQ");
+            qb.AppendWhere("o.Active", "boolean", false, "EQ");
 
             Assert.Equal(expected, qb.SQL);
         }
@@ -141,6 +149,7 @@ namespace Silver.BusinessEntities.Tests
         [InlineData("datetime", "2024-03-05T14:30:00", null, "EQ", "([D] >= '2024-03-05' AND [D] < '2024-03-06')")]
         [InlineData("datetime", "2024-03-05T14:30:00", null, "GE", "[D] >= '2024-03-05T14:30:00'")]
         [InlineData("int", 1, 5, "NOTBETWEEN", "[D] NOT BETWEEN 1 AND 5")]
+        [InlineData("float", 1.5, 2.5, "BETWEEN", "[D] BETWEEN 1.5 AND CAST(2.5 as float)")]
         [InlineData("guid", "", null, "EQ", "[D] IS NULL")]
         [InlineData("", null, null, "ISNOTNULL", "[D] IS NOT NULL")]
         [InlineData("", null, null, "NEVER", "1 = 2")]
@@ -148,6 +157,33 @@ namespace Silver.BusinessEntities.Tests
         public void Where_OperatorForms(string dataType, object value, object rangeEnd, string op, string expected)
         {
             Assert.Equal(expected, new WherePredicate("[D]", dataType, value, rangeEnd, op).SQL("MSSQLSERVER"));
+        }
+
+        // Numbers are written with a decimal point whatever the culture.
+        [Theory]
+        [InlineData("float")]
+        [InlineData("")]
+        public void Where_NumberUnderCommaCulture(string dataType)
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("nl-NL");
+            try
+            {
+                Assert.Equal("[D] > 1.5", new WherePredicate("[D]", dataType, 1.5m, "GT").SQL("MSSQLSERVER"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        // The IN lists of security filters take each value's literal.
+        [Theory]
+        [InlineData("MSSQLSERVER", 0.1234567891, "CAST(0.1234567891 as float)")]
+        [InlineData("MSSQLSERVER", 5L, "5")]
+        public void LiteralValue_Forms(string oleDBType, object value, string expected)
+        {
+            Assert.Equal(expected, new SQLLiteralEx(oleDBType).LiteralValue(value));
         }
 
         [Fact]
@@ -182,6 +218,12 @@ namespace Silver.BusinessEntities.Tests
         public void QualifyColumnName_DialectForms(string oleDBType, string database, string schema, string table, string column, string expected)
         {
             Assert.Equal(expected, new SQLNameQualifierEx(oleDBType).QualifyColumnName(database, schema, table, column));
+        }
+
+        [Fact]
+        public void QualifyTableName_WithoutDatabaseOrSchema()
+        {
+            Assert.Equal("[Orders]", SQLNameQualifier.QualifyTableName(null, null, "Orders"));
         }
 
         [Theory]
@@ -219,6 +261,15 @@ namespace Silver.BusinessEntities.Tests
             qb.AppendFunctionTableParameter(new BusinessEntityProperty { Value = "O'Neil" });
 
             Assert.Equal("SELECT [Id] FROM [dbo].[fnOrders](NULL, 'a', 'O''Neil') WITH(NOLOCK)", qb.SQL);
+
+            SilverQueryBuilder single = new SilverQueryBuilder("MSSQLSERVER");
+            single.FunctionTableQueryType = FunctionTableQueryTypes.Single;
+            single.AppendSelect("[Id]");
+            single.AppendFrom("[dbo].[fnOrder]");
+            single.AppendFunctionTableParameter(new BaseEntityProperty(new BaseEntityPropertyMapping { PrimaryKey = true }) { Value = 7 });
+            single.AppendFunctionTableParameter(new BaseEntityProperty(new BaseEntityPropertyMapping()));
+
+            Assert.Equal("SELECT [Id] FROM [dbo].[fnOrder]('7','') WITH(NOLOCK)", single.SQL);
         }
     }
 }
