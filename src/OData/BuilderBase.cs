@@ -59,11 +59,11 @@ namespace Silver.BusinessEntities.OData
       {
         // IN predicates are rendered first as a block; their own Filter returns empty, so they add
         // nothing in the loop.
-        returnValue +=  GetInFilterResult();
+        // Each property's IN list counts as one fragment.
+        returnValue +=  GetInFilterResult(ref ctr);
         if (returnValue.Length > 0)
         {
           _operator = " " + this.Operator + " ";
-          ctr++;
         }
 
         foreach (FilterPredicate filterPredicate in filterPredicates)
@@ -89,7 +89,7 @@ namespace Silver.BusinessEntities.OData
     /// <summary>
     /// Created to handle the IN Operator for ODATA queries.
     /// </summary>
-    private string GetInFilterResult()
+    private string GetInFilterResult(ref int ctr)
     {
       System.Collections.Generic.List<string> inFilterResults = new List<string>();
 
@@ -103,8 +103,8 @@ namespace Silver.BusinessEntities.OData
         {
           StringBuilder filterResult = new StringBuilder();
           filterResult.Append($"{item.Key} in (");
-          // Every value is quoted as a string whatever its type.
-          List<string> inValues = item.Select(x => ODataLiteral.LiteralString(x.PropertyValue.ToString())).ToList();
+          // Each value is written as the literal of its type, e.g. Qty in (1,2).
+          List<string> inValues = item.Select(x => ODataLiteral.Literal(x.PropertyValue)).ToList();
           filterResult.Append(string.Join(',', inValues));
           filterResult.Append(")");
           inFilterResults.Add(filterResult.ToString());
@@ -112,7 +112,8 @@ namespace Silver.BusinessEntities.OData
  
       }
 
-      var result = String.Join (" Or ", inFilterResults);
+      ctr += inFilterResults.Count;
+      var result = String.Join (" " + this.Operator + " ", inFilterResults);
       return result;
 
     }

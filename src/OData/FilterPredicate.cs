@@ -441,11 +441,11 @@ namespace Silver.BusinessEntities.OData
             }
             break;
           default:
-            // Untyped values are written with ToString and no quoting.
+            // Untyped values are written with the invariant ToString and no quoting.
             returnValue = String.Format(@"{0} {1} {2}",
                                     PropertyName,
                                     _operator,
-                                    PropertyValue.ToString()
+                                    Convert.ToString(PropertyValue, System.Globalization.CultureInfo.InvariantCulture)
                                     );
             break;
         }

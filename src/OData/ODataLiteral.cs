@@ -16,7 +16,7 @@ namespace Silver.BusinessEntities.OData
       if (value == null)
         return LiteralNull();
 
-      // Dispatch is by full type name; types not listed fall through to ToString with the current
+      // Dispatch is by full type name; types not listed fall through to ToString with the invariant
       // culture.
       switch (value.GetType().FullName)
       {
@@ -28,20 +28,15 @@ namespace Silver.BusinessEntities.OData
           return LiteralString((String)value);
         case "System.Double":
         case "System.Single":
-          // Doubles are narrowed to Single before formatting, so precision beyond float is lost.
-          return LiteralFloat(Convert.ToSingle(value));
+          // Each is written in its own precision.
+          return LiteralFloat(value);
         case "System.DateTime":
-          DateTime dateAndTime = (DateTime)value;
-          // A DateTime at exactly midnight is rendered as a date only, e.g. 2020-01-05T00:00
-          // becomes datetime'2020-01-05'.
-          if (dateAndTime == dateAndTime.Date)
-            return LiteralDate(dateAndTime);
-          else
-            return LiteralDateTime(dateAndTime);
+          // The datetime literal always carries the time, e.g. datetime'2020-01-05T00:00:00'.
+          return LiteralDateTime((DateTime)value);
         case "System.Int32":
           return LiteralInt((Int32)value);
       }
-      return value.ToString();
+      return Convert.ToString(value, CultureInfo.InvariantCulture);
     }
 
     public static string LiteralStringValue(string value)
@@ -100,7 +95,7 @@ namespace Silver.BusinessEntities.OData
 
     public static string LiteralFloat(Object value)
     {
-      return value.ToString();
+      return Convert.ToString(value, CultureInfo.InvariantCulture);
     }
 
     public static string LiteralBoolean(Boolean value)
@@ -113,9 +108,7 @@ namespace Silver.BusinessEntities.OData
 
     public static string LiteralNull()
     {
-      // Returned with a capital N, which differs from the "null" used by KeyPredicate and
-      // FilterPredicate.
-      return "Null";
+      return "null";
     }
   }
 }

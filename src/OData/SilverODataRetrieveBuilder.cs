@@ -64,6 +64,9 @@ namespace Silver.BusinessEntities.OData
     /// The primary key value will be ignored when it is null. It must match the data type of the primary key.</param>
     public Uri Request(IBaseEntity searchEntity, IBusinessEntity businessEntity, object primaryKeyValue)
     {
+      // reset the filter, so the filters of an earlier call on this builder do not leak into this one
+      filterExpressions = new AndBuilder();
+
       // Builds the promoted-property request first; the key filter is appended to the same filter
       // state afterwards.
       Uri returnValue = Request(searchEntity, businessEntity);

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
+using Example;
 using Silver.BusinessEntities.OData;
 using Xunit;
 
@@ -60,6 +62,44 @@ namespace Silver.BusinessEntities.Tests
             rb.AppendOrderBy("Id", "asc");
 
             Assert.Equal(Root + "/" + path, rb.Request().AbsoluteUri);
+        }
+
+        // Keys of other types take their literal in the protocol's form, whatever the culture.
+        [Fact]
+        public void Request_Key_OtherTypes()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("nl-NL");
+            try
+            {
+                foreach ((object key, string path) in new (object, string)[] {
+                    (0.1234567891, "Orders(0.1234567891)"), (2.5m, "Orders(2.5)"), (new DateTime(2024, 3, 5), "Orders(datetime'2024-03-05T00:00:00')") })
+                {
+                    SilverODataRequestBuilder rb = new SilverODataRequestBuilder(Root, "Orders");
+                    rb.PrimaryKey(key, "");
+                    Assert.Equal(Root + "/" + path, rb.Request().AbsoluteUri);
+                }
+                Assert.Equal("Qty gt 1.5", new FilterPredicate("Qty", "float", 1.5, "GT", 4).Filter());
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        // A second key request on the same builder takes only its own key.
+        [Fact]
+        public void RetrieveRequest_Key_TakesTheLastKey()
+        {
+            Host host = TestHost.Create(new Dictionary<string, string> { { "odata", Root + "/" } });
+            BusinessEntity product = host.NewEntity("Product");
+            BaseEntityProperty key = product.BaseEntities[0].Properties.Find(p => p.Mapping.PrimaryKey);
+            SilverODataRetrieveBuilder rb = new SilverODataRetrieveBuilder(Root, "Products");
+            key.Value = Guid.NewGuid();
+            rb.Request(product.BaseEntities[0], product, key.Value);
+            key.Value = new Guid(Id);
+
+            Assert.EndsWith("$filter=ID eq " + Id, Uri.UnescapeDataString(rb.Request(product.BaseEntities[0], product, key.Value).AbsoluteUri));
         }
 
         [Fact]
@@ -124,6 +164,14 @@ namespace Silver.BusinessEntities.Tests
             both.AppendFilter("Qty", "int", 1, "GT");
 
             Assert.Equal("(Code in ('a','b') and Qty gt 1)", both.Filter());
+
+            // Lists on two properties are joined by the builder's operator and grouped.
+            OData.AndBuilder lists = new OData.AndBuilder();
+            lists.AppendFilter("Code", "string", "a", op);
+            lists.AppendFilter("Qty", "int", 1, op);
+            lists.AppendFilter("Qty", "int", 2, op);
+
+            Assert.Equal("(Code in ('a') and Qty in (1,2))", lists.Filter());
         }
 
         // An untyped Int32 is inferred as int (FilterPredicate.cs:113 names it "System.Int").
