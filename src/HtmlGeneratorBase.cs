@@ -185,8 +185,11 @@ namespace Silver.BusinessEntities
                                 string value = TransformValue(node.InnerText, out isHtmlValue);
                                 if (value.Length > 0)
                                 {
-                                    // Textarea and HTML values are inserted as markup, with
-                                    // newlines turned into <br />.
+                                    // Values that are no HTML are written as text, the template's
+                                    // own entities read as the characters they stand for. Textarea
+                                    // and HTML values are inserted as markup, with newlines turned
+                                    // into <br />.
+                                    if (isHtmlValue == false) value = System.Net.WebUtility.HtmlEncode(HtmlEntity.DeEntitize(value));
                                     if (node.Name.ToLower() == "textarea" || isHtmlValue == true)
                                     {
                                         value = value.Replace(Environment.NewLine, "<br />");

@@ -184,8 +184,9 @@ namespace Silver.BusinessEntities.Tests
         {
             Host host = NewHost();
             OleDbJobs.Add(host, "Country", "Code", "FR", "Name", "France");
+            OleDbJobs.Add(host, "Country", "Code", "TT", "Name", "Trinidad & Tobago");
             BusinessEntity card = Card(host, "Beta", 20);
-            List<IBusinessEntity> countries = new List<IBusinessEntity> { host.Fetch("Country", "DE"), host.Fetch("Country", "FR") };
+            List<IBusinessEntity> countries = new List<IBusinessEntity> { host.Fetch("Country", "DE"), host.Fetch("Country", "FR"), host.Fetch("Country", "TT") };
             string path = Path.Combine(Path.GetTempPath(), "silver-test-" + Guid.NewGuid().ToString("N") + ".html");
 
             HtmlGenerator generator = OutputJobs.Html(host, card, countries, path);
@@ -199,6 +200,7 @@ namespace Silver.BusinessEntities.Tests
             Assert.Contains("<p class=\"greeting\">Dear Beta (Example)</p>", html);
             Assert.Contains("<tr><td>1</td><td>DE</td><td>Germany</td><td>GERMANY</td></tr>", html);
             Assert.Contains("<tr><td>2</td><td>FR</td><td>France</td><td>FRANCE</td></tr>", html);
+            Assert.Contains("<tr><td>3</td><td>TT</td><td>Trinidad &amp; Tobago</td><td>TRINIDAD &amp; TOBAGO</td></tr>", html);
             Assert.Contains("<p class=\"printed-by\">1</p>", html);
         }
 
