@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Net;
 using Silver.Rules.Interfaces;
 using System.Text.RegularExpressions;
 
@@ -205,11 +206,11 @@ namespace Silver.BusinessEntities
 
                 if (property.Mapping.Base.ValueFormat.Length > 0)
                 {
-                    property.UIValue = (String.Format(property.Mapping.Base.ValueFormat, property.LookUpValue));
+                    property.UIValue = WebUtility.HtmlEncode(String.Format("{0:" + property.Mapping.Base.ValueFormat + "}", property.LookUpValue));
                 }
                 else
                 {
-                    property.UIValue = (property.LookUpValue.ToString());
+                    property.UIValue = WebUtility.HtmlEncode(property.LookUpValue.ToString());
                 }
             }
             else
@@ -217,9 +218,9 @@ namespace Silver.BusinessEntities
                 if (property.Mapping.Base.ValueFormat.Length > 0)
                 {
                     if (property.Mapping.Label.ControlStyleAttribute.Length > 0 && property.ControlStyleApplicable)
-                        property.UIValue = "<span style='" + property.Mapping.Label.ControlStyleAttribute + "'>" + FormatValue(property) + "</span>";
+                        property.UIValue = "<span style='" + property.Mapping.Label.ControlStyleAttribute + "'>" + WebUtility.HtmlEncode(FormatValue(property)) + "</span>";
                     else
-                        property.UIValue = FormatValue(property);
+                        property.UIValue = WebUtility.HtmlEncode(FormatValue(property));
                 }
                 else
                 {
@@ -234,17 +235,17 @@ namespace Silver.BusinessEntities
                         string targetAttribute = "";
                         string styleAttribute = "";
 
-                        hrefAttribute = " href='" + property.LinkValue + "'";
+                        hrefAttribute = " href='" + WebUtility.HtmlEncode(property.LinkValue) + "'";
                         if (property.NavigateTarget.Length > 0) targetAttribute = " target='" + property.NavigateTarget + "'";
                         if (property.Mapping.Label.ControlStyleAttribute.Length > 0 && property.ControlStyleApplicable) styleAttribute = " style='" + property.Mapping.Label.ControlStyleAttribute + "'";
-                        property.UIValue = "<a " + hrefAttribute + targetAttribute + styleAttribute + ">" + property.ValueToString + "</a>";
+                        property.UIValue = "<a " + hrefAttribute + targetAttribute + styleAttribute + ">" + WebUtility.HtmlEncode(property.ValueToString) + "</a>";
                         property.LinkValue = "";
                     }
                     else
                     {
-                        if (property.Mapping.Label.ControlStyleAttribute.Length > 0 && property.ControlStyleApplicable) property.UIValue = "<span style='" + property.Mapping.Label.ControlStyleAttribute + "'>" + property.ValueToString + "</span>";
+                        if (property.Mapping.Label.ControlStyleAttribute.Length > 0 && property.ControlStyleApplicable) property.UIValue = "<span style='" + property.Mapping.Label.ControlStyleAttribute + "'>" + WebUtility.HtmlEncode(property.ValueToString) + "</span>";
                         else
-                            property.UIValue = property.ValueToString;
+                            property.UIValue = WebUtility.HtmlEncode(property.ValueToString);
                     }
                 }
 
@@ -269,10 +270,12 @@ namespace Silver.BusinessEntities
                         else
                         {
                             Silver.Core.RegexUtilities Util = new Silver.Core.RegexUtilities();
+                            // The value as HTML: encoded as text, except for an HTML box.
+                            string valueText = (property.Mapping.Input.ControlType.ToLower() == "silverhtmlbox" ? property.ValueToString : WebUtility.HtmlEncode(property.ValueToString));
 
                             if (Util.IsValidEmail(property.ValueToString))
                             {
-                                property.UIValue = "<a href='mailto:" + property.ValueToString + "' target='_blank'>" + property.ValueToString + "</a>";
+                                property.UIValue = "<a href='mailto:" + valueText + "' target='_blank'>" + valueText + "</a>";
                             }
                             else
                             {
@@ -286,11 +289,11 @@ namespace Silver.BusinessEntities
                                 if (propertyHrefAttribute.Length > 0)
                                 {
                                     if (property.NavigateTarget.Length > 0)
-                                        property.UIValue = "<a href='" + propertyHrefAttribute + "' target='" + property.NavigateTarget + "'>" +
-                                            property.ValueToString + "</a>";
+                                        property.UIValue = "<a href='" + WebUtility.HtmlEncode(propertyHrefAttribute) + "' target='" + property.NavigateTarget + "'>" +
+                                            valueText + "</a>";
                                     else
-                                        property.UIValue = "<a href='" + propertyHrefAttribute + "'>" +
-                                            property.ValueToString + "</a>";
+                                        property.UIValue = "<a href='" + WebUtility.HtmlEncode(propertyHrefAttribute) + "'>" +
+                                            valueText + "</a>";
                                 }
                                 else
                                 {
@@ -306,7 +309,7 @@ namespace Silver.BusinessEntities
                                             string searchFieldText = "";
                                             if (property.SearchField)
                                             {
-                                                string[] multipleLines = property.ValueToString.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
+                                                string[] multipleLines = valueText.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
 
                                                 foreach (string multipleLine in multipleLines)
                                                 {
@@ -316,7 +319,7 @@ namespace Silver.BusinessEntities
                                             }
                                             else
                                             {
-                                                searchFieldText = property.ValueToString;
+                                                searchFieldText = valueText;
                                             }
 
                                             property.UIValue = "<span style=\"cursor: pointer;\" onclick=\"showCompleteText(this)\" >"
@@ -336,7 +339,7 @@ namespace Silver.BusinessEntities
                                                 string searchFieldText = "";
                                                 if (property.SearchField)
                                                 {
-                                                    string[] multipleLines = property.ValueToString.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
+                                                    string[] multipleLines = valueText.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
 
                                                     foreach (string multipleLine in multipleLines)
                                                     {
@@ -346,14 +349,14 @@ namespace Silver.BusinessEntities
                                                 }
                                                 else
                                                 {
-                                                    searchFieldText = property.ValueToString;
+                                                    searchFieldText = valueText;
                                                 }
 
                                                 property.UIValue = searchFieldText.Replace(Environment.NewLine, "<br/>").Replace("\n", "<br/>");
                                             }
                                             else
                                             {
-                                                property.UIValue = property.ValueToString.Replace(Environment.NewLine, "<br/>").Replace("\n", "<br/>");
+                                                property.UIValue = valueText.Replace(Environment.NewLine, "<br/>").Replace("\n", "<br/>");
                                             }
                                         }
                                     }
@@ -365,8 +368,8 @@ namespace Silver.BusinessEntities
                                 property.Mapping.Base.LabelControl.HyperlinkType == "Email" ||
                                  property.Mapping.Base.LabelControl.HyperlinkType == "Hyperlink")
                             {
-                                string displayTxt = property.ValueToString;
-                                string linkTxt = property.ValueToString;
+                                string displayTxt = valueText;
+                                string linkTxt = valueText;
 
                                 if (displayTxt.Contains("docs.google.com") && displayTxt.Contains("/document/"))
                                     displayTxt = GetTranslation("Open Google Doc");
@@ -386,6 +389,9 @@ namespace Silver.BusinessEntities
                                 if (property.Mapping.Base.LabelControl.HyperlinkType == "Hyperlink" && !linkTxt.StartsWith("http"))
                                     linkTxt = "http://" + linkTxt;
 
+                                if (property.Mapping.Base.LabelControl.HyperlinkType == "Email" && !linkTxt.StartsWith("mailto:"))
+                                    linkTxt = "mailto:" + linkTxt;
+
                                 if (property.Mapping.Label.ControlStyleAttribute.Length > 0 && property.ControlStyleApplicable) property.UIValue = "<a href='" + linkTxt + "' target='_blank' style='" + property.Mapping.Label.ControlStyleAttribute + "'>" + displayTxt + "</a>";
                                 else
                                     property.UIValue = "<a href='" + linkTxt + "' target='_blank'>" + displayTxt + "</a>";
@@ -393,7 +399,7 @@ namespace Silver.BusinessEntities
 
                             if (property.ValueToString.ToLower().StartsWith("www."))
                             {
-                                property.UIValue = "<a href='http://" + property.ValueToString + "' target='_blank'>" + property.ValueToString + "</a>";
+                                property.UIValue = "<a href='http://" + valueText + "' target='_blank'>" + valueText + "</a>";
                             }
                         }
                         break;
@@ -537,7 +543,7 @@ namespace Silver.BusinessEntities
         {
             if ((this.controllerName.Length > 0) && (this.controllerID.Length > 0))
             {
-                return url.StartsWith("Controller=" + this.controllerName) && url.StartsWith("ID=" + this.controllerID);
+                return url.Contains("Controller=" + this.controllerName) && url.Contains("ID=" + this.controllerID);
             }
             else return false;
         }
@@ -551,7 +557,7 @@ namespace Silver.BusinessEntities
 
         private string GetHashTag(string urlText, string businessController, string propertyName)
         {
-            var regex = new Regex("(#)((?:[A-Za-z0-9-_]*))",
+            var regex = new Regex("(?<!&)(#)((?:[A-Za-z0-9-_]*))",
             RegexOptions.Compiled | RegexOptions.IgnoreCase);
             string a_tags = regex.Replace(urlText, "<a href='SilverSolutionPage.aspx?Controller=" + businessController + "&" + propertyName + @"=$1$2&ClearDefaults=1&Collapse=1' style='display: inline; font-style: italic;'>$1$2</a>");
             string clean = a_tags.Replace("=#", "=%23");

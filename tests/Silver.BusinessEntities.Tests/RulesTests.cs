@@ -93,6 +93,35 @@ namespace Silver.BusinessEntities.Tests
             Assert.Equal("02-01-2026 03:04", card.Property("CreatedOn").UIValue);
         }
 
+        // Stored text is written as text inside the markup the formatter builds.
+        [Fact]
+        public void PrepareUIValue_WritesStoredTextAsTextAndLinksItsAddresses()
+        {
+            Host host = TestHost.Create();
+            BusinessEntity card = host.Fetch("CustomerScreen", RulesJobs.AddCustomers(host));
+            BusinessEntityProperty email = card.Property("Email");
+            BusinessEntityProperty country = card.Property("CountryCode");
+            SilverDataFormatter formatter = new SilverDataFormatter();
+
+            email.Value = "Beta <sales@example.org>";
+            formatter.PrepareUIValue(email);
+            Assert.Equal("Beta &lt;sales@example.org&gt;", email.UIValue);
+            email.Value = "https://example.org/Beta's";
+            formatter.PrepareUIValue(email);
+            Assert.Equal("<a href='https://example.org/Beta&#39;s' target='_blank'>https://example.org/Beta&#39;s</a>", email.UIValue);
+            email.Mapping.Input.TextBoxMultiLine = true;
+            email.Value = "R&D" + new string('.', 800);
+            formatter.PrepareUIValue(email);
+            Assert.StartsWith("<span style=\"cursor: pointer;\" onclick=\"showCompleteText(this)\" >R&amp;D...", email.UIValue);
+            email.Mapping.Base.LabelControl.HyperlinkType = "Email";
+            email.Value = "beta@example.org";
+            formatter.PrepareUIValue(email);
+            Assert.Equal("<a href='mailto:beta@example.org' target='_blank'>beta@example.org</a>", email.UIValue);
+            country.Mapping.Base.ValueFormat = "#,##0";
+            formatter.PrepareUIValue(country);
+            Assert.Equal("Germany", country.UIValue);
+        }
+
         // Each operator family once; the operands come from the entity, the session or the configuration.
         [Theory]
         [InlineData(SilverParameterType.BUSINESS_ENTITY_PROPERTY, "Name", "EQ", SilverParameterType.LITARAL, "Beta", "string", true)]
