@@ -51,7 +51,7 @@ namespace Silver.BusinessEntities
 		}
 
 		/// <summary>
-		/// Clears this list, the base list and the cached property sets before fetching, so a call
+		/// Clears this list, the base list, its parameters and the cached property sets before fetching, so a call
 		/// that returns early leaves an empty list.
 		/// </summary>
 		public void GetEntities(SilverBusinessEntity searchEntity, SilverBusinessObjects businessObjects, int startRowIndex, int pageSize)
@@ -76,6 +76,7 @@ namespace Silver.BusinessEntities
 			if (Configuration.Domains != null && Configuration.Domains.OleDB != null && Configuration.Domains.OleDB.QueryExtensions != null && Configuration.Domains.OleDB.QueryExtensions.Parameters != null && Configuration.Domains.OleDB.QueryExtensions.Parameters.Count > 0)
 			{
 				Base.IsFunctionTable = true;
+				Base.Parameters.Clear();
 				foreach (BusinessEntityListQueryExtensionParameter belqep in Configuration.Domains.OleDB.QueryExtensions.Parameters)
 				{
 					// If no property matches, Find returns null and a null entry is added to the
@@ -452,10 +453,11 @@ namespace Silver.BusinessEntities
 
 							foreach (BusinessEntityProperty bep in sbe.Data.Properties)
 							{
-								// This filter is separate from the column selection above and also
-								// uses HideFromUI, so a selected column can stay null; writing to
-								// a column that was never created throws and ends the fill.
-								if (bep.PrimaryKey || (bep.ListColumnField && !bep.HideFromUI && Configuration.ExcludeProperties.Find(p => p.Name == bep.Mapping.PropertyName) == null))
+								// Only the columns selected above are filled; this filter also uses
+								// the row's ListColumnField and HideFromUI, so a selected column can
+								// stay null.
+								if (bep1.Find(p => p.Mapping.PropertyName == bep.Mapping.PropertyName && p.Mapping.Base.BaseEntityName == bep.Mapping.Base.BaseEntityName) != null
+									&& (bep.PrimaryKey || (bep.ListColumnField && !bep.HideFromUI && Configuration.ExcludeProperties.Find(p => p.Name == bep.Mapping.PropertyName) == null)))
 								{
 									// take into account booleans defined as CHAR
 									if (bep.Mapping.Base.TreatAsBoolean)

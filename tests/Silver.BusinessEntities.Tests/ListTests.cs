@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using Example;
 using Silver.Configuration;
 using Xunit;
@@ -41,6 +42,39 @@ namespace Silver.BusinessEntities.Tests
             Assert.Equal(pageCount, list.Base.PageCount);
             Assert.Equal(2, list.Base.PageSize);
             Assert.Equal("Netherlands", list[0].Data.Property("CountryCode").LookUpValue);
+        }
+
+        // The caller's choice of columns: the list columns left out of it get no cell.
+        [Fact]
+        public void DataTable_FillsTheColumnsTheCallerChose()
+        {
+            SilverBusinessEntityList list = ListJobs.Page(HostWithCustomers(), "Customers", "CountryCode", "EQ", "NL", 2, 2);
+            list.ListColumnFields = new List<string> { "Customer.Name" };
+
+            DataTable table = list.DataTable();
+
+            Assert.Empty(list.Errors);
+            Assert.Equal(2, table.Rows.Count);
+            Assert.Equal("Echo", table.Rows[1]["CustomerName"]);
+            Assert.False(table.Columns.Contains("CustomerBalance"));
+        }
+
+        // The next page of the same list hands its function each query-extension parameter once.
+        [Fact]
+        public void GetEntities_AgainTakesEachQueryExtensionParameterOnce()
+        {
+            Host host = TestHost.Create();
+            SilverBusinessEntityList list = host.NewList("CustomersByBalance");
+            list.Configuration.Domains.OleDB.QueryExtensions.Parameters = new List<Silver.Configuration.OleDB.BusinessEntityListQueryExtensionParameter>
+            {
+                new Silver.Configuration.OleDB.BusinessEntityListQueryExtensionParameter { PropertyName = "CountryCode" }
+            };
+            SilverBusinessEntity search = host.NewSearchEntity(list.Configuration);
+
+            list.GetEntities(search, host.BusinessObjects, 0, 2);
+            list.GetEntities(search, host.BusinessObjects, 2, 2);
+
+            Assert.Single(list.Base.Parameters);
         }
 
         [Fact]
