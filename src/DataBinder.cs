@@ -97,7 +97,7 @@ namespace Silver.BusinessEntities
                                 case "boolean":
                                     if (dataColumnValue != null)
                                     {
-                                        sbelProp.Value = ((dataColumnValue.ToString().ToLower() == "true" || dataColumnValue.ToString().ToLower() == sbelProp.Mapping.Base.BooleanTrueValue.ToLower()) || (dataColumnValue.ToString() == "1"));
+                                        sbelProp.Value = ((dataColumnValue.ToString().ToLower() == "true" || dataColumnValue.ToString().ToLower() == sbelProp.Mapping.Base.BooleanTrueValue?.ToLower()) || (dataColumnValue.ToString() == "1"));
                                     } else
                                         sbelProp.Value = false;
                                     break;
@@ -220,7 +220,7 @@ namespace Silver.BusinessEntities
                                 case "boolean":
                                     if (dataColumnValue != null)
                                     {
-                                        beProp.Value = ((dataColumnValue.ToString().ToLower() == "true" || dataColumnValue.ToString().ToLower() == beProp.Mapping.BooleanTrueValue.ToLower()) || (dataColumnValue.ToString() == "1"));
+                                        beProp.Value = ((dataColumnValue.ToString().ToLower() == "true" || dataColumnValue.ToString().ToLower() == beProp.Mapping.BooleanTrueValue?.ToLower()) || (dataColumnValue.ToString() == "1"));
                                     } else
                                         beProp.Value = false;
                                     break;

@@ -57,7 +57,7 @@ namespace Silver.BusinessEntities
                 // later domain can overwrite the same property set by an earlier one.
                 if (sbe.LinkedLists[0].Configuration.Domains.ESERepository is not null)
                 {
-                    if (sbe.LinkedLists[0].Configuration.Domains.ESERepository.QueryExtensions is not null)
+                    if (sbe.LinkedLists[0].Configuration.Domains.ESERepository.QueryExtensions?.Where is not null)
                     {
                         foreach (Silver.Configuration.ESERepository.BusinessEntityListQueryExtensionsWhereAppend queryWhere in sbe.LinkedLists[0].Configuration.Domains.ESERepository.QueryExtensions.Where.Appends)
                         {
@@ -97,7 +97,7 @@ namespace Silver.BusinessEntities
                                 try
                                 {
                                     var sbeProperty = extendedListEntity.Data.FindBusinessEntityProperty(queryWhere.PropertyName);
-                                    var sessionProperty = mainEntity.Data.FindBusinessEntityProperty(propertyName);
+                                    var sessionProperty = securityProperties.Find(p => p.Mapping.PropertyName == propertyName);
                                     if (AssignSearchProperty(sbeProperty, sessionProperty.Value, queryWhere.Operator))
                                         searched = true;
                                 }
@@ -127,7 +127,7 @@ namespace Silver.BusinessEntities
 
                 if (sbe.LinkedLists[0].Configuration.Domains.OleDB is not null)
                 {
-                    if (sbe.LinkedLists[0].Configuration.Domains.OleDB.QueryExtensions is not null)
+                    if (sbe.LinkedLists[0].Configuration.Domains.OleDB.QueryExtensions?.Where is not null)
                     {
                         // Same three-way filter handling as the ESERepository block, applied to
                         // the OleDB domain's appends.
@@ -186,7 +186,7 @@ namespace Silver.BusinessEntities
 
                 if (sbe.LinkedLists[0].Configuration.Domains.ESE is not null)
                 {
-                    if (sbe.LinkedLists[0].Configuration.Domains.ESE.QueryExtensions is not null)
+                    if (sbe.LinkedLists[0].Configuration.Domains.ESE.QueryExtensions?.Where is not null)
                     {
                         // Same three-way filter handling for the ESE domain.
                         foreach (Silver.Configuration.ESE.BusinessEntityListQueryExtensionsWhereAppend queryWhere in sbe.LinkedLists[0].Configuration.Domains.ESE.QueryExtensions.Where.Appends)
@@ -243,7 +243,7 @@ namespace Silver.BusinessEntities
 
                 if (sbe.LinkedLists[0].Configuration.Domains.OData is not null)
                 {
-                    if (sbe.LinkedLists[0].Configuration.Domains.OData.QueryExtensions is not null)
+                    if (sbe.LinkedLists[0].Configuration.Domains.OData.QueryExtensions?.Where is not null)
                     {
                         // Same three-way filter handling for the OData domain.
                         foreach (Silver.Configuration.OData.BusinessEntityListQueryExtensionsWhereAppend queryWhere in sbe.LinkedLists[0].Configuration.Domains.OData.QueryExtensions.Where.Appends)

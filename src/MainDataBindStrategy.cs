@@ -214,10 +214,8 @@ namespace Silver.BusinessEntities
                         }
                         if (linkedList.Configuration.Domains != null)
                         {
-                            // In this block only QueryExtensions is checked for null, not Where,
-                            // so a QueryExtensions with no Where section throws when Appends is
-                            // read.
-                            if (linkedList.Configuration.Domains.OleDB.QueryExtensions != null)
+                            // A QueryExtensions with no Where section adds no conditions.
+                            if (linkedList.Configuration.Domains.OleDB.QueryExtensions?.Where != null)
                             {
                                 foreach (Silver.Configuration.OleDB.BusinessEntityListQueryExtensionsWhereAppend append in linkedList.Configuration.Domains.OleDB.QueryExtensions.Where.Appends)
                                 {
@@ -243,7 +241,7 @@ namespace Silver.BusinessEntities
                                     }
                                 }
                             }
-                            if (linkedList.Configuration.Domains.ESE.QueryExtensions != null)
+                            if (linkedList.Configuration.Domains.ESE.QueryExtensions?.Where != null)
                             {
                                 foreach (Silver.Configuration.ESE.BusinessEntityListQueryExtensionsWhereAppend append in linkedList.Configuration.Domains.ESE.QueryExtensions.Where.Appends)
                                 {
@@ -269,7 +267,7 @@ namespace Silver.BusinessEntities
                                     }
                                 }
                             }
-                            if (linkedList.Configuration.Domains.OData.QueryExtensions != null)
+                            if (linkedList.Configuration.Domains.OData.QueryExtensions?.Where != null)
                             {
                                 foreach (Silver.Configuration.OData.BusinessEntityListQueryExtensionsWhereAppend append in linkedList.Configuration.Domains.OData.QueryExtensions.Where.Appends)
                                 {
@@ -299,7 +297,7 @@ namespace Silver.BusinessEntities
                             // OleDB, ESE and OData domain objects are dereferenced directly.
                             if (linkedList.Configuration.Domains.ESERepository != null)
                             {
-                                if (linkedList.Configuration.Domains.ESERepository.QueryExtensions != null)
+                                if (linkedList.Configuration.Domains.ESERepository.QueryExtensions?.Where != null)
                                 {
                                     foreach (Silver.Configuration.ESERepository.BusinessEntityListQueryExtensionsWhereAppend append in linkedList.Configuration.Domains.ESERepository.QueryExtensions.Where.Appends)
                                     {

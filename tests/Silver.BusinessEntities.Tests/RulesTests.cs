@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Globalization;
 using System.Xml;
 using Example;
@@ -165,6 +166,26 @@ namespace Silver.BusinessEntities.Tests
                 errors.GetRange(missing.Errors.Count, 2));
         }
 
+        // An ESE row's boolean with no configured true text: "1" reads true, other text false.
+        [Theory]
+        [InlineData("1", true)]
+        [InlineData("0", false)]
+        public void DataRowToBaseEntity_ReadsAnEseBooleanWithoutATrueValue(string column, bool expected)
+        {
+            Host host = TestHost.Create();
+            BaseEntity baseEntity = (BaseEntity)host.NewEntity("CustomerScreen").BaseEntities[0];
+            BaseEntityProperty active = baseEntity.Properties.Find(p => p.Name == "Active");
+            active.Mapping.Domains.ESE.DataColumnName = "Active";
+            DataTable table = new DataTable();
+            table.Columns.Add("Active");
+            table.Rows.Add(column);
+
+            baseEntity.DataBinder.DataRowToBaseEntity(table.Rows[0], new List<BaseEntityProperty> { active }, new BaseEntityProperties(), "ESE");
+
+            Assert.Empty(baseEntity.DataBinder.Errors);
+            Assert.Equal(expected, active.Value);
+        }
+
         [Fact]
         public void GetRulesXML_HasEveryPropertyWithItsValue()
         {
@@ -180,6 +201,7 @@ namespace Silver.BusinessEntities.Tests
             Assert.Equal("1250", balance.GetAttribute("value"));
         }
 
+        // The linked list's ESE query extensions have no Where section.
         [Fact]
         public void Bind_MainFillsItsLinkedListAndExtendedListSearchFindsItsRecord()
         {
@@ -187,6 +209,7 @@ namespace Silver.BusinessEntities.Tests
             OleDbJobs.Add(host, "Country", "Code", "NL", "Name", "Netherlands");
             OleDbJobs.Add(host, "Customer", "Name", "Alpha", "CountryCode", "NL");
             string key = RulesJobs.AddCustomers(host);
+            host.Lists.Find(p => p.Name == "CountryCustomers").Domains.ESE.QueryExtensions.Where = null;
             Errors errors = new Errors();
 
             SilverBusinessEntities screen = RulesJobs.Bind(host, key, errors);
@@ -220,6 +243,26 @@ namespace Silver.BusinessEntities.Tests
             }
 
             Assert.Empty(errors);
+        }
+
+        // The search list's name condition replaced by an ESERepository one on the e-mail from a session value.
+        [Fact]
+        public void Bind_ExtendedListSearchTakesASessionValue()
+        {
+            Host host = TestHost.Create();
+            string key = RulesJobs.AddCustomers(host);
+            host.SetSessionProperty("PeerEmail", "gamma@example.org");
+            SilverBusinessEntityListConfiguration search = host.Lists.Find(p => p.Name == "CustomerSearch");
+            search.Domains.OleDB.QueryExtensions.Where.Appends.RemoveAt(1);
+            search.Domains.ESERepository = new SilverBusinessEntityListConfigurationDomainsESERepository { QueryExtensions = new Silver.Configuration.ESERepository.BusinessEntityListQueryExtensions() };
+            search.Domains.ESERepository.QueryExtensions.Where.Appends.Add(
+                new Silver.Configuration.ESERepository.BusinessEntityListQueryExtensionsWhereAppend { PropertyName = "Email", PropertyValue = "SilverSession.PeerEmail", Operator = "EQ" });
+            Errors errors = new Errors();
+
+            SilverBusinessEntities screen = RulesJobs.Bind(host, key, errors);
+
+            Assert.Empty(errors);
+            Assert.Equal("Gamma", screen[1].Data.Property("Name").Value);
         }
 
         // No single hit leaves the screen's record as it was; the search list is still dropped.
