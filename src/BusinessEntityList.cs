@@ -660,7 +660,8 @@ namespace Silver.BusinessEntities
                                         {
                                             SQLValues sqlValues = new SQLValues();
 
-                                            var filterBuilder = new Silver.BusinessEntities.OData.OrBuilder();
+                                            // IN joins equal terms with or; NOTIN joins not-equal terms with and.
+                                            Silver.BusinessEntities.OData.BuilderBase filterBuilder = op == "notin" ? new Silver.BusinessEntities.OData.AndBuilder() : new Silver.BusinessEntities.OData.OrBuilder();
 
                                             if (prop.InValues is System.Collections.IList list)
                                             {
@@ -671,7 +672,7 @@ namespace Silver.BusinessEntities
                                                         continue;
                                                     }
 
-                                                    filterBuilder.AppendFilter(prop.Mapping.FullyQualifiedPropertyName, prop.Mapping.DataType, val, "EQ");
+                                                    filterBuilder.AppendFilter(prop.Mapping.FullyQualifiedPropertyName, prop.Mapping.DataType, val, op == "notin" ? "NE" : "EQ");
                                                 }
                                             }
                                             else if (prop.InValues is System.Collections.IEnumerable enumerable)
@@ -683,7 +684,7 @@ namespace Silver.BusinessEntities
                                                         continue;
                                                     }
 
-                                                    filterBuilder.AppendFilter(prop.Mapping.FullyQualifiedPropertyName, prop.Mapping.DataType, val, "EQ");
+                                                    filterBuilder.AppendFilter(prop.Mapping.FullyQualifiedPropertyName, prop.Mapping.DataType, val, op == "notin" ? "NE" : "EQ");
                                                 }
                                             }
 
@@ -2066,11 +2067,7 @@ namespace Silver.BusinessEntities
                                                 switch (be1.Operator.ToUpper())
                                                 {
                                                     case "IN":
-                                                        // This tests the configured ExceptionValues, not the
-                                                        // evaluated exceptions list. A lookup-based IN
-                                                        // exception with no configured values is therefore
-                                                        // skipped even if the lookup returned rows.
-                                                        if (be1.ExceptionValues.Count > 0)
+                                                        if (exceptions.Count > 0)
                                                         {
                                                             SQLLiteralEx sqlLiteral = new SQLLiteralEx(domain);
                                                             List<string> strs = new List<string>();

@@ -173,6 +173,38 @@ namespace Silver.BusinessEntities.Tests
             Assert.Equal(!allowed, host.Fetch("KeyAccount", key).AccessDenied);
         }
 
+        // A KeyAccount list: its row filter (Balance GE 50) lets in, by an IN exception from the countries lookup, the
+        // customers of a country in the Country table.
+        [Fact]
+        public void Page_SecurityExceptionFromALookUpLetsItsRowsIn()
+        {
+            Host host = TestHost.Create();
+            OleDbJobs.Add(host, "Country", "Code", "NL", "Name", "Netherlands");
+            OleDbJobs.Add(host, "Customer", "Name", "Rich", "CountryCode", "BE", "Balance", 100);
+            OleDbJobs.Add(host, "Customer", "Name", "Poor", "CountryCode", "NL", "Balance", 10);
+            OleDbJobs.Add(host, "Customer", "Name", "Away", "CountryCode", "BE", "Balance", 10);
+            BusinessEntityPropertyMapping countryCode = host.Entity("KeyAccount").PropertyMappings.Find(p => p.PropertyName == "CountryCode");
+            countryCode.Promote = true;
+            countryCode.DataType = "string";
+            host.Entity("KeyAccount").Security.Exceptions.Add(new BusinessEntitySecurityException
+            {
+                Name = "KnownCountry", CrudMethod = "Retrieve", BusinessEntityProperty = "Customer.CountryCode", Operator = "IN",
+                InLookUpConfiguration = host.BaseEntities.Find(p => p.Name == "Customer").PropertyMappings.Find(p => p.BaseEntityPropertyName == "CountryCode").InputControl.LookUp
+            });
+            // A list name of its own: strategies are cached per list name.
+            string name = "KeyAccounts" + Guid.NewGuid().ToString("N");
+            host.Lists.Add(new SilverBusinessEntityListConfiguration
+            {
+                Name = name, Base = { Name = name, EntityConfiguration = host.Entity("KeyAccount") },
+                EntityConfiguration = new SilverBusinessEntityConfiguration { Name = "KeyAccount", Base = host.Entity("KeyAccount") }
+            });
+
+            SilverBusinessEntityList list = ListJobs.Page(host, name, "Name", "", null, 1, 10);
+
+            Assert.Empty(list.Errors);
+            Assert.Equal("Poor 10, Rich 100", Sorted(ListJobs.Names(list)));
+        }
+
         // ArchivedCustomer's base entity names business object ArchiveDb, which the host never made.
         [Fact]
         public void Fetch_ReportsABusinessObjectThatIsNotConfigured()

@@ -134,6 +134,27 @@ namespace Silver.BusinessEntities.Tests
             Assert.Equal(new[] { "Cookbook", "Novel" }, list.ConvertAll(p => p.Data.Property("Name").ValueToString).ToArray());
         }
 
+        // On a service of its own, as other tests here add and delete products.
+        [Theory]
+        [InlineData("IN", "Atlas, Cookbook, Dictionary, Hammer, Novel, Saw")]
+        [InlineData("NOTIN", "Coffee")]
+        public void List_SearchesInOrNotInTheListedValues(string searchOperator, string names)
+        {
+            using (ODataServiceFixture service = new ODataServiceFixture())
+            {
+                Host host = service.Host();
+                SilverBusinessEntityList list = host.NewList("Products");
+                SilverBusinessEntity search = host.NewSearchEntity(list.Configuration);
+                search.Data.Property("CategoryCode").SearchOperator = searchOperator;
+                search.Data.Property("CategoryCode").InValues = new List<object> { "BOOK", "TOOL" };
+                search.Data.Property("Name").RuntimeOrderFieldActive = true;
+                list.GetEntities(search, host.BusinessObjects, 0, 10);
+
+                Assert.Empty(list.Errors);
+                Assert.Equal(names, string.Join(", ", list.ConvertAll(p => p.Data.Property("Name").ValueToString)));
+            }
+        }
+
         [Fact]
         public void LookUps_ListTheCategoriesAndNameOne()
         {
