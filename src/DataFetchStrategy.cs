@@ -84,11 +84,13 @@ namespace Silver.BusinessEntities
         {
             // get the main baseentity from the BusinessEntityConfiguration
             BaseEntityConfigurationMapping mainBaseConfig = businessEntityConfiguration.BaseEntityMappings.Find(p => p.BehaviourIsMain == true);
+            errors.Clear();
             // make the properties list of the main baseentity and add it the the components
             SilverDomainPropertiesBase mainProperties = GetDomainProperties(mainBaseConfig);
-            // Errors are cleared after the main domain properties are loaded, so any errors
-            // GetDomainProperties added for the main entity are discarded.
-            errors.Clear();
+            // Errors that GetDomainProperties added for a main entity whose domain it found are
+            // discarded; a main domain missing from the solution stays reported.
+            if (mainProperties != null)
+                errors.Clear();
             // firstly, the main baseentity is added as a start point
             components.DomainProperties.Clear();
             components.DomainProperties.Add(mainProperties);
@@ -102,6 +104,10 @@ namespace Silver.BusinessEntities
             {
                 // make a synched properties and check if databases are compatible
                 SilverDomainPropertiesBase synchedProperties = GetDomainProperties(synchedBaseConfig);
+                // Without the domain properties of both (a missing domain's error is recorded)
+                // there is nothing to compare.
+                if (mainProperties == null || synchedProperties == null)
+                    continue;
                 // find related propertymappings
                 List<BusinessEntityPropertyMapping> relatedPropertyMappings = businessEntityConfiguration.PropertyMappings.FindAll(p => p.Base.BaseEntityName == synchedBaseConfig.Name);
 

@@ -162,5 +162,16 @@ namespace Silver.BusinessEntities.Tests
             Assert.Equal("DataFetchStrategy.Evaluate: Foreign key properties can not be resolved", Assert.Single(strategy.Errors).Message);
             Assert.Equal(new List<string> { "Customer" }, strategy.DataFetchStrategyComponents.BaseEntityMappings.ConvertAll(p => p.Name));
         }
+
+        [Fact]
+        public void FetchStrategy_ReportsAMainDatabaseMissingFromTheSolution()
+        {
+            Host host = TestHost.Create();
+            host.BaseEntities.Find(p => p.Name == "Customer").Domains.OleDB.OleDBIdentifier = "Missing";
+            DataFetchStrategy strategy = new DataFetchStrategy(host.Lists.Find(p => p.Name == "CustomerNotes"));
+
+            Assert.False(strategy.EvaluateStrategy());
+            Assert.Equal("DataFetchStrategy.GetDomainProperties: Can not find OleDB-identifier configuration for [Missing]", Assert.Single(strategy.Errors).Message);
+        }
     }
 }
