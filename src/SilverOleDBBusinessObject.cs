@@ -231,10 +231,11 @@ namespace Silver.BusinessEntities
                     catch (Exception e)
                     {
                         errors.Add(new Error("SilverOleDBBusinessObject.Retrieve: " + "[" + searchEntity.Configuration.Name + "] " + e.Message + " - " + sql));
+                        data = null;
                     }
                 }
 
-                if ((object)cache != null)
+                if ((object)cache != null && data != null)
                 {
                     cache.Add(new SilverDataObjectCacheItem(sql, data));
                 }

@@ -1,5 +1,8 @@
 using System;
+using System.Data.OleDb;
+using System.IO;
 using Example;
+using Silver.Cache;
 using Xunit;
 
 namespace Silver.BusinessEntities.Tests
@@ -94,6 +97,35 @@ namespace Silver.BusinessEntities.Tests
             beta.Property("Name").Value = name;
 
             Assert.Equal(expected, OleDbJobs.Validate(host, beta, "Name", crudMethod));
+        }
+
+        // A read that failed (the database cannot be opened, then the query fails) is not cached.
+        [Fact]
+        public void Fetch_WithACacheReadsAgainAfterAFailedRead()
+        {
+            Host host = TestHost.Create();
+            OleDbJobs.Add(host, "Country", "Code", "NL", "Name", "Netherlands");
+            int index = host.BusinessObjects.FindIndex(p => p.Configuration.Domain == "OleDB");
+            host.BusinessObjects[index] = new SilverOleDBBusinessObject(host.BusinessObjects[index].Configuration, new SilverDataObjectCacheController(), host);
+            OleDbConnection connection = new OleDbConnection(host.Solution.Domains.OleDB[0].ConnectionString);
+            string database = connection.DataSource;
+            void RenameTable(string from, string to)
+            {
+                connection.Open();
+                new OleDbCommand("ALTER TABLE " + from + " RENAME TO " + to, connection).ExecuteNonQuery();
+                connection.Close();
+            }
+
+            File.Move(database, database + ".away");
+            Assert.NotEmpty(host.Fetch("Country", "NL").Errors);
+            File.Move(database + ".away", database);
+            RenameTable("Country", "Land");
+            Assert.NotEmpty(host.Fetch("Country", "NL").Errors);
+            RenameTable("Land", "Country");
+
+            BusinessEntity country = host.Fetch("Country", "NL");
+            Assert.Empty(country.Errors);
+            Assert.Equal("Netherlands", country.Property("Name").ValueToString);
         }
 
         [Fact]
