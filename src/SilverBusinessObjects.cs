@@ -15,7 +15,7 @@ namespace Silver.BusinessEntities
                 base.Add(boc);
             }
 
-            if (bocs2.Count > 1)
+            if (bocs2.Count > 0)
             {
                 ISilverBusinessObject bocx2 = bocs2.Find(p => p.Configuration.Domain == boc.Configuration.Domain);
                 if (bocx2 == null)

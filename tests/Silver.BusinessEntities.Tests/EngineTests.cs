@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Data.OleDb;
+using System.IO;
 using Example;
+using Silver.Cache;
 using Silver.Configuration;
+using Silver.Models.EditModel.Lookup;
 using Xunit;
 
 namespace Silver.BusinessEntities.Tests
@@ -29,6 +33,46 @@ namespace Silver.BusinessEntities.Tests
             Assert.Equal("BE Belgium", EngineJobs.Rows(lookUps.RetrieveDataSet(countries.Configuration, filters)));
             Assert.Equal("Belgium", lookUps.SingleValueLookUpRetrieve(countries));
             Assert.Equal(2, lookUps.LookUpRowCount(countries));
+            Assert.Empty(lookUps.Errors);
+        }
+
+        // A read that failed is not cached: once the database opens again the lookup reads it.
+        [Fact]
+        public void LookUp_WithACacheReadsAgainAfterAFailedRead()
+        {
+            Host host = TestHost.Create();
+            OleDbJobs.Add(host, "Country", "Code", "NL", "Name", "Netherlands");
+            BaseEntityPropertyLookUp countries = EngineJobs.CountryLookUp(host, "NL");
+            SilverLookUpDataObject lookUps = new SilverLookUpDataObject(host.SecurityProperties, new SilverDataObjectCacheController(), host, host);
+            string database = new OleDbConnection(host.Solution.Domains.OleDB[0].ConnectionString).DataSource;
+
+            File.Move(database, database + ".away");
+            Assert.Equal(0, lookUps.LookUpRowCount(countries));
+            Assert.Equal("", lookUps.SingleValueLookUpRetrieve(countries));
+            File.Move(database + ".away", database);
+            countries.FieldValue = "NL";
+
+            Assert.Equal(1, lookUps.LookUpRowCount(countries));
+            Assert.Equal("Netherlands", lookUps.SingleValueLookUpRetrieve(countries));
+        }
+
+        // An aggregate lookup counts its groups, as many as the rows it lists.
+        [Fact]
+        public void LookUp_CountOfAnAggregateLookUpIsItsNumberOfGroups()
+        {
+            Host host = TestHost.Create();
+            OleDbJobs.Add(host, "Customer", "Name", "Alpha", "CountryCode", "NL");
+            OleDbJobs.Add(host, "Customer", "Name", "Beta", "CountryCode", "NL");
+            OleDbJobs.Add(host, "Customer", "Name", "Gamma", "CountryCode", "BE");
+            LookUpConfiguration perCountry = EngineJobs.CountryLookUp(host, "").Configuration;
+            perCountry.LookupType = LookupType.Aggregate;
+            perCountry.LookUpDomainBase.DataSourceName = "Customer";
+            perCountry.LookUpDomainBase.QueryExtensions.GroupBy = new LookUpQueryExtensionsGroupBy { Columns = { new LookUpQueryExtensionsGroupByColumn { FieldName = "CountryCode" } } };
+            perCountry.LookUpDomainBase.QueryExtensions.Aggregate = new LookUpQueryExtensionsAggregate { Columns = new List<LookUpQueryExtensionsAggregateColumn> { new LookUpQueryExtensionsAggregateColumn { Function = LookupAggregateFunction.Count, FieldName = "*", Alias = "Customers" } } };
+            SilverLookUpDataObject lookUps = EngineJobs.LookUps(host);
+
+            Assert.Equal(2, lookUps.RetrieveDataSet(perCountry, new SilverLookUpFilters()).Tables[0].Rows.Count);
+            Assert.Equal(2, lookUps.RetrieveCount(perCountry, null));
             Assert.Empty(lookUps.Errors);
         }
 
@@ -183,6 +227,19 @@ namespace Silver.BusinessEntities.Tests
 
             Assert.Equal("BusinessEntity: A request was received from sourcecode requesting a non-existing BusinessObject", archived.Errors[0].Message);
             Assert.True(archived.AccessDenied);
+        }
+
+        // A business object named as one of another domain is added beside it; one of the same domain is not.
+        [Fact]
+        public void BusinessObjects_AddsASecondDomainUnderTheSameName()
+        {
+            Host host = TestHost.Create();
+            ISilverBusinessObject exampleDb = host.BusinessObjects.Find(p => p.Name == "ExampleDb");
+
+            host.BusinessObjects.Add(new SilverODataBusinessObject(new BusinessObjectConfiguration { Name = "ExampleDb", Domain = "OData" }));
+            host.BusinessObjects.Add(new SilverOleDBBusinessObject(exampleDb.Configuration));
+
+            Assert.Equal(new[] { "OleDB", "OData" }, host.BusinessObjects.FindAll(p => p.Name == "ExampleDb").ConvertAll(p => p.Configuration.Domain));
         }
 
         private static string Sorted(string rows)
