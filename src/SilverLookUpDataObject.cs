@@ -159,7 +159,7 @@ namespace Silver.BusinessEntities
                     }
 
                     // Bijwerken van de cache
-                    if (dataObjectCache != null)
+                    if (dataObjectCache != null && ds != null && ds.Tables.Count > 0)
                     {
                         dataObjectCache.Add(new SilverDataObjectCacheItem(queryKey, ds));
                     }
@@ -202,7 +202,7 @@ namespace Silver.BusinessEntities
                             // Value from security properties
                             if (whereAppend.FieldValueFunction.StartsWith("SilverSession.", StringComparison.CurrentCultureIgnoreCase))
                             {
-                                string securityPropertyName = whereAppend.FieldValue.Substring("SilverSession.".Length);
+                                string securityPropertyName = whereAppend.FieldValueFunction.Substring("SilverSession.".Length);
                                 BusinessEntityProperty securityProperty = securityProperties.Find(p => p.Mapping.PropertyName == securityPropertyName);
                                 if (securityProperty != null)
                                 {
@@ -235,11 +235,13 @@ namespace Silver.BusinessEntities
                 }
                 else
                 {
+                    bool read = false;
                     try
                     {
                         ODataWebClientService dws = new ODataWebClientService(userAccessToken, webClientExceptionHandler);
                         dws.ContentType = "text/plain";
                         rowCount = dws.ReadCount(queryKey);
+                        read = dws.Errors.Count == 0;
                     }
                     catch (OutgoingAuthorizationProblemException)
                     {
@@ -252,7 +254,7 @@ namespace Silver.BusinessEntities
                     }
 
                     // Bijwerken van de cache
-                    if (dataObjectCache != null)
+                    if (dataObjectCache != null && read)
                     {
                         dataObjectCache.Add(new SilverDataObjectCacheItem(queryKey.ToString(), rowCount));
                     }
@@ -381,7 +383,7 @@ namespace Silver.BusinessEntities
                     }
 
                     // Bijwerken van de cache
-                    if (dataObjectCache != null)
+                    if (dataObjectCache != null && ds != null && ds.Tables.Count > 0)
                     {
                         dataObjectCache.Add(new SilverDataObjectCacheItem(queryKey, ds));
                     }
@@ -457,7 +459,7 @@ namespace Silver.BusinessEntities
                             // Value from security properties
                             if (whereAppend.FieldValueFunction.StartsWith("SilverSession.", StringComparison.CurrentCultureIgnoreCase))
                             {
-                                string securityPropertyName = whereAppend.FieldValue.Substring("SilverSession.".Length);
+                                string securityPropertyName = whereAppend.FieldValueFunction.Substring("SilverSession.".Length);
                                 BusinessEntityProperty securityProperty = securityProperties.Find(p => p.Mapping.PropertyName == securityPropertyName);
                                 if (securityProperty != null)
                                 {
@@ -511,7 +513,7 @@ namespace Silver.BusinessEntities
                     }
 
                     // Bijwerken van de cache
-                    if (dataObjectCache != null)
+                    if (dataObjectCache != null && ods != null)
                     {
                         dataObjectCache.Add(new SilverDataObjectCacheItem(queryKey.ToString(), ods));
                     }
@@ -526,7 +528,7 @@ namespace Silver.BusinessEntities
                             lookUp.CodeValue = ods.Tables[0].Rows[0][masterDomain.DisplayCodeColumnName];
                         }
 
-                        lookUp.DataValue = ods.Tables[0].Rows[0][masterDomain.DisplayDataColumnName];
+                        lookUp.DataValue = masterDomain.DisplayDataColumnName.Contains(";") ? string.Join(" - ", masterDomain.DisplayDataColumnName.Split(';').Select(c => ods.Tables[0].Rows[0][c])) : ods.Tables[0].Rows[0][masterDomain.DisplayDataColumnName];
                         ret = lookUp.DataValueToString;
                     }
                     else
@@ -1551,11 +1553,24 @@ namespace Silver.BusinessEntities
                 return totalCount;
             }
 
+            // An aggregate lookup gives one row per group (one row when nothing is grouped), so its
+            // groups are counted.
+            string countQuery = qb.CountQuery;
+            if (lookUpConfig.LookupType == LookupType.Aggregate)
+            {
+                qb.AppendSelect("COUNT(*) AS RowsInGroup");
+                foreach (LookUpQueryExtensionsGroupByColumn groupByColumn in lookUpDomainBase.QueryExtensions.GroupBy?.Columns ?? new List<LookUpQueryExtensionsGroupByColumn>())
+                {
+                    qb.AppendGroupBy(lookUpDomainBase.DataSourceName, groupByColumn.FieldName);
+                }
+                countQuery = "SELECT COUNT(*) FROM (" + qb.SQL + ") AS Groups";
+            }
+
             try
             {
                 using (OleDbConnection connection = new OleDbConnection(GetOleDBConnectionString(lookUpConfig)))
                 {
-                    using (OleDbCommand command = new OleDbCommand(qb.CountQuery, connection))
+                    using (OleDbCommand command = new OleDbCommand(countQuery, connection))
                     {
                         connection.Open();
 
