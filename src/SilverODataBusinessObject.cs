@@ -265,10 +265,10 @@ namespace Silver.BusinessEntities
                     }
                     else
                     {
-                        // Only the result of a network read is cached, including an empty list, so
-                        // a "not found" result is also served from cache later.
+                        // Only the result of a network read that succeeded is cached, including an
+                        // empty list, so a "not found" result is also served from cache later.
                         odataReturnList = oDataClient.ReadJson(uri);
-                        if (objectCache != null)
+                        if (objectCache != null && odataReturnList != null)
                         {
                             objectCache.Add(new SilverDataObjectCacheItem(retrieveRequest.BaseRequest.ToString(), primaryKeyProperty.ValueToString, odataReturnList));
                         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using Example;
+using Silver.Cache;
 using Silver.Configuration;
 using Silver.Stubs.Services;
 using Xunit;
@@ -147,6 +148,47 @@ namespace Silver.BusinessEntities.Tests
             Assert.Empty(lookUps.Errors);
             Assert.Equal(3, rows.Rows.Count);
             Assert.Equal("Food", name);
+        }
+
+        // A session where append takes its property from the function; display data of several columns is joined.
+        [Fact]
+        public void LookUps_KeepTheSessionFilterAndJoinSeveralDisplayColumns()
+        {
+            Host host = fixture.Host();
+            host.SetSessionProperty("Category", "TOOL");
+            LookUpConfiguration categories = host.BaseEntities.Find(p => p.Name == "Product").PropertyMappings.Find(p => p.BaseEntityPropertyName == "CategoryCode").InputControl.LookUp;
+            categories.LookUpDomainBase.QueryExtensions.Where.Appends.Add(new LookUpQueryExtensionsWhereAppend { FieldName = "Code", DataType = "string", Operator = "EQ", FieldValue = "FOOD", FieldValueFunction = "SilverSession.Category" });
+            categories.LookUpDomainBase.DisplayDataColumnName = "Code;Name";
+            SilverLookUpDataObject lookUps = new SilverLookUpDataObject(host.SecurityProperties, null, host, host);
+
+            Assert.Equal(1, lookUps.LookUpRowCount(new BaseEntityPropertyLookUp { Configuration = categories }));
+            Assert.Equal("", lookUps.SingleValueLookUpRetrieve(new BaseEntityPropertyLookUp { Configuration = categories, FieldValue = "FOOD" }));
+            Assert.Equal("TOOL - Tools", lookUps.SingleValueLookUpRetrieve(new BaseEntityPropertyLookUp { Configuration = categories, FieldValue = "TOOL" }));
+        }
+
+        // A read that failed while the service was down is not cached: once it is back, it is read.
+        [Fact]
+        public void Reads_WithACacheAskTheServiceAgainAfterAFailedRead()
+        {
+            using ODataServiceFixture restarted = new ODataServiceFixture();
+            Host host = restarted.Host();
+            SilverDataObjectCacheController cache = new SilverDataObjectCacheController();
+            int index = host.BusinessObjects.FindIndex(p => p.Configuration.Domain == "OData");
+            host.BusinessObjects[index] = new SilverODataBusinessObject(host.BusinessObjects[index].Configuration, cache, host, host);
+            LookUpConfiguration categories = host.BaseEntities.Find(p => p.Name == "Product").PropertyMappings.Find(p => p.BaseEntityPropertyName == "CategoryCode").InputControl.LookUp;
+            SilverLookUpDataObject lookUps = new SilverLookUpDataObject(host.SecurityProperties, cache, host, host);
+
+            restarted.Service.Dispose();
+            Assert.NotEmpty(host.Fetch("Product", Hammer).Errors);
+            Assert.Equal(0, lookUps.LookUpRowCount(new BaseEntityPropertyLookUp { Configuration = categories }));
+            Assert.Equal("", lookUps.SingleValueLookUpRetrieve(new BaseEntityPropertyLookUp { Configuration = categories, FieldValue = "FOOD" }));
+            restarted.Service.Start(restarted.Service.Port);
+
+            BusinessEntity product = host.Fetch("Product", Hammer);
+            Assert.Empty(product.Errors);
+            Assert.Equal("Hammer", product.Property("Name").ValueToString);
+            Assert.Equal(3, lookUps.LookUpRowCount(new BaseEntityPropertyLookUp { Configuration = categories }));
+            Assert.Equal("Food", lookUps.SingleValueLookUpRetrieve(new BaseEntityPropertyLookUp { Configuration = categories, FieldValue = "FOOD" }));
         }
     }
 }
