@@ -357,10 +357,8 @@ namespace Silver.BusinessEntities
 										// records that, and properties later in the reply are not
 										// applied. The caller gets a partly filled entity.
 										BaseEntityProperty targetProperty = correspondingBaseEntity.Properties.Find(delegate(BaseEntityProperty p) { return p.Name == nodProperty.Attributes["name"].Value; });
-										// This comparison is case-sensitive, whereas the request
-										// side lowercases the data type first. "DateTime" in a
-										// mapping therefore falls to the string branch here.
-										if (targetProperty.Mapping.DataType == "datetime")
+										// The data type is lowercased first, as on the request side.
+										if (targetProperty.Mapping.DataType.ToLower() == "datetime")
 										{
 											if (nodProperty.Attributes["value"].Value.Trim().Length > 0)
 											{
@@ -374,7 +372,7 @@ namespace Silver.BusinessEntities
 										{
 											targetProperty.Value = nodProperty.Attributes["value"].Value;
 										}
-										if (nodProperty.Attributes["termedLabelText"] != null)
+										if (nodProperty.Attributes["termedLabelText"] != null && targetProperty.Mapping.LabelControl != null)
 										{
 											// This writes into the shared mapping configuration,
 											// so the label text change shows up on every entity

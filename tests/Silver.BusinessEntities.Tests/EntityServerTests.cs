@@ -69,6 +69,21 @@ namespace Silver.BusinessEntities.Tests
             Assert.Equal("After", item.Data.Properties.Find(p => p.Name == "Name").ValueToString);
         }
 
+        // The data type "DateTime" is read as a date, as it is written, so the fetched supplier updates.
+        [Fact]
+        public void FetchAndUpdate_ReadADateWhoseDataTypeHasCapitals()
+        {
+            Host host = NewHost();
+            host.BaseEntities.Find(p => p.Name == "Supplier").PropertyMappings.Find(p => p.BaseEntityPropertyName == "ContractDate").DataType = "DateTime";
+            string key = Guid.NewGuid().ToString();
+            OleDbJobs.Add(host, "Supplier", "Code", key, "Name", "Zenith Tools", "ContractDate", new DateTime(2026, 1, 2, 3, 4, 5));
+
+            BusinessEntity fetched = host.Fetch("Supplier", key);
+
+            Assert.IsType<DateTime>(fetched.Property("ContractDate").Base.Value);
+            Assert.True(EntityServerJobs.Update(host, fetched, "Rating", 2));
+        }
+
         [Fact]
         public void Fetch_WithAnOleDBConnectionString_ReadsTheDatabaseDirectly()
         {
