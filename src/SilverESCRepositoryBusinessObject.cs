@@ -443,7 +443,7 @@ namespace Silver.BusinessEntities
                                                     property.Value = nodProperty.Attributes["value"].Value.Replace("{", "").Replace("}", "");
                                                 }
 
-                                                if (nodProperty.Attributes["termedLabelText"] != null)
+                                                if (nodProperty.Attributes["termedLabelText"] != null && property.Mapping.LabelControl != null)
                                                 {
                                                     property.Mapping.LabelControl.LabelText = nodProperty.Attributes["termedLabelText"].Value;
                                                 }
