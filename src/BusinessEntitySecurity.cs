@@ -362,7 +362,7 @@ namespace Silver.BusinessEntities
 							hash = hash.Insert(hash.Length - 5, s.Substring(2, 2));
 						}
 
-						if (p.ClientKey == hash)
+						if (p.ClientKey.Length > 0 && p.ClientKey == hash)
 						{
 							if (action == "Allow" || action == "Allow" + crudMethod)
 								return SecurityAction.Allow;

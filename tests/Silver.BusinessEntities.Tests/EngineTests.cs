@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Example;
 using Silver.Configuration;
+using Silver.Security;
 using Xunit;
 
 namespace Silver.BusinessEntities.Tests
@@ -101,6 +102,9 @@ namespace Silver.BusinessEntities.Tests
 
             Assert.False(customer.DeletePermission());
             Assert.True(customer.RetrievePermission());
+            // A privileged action without a client key is not trusted.
+            customer.PrivilegedActions.Add(new PrivilegedActionSecurity { Action = "BusinessEntitySecurity:Allow", Name = "Customer", SolutionName = "Example" });
+            Assert.False(customer.DeletePermission());
 
             Assert.Equal("Rich", host.Fetch("KeyAccount", rich).Property("Name").ValueToString);
             BusinessEntity denied = host.Fetch("KeyAccount", poor);
