@@ -100,6 +100,7 @@ namespace Silver.BusinessEntities
             // the generic error.
             var parameterInd = 0; // to determine in which typedParameters slot to put the value
             object result = null;
+            int earlierErrors = errors.Count;
 
             bool valid = true;
 
@@ -523,10 +524,9 @@ namespace Silver.BusinessEntities
                 errors.Add(new Error("Keywords in GetBasementCallValue"));
             }
 
-            // Invocation runs only when nothing at all is in errors and no session key was
-            // missing. The errors field is never cleared, so one failure blocks every later call
-            // made through this instance.
-            if (errors.Count == 0 & valid)
+            // Invocation runs only when this call added no errors and no session key was
+            // missing; errors of earlier calls through this instance do not block it.
+            if (errors.Count == earlierErrors & valid)
             {
                 try
                 {
@@ -608,8 +608,8 @@ namespace Silver.BusinessEntities
             BasementCallConstruction basementCall = new BasementCallConstruction(bcc.UiName);
             if (basementCall.Valid)
             {
-                // The call result must be non-null, since ToString is called on it directly.
-                bcc.UiName = (string)GetBasementCallValue(basementCall).ToString();
+                // A call that gives no result leaves the name unchanged.
+                bcc.UiName = GetBasementCallValue(basementCall)?.ToString() ?? bcc.UiName;
             }
         }
 

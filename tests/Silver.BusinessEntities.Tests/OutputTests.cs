@@ -4,6 +4,7 @@ using System.IO;
 using System.Xml;
 using Example;
 using Silver.Basement;
+using Silver.Configuration;
 using Xunit;
 
 namespace Silver.BusinessEntities.Tests
@@ -160,6 +161,22 @@ namespace Silver.BusinessEntities.Tests
 
             Assert.Equal(expected, value);
             Assert.Empty(performer.Errors);
+        }
+
+        // A performer serves several calls: a failing one keeps the configured name and does not block the next.
+        [Fact]
+        public void PerformCalls_AFailingCallKeepsTheNameAndDoesNotBlockTheNext()
+        {
+            Host host = NewHost();
+            BasementCallPerformer performer = new BasementCallPerformer(null, host.SecurityProperties, null, "", "", "Example");
+            BusinessControllerConfiguration failing = new BusinessControllerConfiguration { UiName = "Basement:" + Plugin + "Nobody.Upper(string:x)" };
+            BusinessControllerConfiguration upper = new BusinessControllerConfiguration { UiName = "Basement:" + Plugin + "CustomerRules.Upper(string:x)" };
+
+            performer.PerformCalls(failing);
+            performer.PerformCalls(upper);
+
+            Assert.Equal("Basement:" + Plugin + "Nobody.Upper(string:x)", failing.UiName);
+            Assert.Equal("X", upper.UiName);
         }
 
         [Theory]
