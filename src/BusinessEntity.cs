@@ -113,12 +113,15 @@ namespace Silver.BusinessEntities
         }
 
         /// <summary>
-        /// A null key skips the fetch entirely. An empty key fetches in AddNew mode. Note that
-        /// Configuration is not set by this chain, so the fetch relies on whatever this() left in
-        /// place.
+        /// A null key skips the fetch entirely. An empty key fetches in AddNew mode. One base
+        /// entity per mapping is made before Configuration is set.
         /// </summary>
         public BusinessEntity(string primaryKeyValue, BusinessEntityConfiguration businessEntityConfig, SilverBusinessObjects businessObjects)
         : this(businessEntityConfig, false) {
+
+            foreach (BaseEntityConfigurationMapping mapping in businessEntityConfig.BaseEntityMappings)
+                baseEntities.Add(new BaseEntity(mapping));
+            Configuration = businessEntityConfig;
 
             if (primaryKeyValue != null) {
                 Fetch(primaryKeyValue, businessObjects, null, false, false);

@@ -18,6 +18,8 @@ namespace Silver.BusinessEntities.Tests
             Assert.Empty(fetched.Errors);
             Assert.Equal("Alpha", fetched.Property("Name").ValueToString);
             Assert.Equal("Netherlands", fetched.Property("CountryCode").Base.LookUpValue);
+            BusinessEntity constructed = new BusinessEntity(customer.KeyProperty.ValueToString, host.Entity("Customer"), host.BusinessObjects);
+            Assert.Equal("Alpha", constructed.Property("Name").ValueToString);
         }
 
         [Fact]
