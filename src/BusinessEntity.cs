@@ -948,8 +948,6 @@ namespace Silver.BusinessEntities
                                                     }
                                                 }
 
-                                                // If Create throws, editMode stays AddNew, because
-                                                // the assignment below is skipped.
                                                 bool created = businessObject.Create(searchEntity, this);
 
                                                 editMode = EditModes.Edit;
@@ -963,6 +961,7 @@ namespace Silver.BusinessEntities
                                             } catch (Exception) {
                                                 // We're purposefully ignoring these errors as these do not need to be communicated up to the caller.
                                                 // It may well be that the Create statement does something the retrieve cannot
+                                                editMode = EditModes.Edit;
                                             }
                                         }
                                     }
