@@ -62,8 +62,11 @@ namespace Silver.BusinessEntities
         public object Clone()
         {
             // Shallow copy: the new list shares the same property objects, so changing a property
-            // through the copy also changes it here.
-            return MemberwiseClone();
+            // through the copy also changes it here; adding or removing elements does not.
+            BusinessEntityProperties clone = new BusinessEntityProperties();
+            clone.AddRange(this);
+            clone.IsAnonymousCredential = isAnonymousCredential;
+            return clone;
         }
         /// <summary>
         /// Welke property is de primary key

@@ -20,6 +20,8 @@ namespace Silver.BusinessEntities.Tests
             Assert.Equal("Netherlands", fetched.Property("CountryCode").Base.LookUpValue);
             BusinessEntity constructed = new BusinessEntity(customer.KeyProperty.ValueToString, host.Entity("Customer"), host.BusinessObjects);
             Assert.Equal("Alpha", constructed.Property("Name").ValueToString);
+            ((BusinessEntityProperties)constructed.Properties.Clone()).Clear();
+            Assert.Equal("Alpha", constructed.Property("Name").ValueToString);
         }
 
         [Fact]
