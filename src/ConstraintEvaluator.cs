@@ -21,8 +21,7 @@ namespace Silver.BusinessEntities
         /// </summary>
         List<ConstraintBase> constraints = null;
         /// <summary>
-        /// Collects missing-property errors across calls and is never cleared, so after one failure
-        /// every later Evaluate on this instance returns false.
+        /// Collects the missing-property errors of the last Evaluate call.
         /// </summary>
         Errors errors = new Errors();
         public ConstraintEvaluator()
@@ -80,6 +79,7 @@ namespace Silver.BusinessEntities
         public bool Evaluate(IBusinessEntity businessEntity)
         {
             var isValid = true;
+            errors.Clear();
 
             if (constraints != null && constraints.Count > 0)
             {
@@ -301,10 +301,8 @@ namespace Silver.BusinessEntities
                         return Convert.ToDouble(value);
 
                     case "datetime":
-                        // The time part is dropped, so "datetime" compares whole days only; e.g.
-                        // 10:00 and 18:00 on the same day are equal. Parsing uses the current
-                        // culture.
-                        return DateTime.Parse(value.ToString()).Date;
+                        // Parsing uses the current culture.
+                        return DateTime.Parse(value.ToString());
 
                     case "date":
                         return DateTime.Parse(value.ToString()).Date;

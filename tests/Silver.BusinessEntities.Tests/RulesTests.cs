@@ -123,13 +123,24 @@ namespace Silver.BusinessEntities.Tests
 
             Assert.False(evaluator.Evaluate(card));
             Assert.Equal("Example: Configured property [Nickname] not found", Assert.Single(evaluator.Errors).Message);
+
+            // The same evaluator passes once the session value is there.
+            ConstraintEvaluator tier = new ConstraintEvaluator(new List<ConstraintBase>
+            {
+                RulesJobs.Constraint(SilverParameterType.SECURITY_PROPERTY, "Tier", "EQ", SilverParameterType.LITARAL, "1250", "int")
+            });
+            Assert.False(tier.Evaluate(card));
+            host.SetSessionProperty("Tier", 1250);
+            Assert.True(tier.Evaluate(card));
+            Assert.Empty(tier.Errors);
         }
 
         [Theory]
         [InlineData("05", "5", "int", "EQ", true)]
         [InlineData("2.5", "2.25", "float", "GT", true)]
         [InlineData("1", "true", "boolean", "EQ", true)]
-        [InlineData("2026-01-02 08:00", "2026-01-02 18:00", "datetime", "EQ", true)]
+        [InlineData("2026-01-02 08:00", "2026-01-02 18:00", "datetime", "LT", true)]
+        [InlineData("2026-01-02 08:00", "2026-01-02 18:00", "date", "EQ", true)]
         [InlineData("Beta", "beta", "string", "StartsWith", false)]
         public void EvaluateCondition_ConvertsBothOperandsToTheDataType(string value1, string value2, string dataType, string op, bool expected)
         {
