@@ -96,9 +96,9 @@ namespace Silver.BusinessEntities
                                 }
                                 else
                                 {
-                                    // With more than one division the property stays unset, but
-                                    // the domain is still listed for Save.
-                                    completedDomainIdentifiers.Add(domainOData.Identifier);
+                                    // With more than one division the property stays unset and
+                                    // the domain is not listed for Save.
+                                    errors.Add(new Error(String.Format("Can not determine division for ExactOnline domain {0}", authorizedDomainIdentifier)));
                                 }
                             }
                         }

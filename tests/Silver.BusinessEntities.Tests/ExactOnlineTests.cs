@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml;
 using Example;
+using Newtonsoft.Json.Linq;
 using Silver.Configuration.ExactOnline;
 using Silver.Security;
 using Silver.Stubs.Services;
@@ -16,6 +17,7 @@ namespace Silver.BusinessEntities.Tests
     public sealed class ExactOnlineService : IDisposable
     {
         public readonly ODataService Service;
+        public readonly string DataFile;
 
         public ExactOnlineService()
         {
@@ -24,7 +26,8 @@ namespace Silver.BusinessEntities.Tests
             {
                 directory = Path.GetDirectoryName(directory);
             }
-            Service = new ODataService(Path.Combine(directory, "examples", "Example", "Data", "exactonline.json"));
+            DataFile = Path.Combine(directory, "examples", "Example", "Data", "exactonline.json");
+            Service = new ODataService(DataFile);
             Service.Start(0);
         }
 
@@ -37,10 +40,12 @@ namespace Silver.BusinessEntities.Tests
     public class ExactOnlineTests : IClassFixture<ExactOnlineService>
     {
         private readonly string root;
+        private readonly string dataFile;
 
         public ExactOnlineTests(ExactOnlineService service)
         {
             root = service.Service.BaseAddress;
+            dataFile = service.DataFile;
         }
 
         private Host CreateHost()
@@ -99,6 +104,31 @@ namespace Silver.BusinessEntities.Tests
             XmlDocument document = new XmlDocument();
             document.Load(file);
             Assert.Equal("1001", document.SelectSingleNode("//ExactOnline/@division").Value);
+        }
+
+        // Of several divisions none is taken: the domain is not completed, and Save still succeeds.
+        [Fact]
+        public void DomainCompletion_TakesNoneOfSeveralDivisions()
+        {
+            string rootDirectory = Path.Combine(Path.GetTempPath(), "silver-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(rootDirectory, "Xml"));
+            File.WriteAllText(Path.Combine(rootDirectory, "Xml", "SilverApplication.xml"), "<SilverApplication><Solutions><Solution name=\"Example\"><Domains><ExactOnlineDomains>"
+                + "<ExactOnline identifier=\"Exact\" /></ExactOnlineDomains></Domains></Solution></Solutions></SilverApplication>");
+            JObject data = JObject.Parse(File.ReadAllText(dataFile));
+            ((JArray)data["api/v1/1001/system/Divisions"]["rows"]).Add(new JObject { ["Code"] = 1002, ["Hid"] = 2, ["Description"] = "Example Services", ["CustomerName"] = "Example" });
+            File.WriteAllText(Path.Combine(rootDirectory, "exactonline.json"), data.ToString());
+            using (ODataService service = new ODataService(Path.Combine(rootDirectory, "exactonline.json")))
+            {
+                service.Start(0);
+                Host host = TestHost.Create(new Dictionary<string, string> { { "exactonline", service.BaseAddress } });
+                ExactOnlineJobs.AddDomain(host, service.BaseAddress);
+
+                DomainCompletion completion = ExactOnlineJobs.CompleteDomain(host, rootDirectory);
+
+                Assert.Empty(completion.CompletedDomainIdentifiers);
+                Assert.Equal("Can not determine division for ExactOnline domain Exact", Assert.Single(completion.Errors).Message);
+                Assert.True(completion.Save());
+            }
         }
     }
 }
