@@ -11,7 +11,7 @@ namespace Silver.BusinessEntities
         /// Only identifiers starting with the case-sensitive "Basement:" prefix are handled; any
         /// other identifier leaves the entity untouched.
         /// </summary>
-        public void SetValue(string identifierContainer, object valueContainer, IBusinessEntity containerEntity, string solutionName)
+        public void SetValue(string identifierContainer, ref object valueContainer, IBusinessEntity containerEntity, string solutionName)
         {
             if (identifierContainer.StartsWith("Basement:"))
             {

@@ -86,6 +86,18 @@ namespace Silver.BusinessEntities.Tests
         }
 
         [Fact]
+        public void KeywordProcessor_HandsBackTheCallsValue()
+        {
+            Host host = NewHost();
+            BusinessEntity card = Card(host, "Beta", 20);
+            object value = null;
+
+            new SilverKeywordProcessor().SetValue("Basement:" + Plugin + "CustomerRules.Upper(BusinessEntityProperty:Customer.Name)", ref value, card, "Example");
+
+            Assert.Equal("BETA", value);
+        }
+
+        [Fact]
         public void BasementCallCache_ServesTheSecondEvaluation()
         {
             Host host = NewHost();
