@@ -84,8 +84,8 @@ namespace Silver.BusinessEntities
                             conversionSucceeded = true;
                             break;
                         case "bool":
-                            // Any text other than "0", including "false", becomes true.
-                            result = (value.ToString() != "0");
+                            // Any text other than "0", "false" (any case) or "" becomes true.
+                            result = (value.ToString() != "0" && value.ToString() != "" && value.ToString().ToLower() != "false");
                             conversionSucceeded = true;
                             break;
                         case "datetime":
@@ -159,7 +159,7 @@ namespace Silver.BusinessEntities
                         case "string":
                             break;
                         case "bool":
-                            value = value.ToString() != "0";
+                            value = value.ToString() != "0" && value.ToString() != "" && value.ToString().ToLower() != "false";
                             break;
                         case "datetime":
                         case "date":
@@ -280,7 +280,7 @@ namespace Silver.BusinessEntities
             }
             catch (Exception)
             {
-                value = DBNull.Value;
+                Value = DBNull.Value;
             }
             // Also reached when Utils.Cast itself returned DBNull.
             if (value == DBNull.Value)
@@ -290,12 +290,12 @@ namespace Silver.BusinessEntities
                     case "boolean":
                         if (stringValue == mapping.Base.BooleanTrueValue)
                         {
-                            value = true;
+                            Value = true;
                             break;
                         }
 
                         if (stringValue == mapping.Base.BooleanFalseValue)
-                            value = false;
+                            Value = false;
                         break;
                 }
             }
@@ -471,11 +471,10 @@ namespace Silver.BusinessEntities
                     return value.ToString();
                 }
             } // custom output
-            // The assigned text is ignored: the value is replaced by its own string form, which
-            // turns a typed value into a string.
+            // The assigned text is converted to the property's data type.
             set
             {
-                this.value = this.ValueToString;
+                SetStringToValue(value);
             } // custom input
          }
         private string uiValue = null;

@@ -326,7 +326,6 @@ namespace Silver.BusinessEntities
             {
                errors.Add(new Error(errorPrefix + "Evaluated constant value not of expected type"));
             }
-            value = expression;
             evaluated = true;
             return true;
          }

@@ -85,6 +85,33 @@ namespace Silver.BusinessEntities.Tests
             Assert.Equal(expected, evaluator.ValueToString);
         }
 
+        // A literal, with or without the Constant prefix, is typed by the property it is meant for.
+        [Theory]
+        [InlineData("int", "50", 50)]
+        [InlineData("bool", "Constant:false", false)]
+        [InlineData("bool", "Constant:1", true)]
+        public void ValueEvaluator_TypesALiteralByItsProperty(string dataType, string expression, object expected)
+        {
+            BusinessEntityProperty property = new BusinessEntityProperty(new BusinessEntityPropertyMapping { PropertyName = "Value", DataType = dataType });
+            ValueEvaluator evaluator = new ValueEvaluator(null);
+
+            Assert.True(evaluator.EvaluateConstant(expression, property) || evaluator.EvaluateRemainder(expression, property));
+            Assert.Empty(evaluator.Errors);
+            Assert.Equal(expected, evaluator.Value);
+        }
+
+        [Fact]
+        public void SetStringToValue_TakesTheConfiguredTrueTextIntoTheBaseProperty()
+        {
+            BusinessEntityPropertyMapping mapping = new BusinessEntityPropertyMapping { PropertyName = "Active", DataType = "boolean" };
+            mapping.Base.BooleanTrueValue = "Y";
+            BusinessEntityProperty property = new BusinessEntityProperty(mapping);
+
+            property.SetStringToValue("Y");
+
+            Assert.Equal(true, property.Base.Value);
+        }
+
         [Fact]
         public void KeywordProcessor_HandsBackTheCallsValue()
         {
