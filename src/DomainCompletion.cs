@@ -115,6 +115,7 @@ namespace Silver.BusinessEntities
         public List<Dictionary<string, object>> ExactOnlineDivisions(string authorizedDomainIdentifier)
         {
             List<Dictionary<string, object>> divisions = null;
+            int earlierErrors = errors.Count;
             SilverUserAccessToken userAccessToken = userAccessTokens.Find(t => t.Identifier == authorizedDomainIdentifier);
 
             switch (userAccessToken.Domain)
@@ -149,10 +150,9 @@ namespace Silver.BusinessEntities
                             }
                         }
 
-                        // The errors.Count test covers every earlier error, including those from
-                        // other domains, so after one failure the list request is skipped for all
-                        // later calls.
-                        if (division != null && division.Length > 0 && errors.Count == 0)
+                        // Only an error of this call skips the list request; errors of other
+                        // domains do not.
+                        if (division != null && division.Length > 0 && errors.Count == earlierErrors)
                         {
                             try
                             {

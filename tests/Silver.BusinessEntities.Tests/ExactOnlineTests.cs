@@ -4,6 +4,7 @@ using System.IO;
 using System.Xml;
 using Example;
 using Newtonsoft.Json.Linq;
+using Silver.Configuration;
 using Silver.Configuration.ExactOnline;
 using Silver.Security;
 using Silver.Stubs.Services;
@@ -104,6 +105,20 @@ namespace Silver.BusinessEntities.Tests
             XmlDocument document = new XmlDocument();
             document.Load(file);
             Assert.Equal("1001", document.SelectSingleNode("//ExactOnline/@division").Value);
+        }
+
+        // A domain that fails does not stop the next one.
+        [Fact]
+        public void DomainCompletion_ABrokenDomainDoesNotStopTheNext()
+        {
+            Host host = CreateHost();
+            host.Solution.Domains.OData.Add(new SilverSolutionDomainOData { Identifier = "Broken", ODataType = "ExactOnline", BaseURL = "", AuthorizationProfileId = "example-profile" });
+            List<SilverUserAccessToken> tokens = new List<SilverUserAccessToken> { host.GetUserAccessToken("OData", "Broken"), host.GetUserAccessToken("OData", ExactOnlineJobs.Identifier) };
+            DomainCompletion completion = new DomainCompletion("", tokens, host.Solution, host);
+
+            completion.Execute(new List<string> { "Broken", ExactOnlineJobs.Identifier });
+
+            Assert.Equal(new[] { ExactOnlineJobs.Identifier }, completion.CompletedDomainIdentifiers);
         }
 
         // Of several divisions none is taken: the domain is not completed, and Save still succeeds.
