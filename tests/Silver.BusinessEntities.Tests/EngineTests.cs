@@ -6,6 +6,7 @@ using Example;
 using Silver.Cache;
 using Silver.Configuration;
 using Silver.Models.EditModel.Lookup;
+using Silver.Security;
 using Xunit;
 
 namespace Silver.BusinessEntities.Tests
@@ -145,6 +146,9 @@ namespace Silver.BusinessEntities.Tests
 
             Assert.False(customer.DeletePermission());
             Assert.True(customer.RetrievePermission());
+            // A privileged action without a client key is not trusted.
+            customer.PrivilegedActions.Add(new PrivilegedActionSecurity { Action = "BusinessEntitySecurity:Allow", Name = "Customer", SolutionName = "Example" });
+            Assert.False(customer.DeletePermission());
 
             Assert.Equal("Rich", host.Fetch("KeyAccount", rich).Property("Name").ValueToString);
             BusinessEntity denied = host.Fetch("KeyAccount", poor);

@@ -4,6 +4,7 @@ using System.IO;
 using System.Xml;
 using Example;
 using Silver.Basement;
+using Silver.Configuration;
 using Xunit;
 
 namespace Silver.BusinessEntities.Tests
@@ -84,6 +85,45 @@ namespace Silver.BusinessEntities.Tests
             Assert.Equal(expected, evaluator.ValueToString);
         }
 
+        // A literal, with or without the Constant prefix, is typed by the property it is meant for.
+        [Theory]
+        [InlineData("int", "50", 50)]
+        [InlineData("bool", "Constant:false", false)]
+        [InlineData("bool", "Constant:1", true)]
+        public void ValueEvaluator_TypesALiteralByItsProperty(string dataType, string expression, object expected)
+        {
+            BusinessEntityProperty property = new BusinessEntityProperty(new BusinessEntityPropertyMapping { PropertyName = "Value", DataType = dataType });
+            ValueEvaluator evaluator = new ValueEvaluator(null);
+
+            Assert.True(evaluator.EvaluateConstant(expression, property) || evaluator.EvaluateRemainder(expression, property));
+            Assert.Empty(evaluator.Errors);
+            Assert.Equal(expected, evaluator.Value);
+        }
+
+        [Fact]
+        public void SetStringToValue_TakesTheConfiguredTrueTextIntoTheBaseProperty()
+        {
+            BusinessEntityPropertyMapping mapping = new BusinessEntityPropertyMapping { PropertyName = "Active", DataType = "boolean" };
+            mapping.Base.BooleanTrueValue = "Y";
+            BusinessEntityProperty property = new BusinessEntityProperty(mapping);
+
+            property.SetStringToValue("Y");
+
+            Assert.Equal(true, property.Base.Value);
+        }
+
+        [Fact]
+        public void KeywordProcessor_HandsBackTheCallsValue()
+        {
+            Host host = NewHost();
+            BusinessEntity card = Card(host, "Beta", 20);
+            object value = null;
+
+            new SilverKeywordProcessor().SetValue("Basement:" + Plugin + "CustomerRules.Upper(BusinessEntityProperty:Customer.Name)", ref value, card, "Example");
+
+            Assert.Equal("BETA", value);
+        }
+
         [Fact]
         public void BasementCallCache_ServesTheSecondEvaluation()
         {
@@ -160,6 +200,22 @@ namespace Silver.BusinessEntities.Tests
 
             Assert.Equal(expected, value);
             Assert.Empty(performer.Errors);
+        }
+
+        // A performer serves several calls: a failing one keeps the configured name and does not block the next.
+        [Fact]
+        public void PerformCalls_AFailingCallKeepsTheNameAndDoesNotBlockTheNext()
+        {
+            Host host = NewHost();
+            BasementCallPerformer performer = new BasementCallPerformer(null, host.SecurityProperties, null, "", "", "Example");
+            BusinessControllerConfiguration failing = new BusinessControllerConfiguration { UiName = "Basement:" + Plugin + "Nobody.Upper(string:x)" };
+            BusinessControllerConfiguration upper = new BusinessControllerConfiguration { UiName = "Basement:" + Plugin + "CustomerRules.Upper(string:x)" };
+
+            performer.PerformCalls(failing);
+            performer.PerformCalls(upper);
+
+            Assert.Equal("Basement:" + Plugin + "Nobody.Upper(string:x)", failing.UiName);
+            Assert.Equal("X", upper.UiName);
         }
 
         [Theory]
