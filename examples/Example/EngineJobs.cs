@@ -16,7 +16,7 @@ namespace Example
             string beta = OleDbJobs.Add(host, "Customer", "Name", "Beta", "CountryCode", "DE", "Balance", 10, "Active", true).KeyProperty.ValueToString;
             string gamma = OleDbJobs.Add(host, "Customer", "Name", "Gamma", "CountryCode", "DE", "Balance", 80, "Active", true).KeyProperty.ValueToString;
 
-            // J10: the lookup behind Customer.CountryCode, as a list, filtered, as one value and counted.
+            // The lookup behind Customer.CountryCode, as a list, filtered, as one value and counted.
             BaseEntityPropertyLookUp countries = CountryLookUp(host, "DE");
             SilverLookUpDataObject lookUps = LookUps(host);
             Program.Print("lookup", "list: " + Rows(lookUps.RetrieveDataSet(countries.Configuration, false)));
@@ -25,7 +25,7 @@ namespace Example
             Program.Print("lookup", "DE is " + lookUps.SingleValueLookUpRetrieve(countries) + ", " + lookUps.LookUpRowCount(countries) + " countries");
             Program.PrintErrors("lookup", lookUps.Errors);
 
-            // J12: what configuration blocks and allows, and the user type.
+            // What configuration blocks and allows, and the user type.
             BusinessEntity customer = host.Fetch("Customer", gamma);
             Program.Print("security", "Customer delete " + customer.DeletePermission() + ", retrieve " + customer.RetrievePermission());
             host.SetSessionProperty("AccessControllerType", "E");
@@ -34,7 +34,7 @@ namespace Example
             Program.Print("security", "KeyAccount Gamma (balance 80): " + Outcome(host.Fetch("KeyAccount", gamma)));
             Program.Print("security", "KeyAccount Beta (balance 10): " + Outcome(host.Fetch("KeyAccount", beta)));
 
-            // J11: the method writes its values; the pre-validation disables its button once Active is false.
+            // The method writes its values; the pre-validation disables its button once Active is false.
             customer = host.Fetch("Customer", gamma);
             BusinessEntityRuntimeMethod deactivate = customer.Methods.Find(p => p.Name == "Deactivate");
             bool disabledBefore = deactivate.GuiButtonStateDisabled;

@@ -12,7 +12,7 @@ using Xunit;
 namespace Silver.BusinessEntities.Tests
 {
     /// <summary>
-    /// Lookups (J10), configured methods (J11), security (J12) and a business object that is not
+    /// Lookups, configured methods, security and a business object that is not
     /// configured, through the example's host and configuration.
     /// </summary>
     public class EngineTests
