@@ -150,8 +150,8 @@ namespace Silver.BusinessEntities
                             }
                             else if (HasChildNodes(node, HtmlNodeType.Element))
                             {
-                                string initialDataSourceType = node.Attributes["datasource"].Value;
-                                SilverRepeater silverRepeater = new SilverRepeater(initialDataSourceType);
+                                string dataSource = node.Attributes["datasource"].Value;
+                                SilverRepeater silverRepeater = new SilverRepeater(dataSource);
                                 GetDataSource(silverRepeater);
                                 silverRepeaterStack.Push(silverRepeater);
                                 if (silverRepeater.DataSource != null)
