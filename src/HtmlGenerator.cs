@@ -163,21 +163,21 @@ namespace Silver.BusinessEntities
         #region private methods
         private IBusinessEntity GetBusinessEntity(SilverRepeater silverRepeater)
         {
-            object o = silverRepeater.DataSourceItem;
+            object dataSourceItem = silverRepeater.DataSourceItem;
             IBusinessEntity result = null;
 
-            if (o != null)
+            if (dataSourceItem != null)
             {
                 // The match is on the exact runtime type name, so subclasses with other names
                 // yield null.
-                switch (o.GetType().Name)
+                switch (dataSourceItem.GetType().Name)
                 {
                     case "BusinessEntity":
                     case "IBusinessEntity":
-                        result = (IBusinessEntity)o;
+                        result = (IBusinessEntity)dataSourceItem;
                         break;
                     case "SilverBusinessEntity":
-                        result = ((SilverBusinessEntity)o).Data;
+                        result = ((SilverBusinessEntity)dataSourceItem).Data;
                         break;
                     default:
                         break;
