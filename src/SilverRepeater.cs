@@ -67,9 +67,9 @@ using System;
           {
             if (dataSourceTypeName.Contains(':'))
                {
-                 string[] dataType = dataSourceTypeName.Split(':');
-               this.dataSourceType = dataType[0];
-               this.dataSourceName = dataType[1];
+                 string[] typeAndName = dataSourceTypeName.Split(':');
+               this.dataSourceType = typeAndName[0];
+               this.dataSourceName = typeAndName[1];
                }
             else
                {
