@@ -74,10 +74,9 @@ namespace Silver.BusinessEntities
                             {
                                 if (property.Base.Mapping.ValueFormat.Length > 0)
                                 {
-                                    float TryFloat;
-                                    TryFloat = Convert.ToSingle(property.Value);
-                                    string TryWithString = TryFloat.ToString(property.Base.Mapping.ValueFormat, CultureInfo.GetCultureInfoByIetfLanguageTag("nl-NL"));
-                                    result = TryWithString;
+                                    float floatValue;
+                                    floatValue = Convert.ToSingle(property.Value);
+                                    result = floatValue.ToString(property.Base.Mapping.ValueFormat, CultureInfo.GetCultureInfoByIetfLanguageTag("nl-NL"));
                                 }
                                 else
                                 {
