@@ -209,51 +209,51 @@ namespace Silver.BusinessEntities
 			}
 
 			// Add the columns
-			BusinessEntityProperties bep1 = new BusinessEntityProperties();
+			BusinessEntityProperties columnProperties = new BusinessEntityProperties();
 
 			// complicated selection routine (of all entities take all columns that are selected for listing
 			// and that columns that are either primary key or listcolumn fields)
 
 			// first create a complete propertylist for all items
 			// remember the properties that need to be filled in
-			foreach (BusinessEntityProperty bepx in businessEntityPropertiesList[0])
+			foreach (BusinessEntityProperty bep in businessEntityPropertiesList[0])
 			{
 				// primary key properties are always included
-				if (bepx.PrimaryKey)
+				if (bep.PrimaryKey)
 				{
-					bep1.Add(bepx);
+					columnProperties.Add(bep);
 				}
 				// next check if the not primary key column is excluded by the configuration
-				else if (Configuration.ExcludeProperties.Find(p => p.Name == bepx.Mapping.PropertyName) == null)
+				else if (Configuration.ExcludeProperties.Find(p => p.Name == bep.Mapping.PropertyName) == null)
 				{
 					// now check whether it is defined as a list column field
 					if (listColumnFields != null)
 					{
-						if (listColumnFields.Contains(bepx.Mapping.Base.BaseEntityName + "." + bepx.Mapping.PropertyName))				
+						if (listColumnFields.Contains(bep.Mapping.Base.BaseEntityName + "." + bep.Mapping.PropertyName))				
 						{
-							bep1.Add(bepx);
+							columnProperties.Add(bep);
 						}
 					}
 					else if (listColumnFields == null)
 					{
 						// see if this is a a listcolumn field
-						if (bepx.Mapping.List.ListColumnField)
+						if (bep.Mapping.List.ListColumnField)
 						{
-							bep1.Add(bepx);
+							columnProperties.Add(bep);
 						}
 					}
 				}
 			}
 
-			foreach (BusinessEntityProperty bepx in businessEntityPropertiesList[0])
+			foreach (BusinessEntityProperty bep in businessEntityPropertiesList[0])
 			{
 				// see if it's a column for display
-				if (bep1.Find(p => p.Mapping.PropertyName == bepx.Mapping.PropertyName && p.Mapping.Base.BaseEntityName == bepx.Mapping.Base.BaseEntityName) != null)
+				if (columnProperties.Find(p => p.Mapping.PropertyName == bep.Mapping.PropertyName && p.Mapping.Base.BaseEntityName == bep.Mapping.Base.BaseEntityName) != null)
 				{
 					// Column names are the base entity name followed by the property name with no
 					// separator, for example "Order" and "Date" give "OrderDate".
-					datacolumn = new DataColumn(bepx.Base.Mapping.BaseEntityName + bepx.Mapping.PropertyName);
-					if (bepx.PrimaryKey)
+					datacolumn = new DataColumn(bep.Base.Mapping.BaseEntityName + bep.Mapping.PropertyName);
+					if (bep.PrimaryKey)
 					{
 						datacolumn.Unique = true;
 					}
@@ -262,17 +262,17 @@ namespace Silver.BusinessEntities
 						datacolumn.Unique = false;
 					}
 
-					datacolumn.Caption = bepx.Mapping.Label.LabelText;
+					datacolumn.Caption = bep.Mapping.Label.LabelText;
 
 					// take into account booleans defined as CHAR
-					if (bepx.Mapping.Base.TreatAsBoolean)
+					if (bep.Mapping.Base.TreatAsBoolean)
 					{
 						datacolumn.DataType = typeof(bool);
 					}
 					else
 					{
 						// cases for different datatypes or constructions
-						switch (bepx.Mapping.DataType)
+						switch (bep.Mapping.DataType)
 						{
 							case "boolean":
 								datacolumn.DataType = typeof(bool);
@@ -304,42 +304,42 @@ namespace Silver.BusinessEntities
 					dt.Columns.Add(datacolumn);
 
 					// and see if there is a nessesary string lookup column	to add to that column
-					if (bepx.Mapping.Label.LookUp != null)
+					if (bep.Mapping.Label.LookUp != null)
 					{
 
 						// add a lookup column for this xxx(Lookup)
-						datacolumn = new DataColumn(bepx.Base.Mapping.BaseEntityName + bepx.Mapping.PropertyName + "Lookup");
-						datacolumn.Caption = bepx.Mapping.Label.LabelText;
+						datacolumn = new DataColumn(bep.Base.Mapping.BaseEntityName + bep.Mapping.PropertyName + "Lookup");
+						datacolumn.Caption = bep.Mapping.Label.LabelText;
 						datacolumn.DataType = typeof(string);
 						dt.Columns.Add(datacolumn);
 					}
 
 					// and see if there is a nessesary url lookup column	to add to that column
-					if (bepx.Mapping.Label.UrlConstruction != null)
+					if (bep.Mapping.Label.UrlConstruction != null)
 					{
 						// add a lookup column for this xxx(NavigateUrl)
-						datacolumn = new DataColumn(bepx.Base.Mapping.BaseEntityName + bepx.Mapping.PropertyName + "NavigateUrl");
-						datacolumn.Caption = bepx.Mapping.Label.LabelText;
+						datacolumn = new DataColumn(bep.Base.Mapping.BaseEntityName + bep.Mapping.PropertyName + "NavigateUrl");
+						datacolumn.Caption = bep.Mapping.Label.LabelText;
 						datacolumn.DataType = typeof(string);
 						dt.Columns.Add(datacolumn);
 					}
 
 					//Filename fields in database are to be given back as string, some intervention might still be needed
-					if (bepx.Mapping.Input.ControlType.ToLower() == "silverfileuploader")
+					if (bep.Mapping.Input.ControlType.ToLower() == "silverfileuploader")
 					{
 						// add a lookup column for this xxx(DownloadFilename)
-						datacolumn = new DataColumn(bepx.Base.Mapping.BaseEntityName + bepx.Mapping.PropertyName + "DownloadFilename");
-						datacolumn.Caption = bepx.Mapping.Label.LabelText;
+						datacolumn = new DataColumn(bep.Base.Mapping.BaseEntityName + bep.Mapping.PropertyName + "DownloadFilename");
+						datacolumn.Caption = bep.Mapping.Label.LabelText;
 						datacolumn.DataType = typeof(string);
 						dt.Columns.Add(datacolumn);
 					}
 
 					//If ControlStyleAttribute defined, add column for data binding
-					if (bepx.Mapping.Label.ControlStyleAttribute.Length > 0)
+					if (bep.Mapping.Label.ControlStyleAttribute.Length > 0)
 					{
 						// add a lookup column for this xxx(ControlStyleAttribute)
-						datacolumn = new DataColumn(bepx.Base.Mapping.BaseEntityName + bepx.Mapping.PropertyName + "ControlStyleAttribute");
-						datacolumn.Caption = bepx.Mapping.Label.LabelText;
+						datacolumn = new DataColumn(bep.Base.Mapping.BaseEntityName + bep.Mapping.PropertyName + "ControlStyleAttribute");
+						datacolumn.Caption = bep.Mapping.Label.LabelText;
 						datacolumn.DataType = typeof(string);
 						dt.Columns.Add(datacolumn);
 					}
@@ -456,7 +456,7 @@ namespace Silver.BusinessEntities
 								// Only the columns selected above are filled; this filter also uses
 								// the row's ListColumnField and HideFromUI, so a selected column can
 								// stay null.
-								if (bep1.Find(p => p.Mapping.PropertyName == bep.Mapping.PropertyName && p.Mapping.Base.BaseEntityName == bep.Mapping.Base.BaseEntityName) != null
+								if (columnProperties.Find(p => p.Mapping.PropertyName == bep.Mapping.PropertyName && p.Mapping.Base.BaseEntityName == bep.Mapping.Base.BaseEntityName) != null
 									&& (bep.PrimaryKey || (bep.ListColumnField && !bep.HideFromUI && Configuration.ExcludeProperties.Find(p => p.Name == bep.Mapping.PropertyName) == null)))
 								{
 									// take into account booleans defined as CHAR
