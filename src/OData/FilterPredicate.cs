@@ -283,20 +283,20 @@ namespace Silver.BusinessEntities.OData
               case "EQ":
                 // Equality on a date matches the whole day, e.g. 5 Jan gives ge 5 Jan and lt 6
                 // Jan.
-                DateTime eq1 = ((DateTime)this.PropertyValue).Date;
-                DateTime eq2 = eq1.AddDays(1);
+                DateTime eqDay = ((DateTime)this.PropertyValue).Date;
+                DateTime eqNextDay = eqDay.AddDays(1);
                 returnValue = String.Format(@"({0} ge {1} and {0} lt {2})",
                                     PropertyName,
-                                    ODataLiteral.LiteralDate(eq1),
-                                    ODataLiteral.LiteralDate(eq2));
+                                    ODataLiteral.LiteralDate(eqDay),
+                                    ODataLiteral.LiteralDate(eqNextDay));
                 break;
               case "NE":
-                DateTime neq1 = ((DateTime)this.PropertyValue).Date;
-                DateTime neq2 = neq1.AddDays(1);
+                DateTime neDay = ((DateTime)this.PropertyValue).Date;
+                DateTime neNextDay = neDay.AddDays(1);
                 returnValue = String.Format(@"({0} lt {1} or {0} ge {2})",
                                     PropertyName,
-                                    ODataLiteral.LiteralDate(neq1),
-                                    ODataLiteral.LiteralDate(neq2));
+                                    ODataLiteral.LiteralDate(neDay),
+                                    ODataLiteral.LiteralDate(neNextDay));
                 break;
               case "LT":
               case "GT":
@@ -344,20 +344,20 @@ namespace Silver.BusinessEntities.OData
               case "EQ":
                 // Datetime equality also compares only the day, ignoring the time of
                 // PropertyValue.
-                DateTime equal1 = ((DateTime)this.PropertyValue).Date;
-                DateTime equal2 = equal1.AddDays(1);
+                DateTime eqDay = ((DateTime)this.PropertyValue).Date;
+                DateTime eqNextDay = eqDay.AddDays(1);
                 returnValue = String.Format(@"({0} ge {1} and {0} lt {2})",
                                     PropertyName,
-                                    ODataLiteral.LiteralDate(equal1),
-                                    ODataLiteral.LiteralDate(equal2));
+                                    ODataLiteral.LiteralDate(eqDay),
+                                    ODataLiteral.LiteralDate(eqNextDay));
                 break;
               case "NE":
-                DateTime nequal1 = ((DateTime)this.PropertyValue).Date;
-                DateTime nequal2 = nequal1.AddDays(1);
+                DateTime neDay = ((DateTime)this.PropertyValue).Date;
+                DateTime neNextDay = neDay.AddDays(1);
                 returnValue = String.Format(@"({0} lt {1} or {0} ge {2})",
                                     PropertyName,
-                                    ODataLiteral.LiteralDate(nequal1),
-                                    ODataLiteral.LiteralDate(nequal2));
+                                    ODataLiteral.LiteralDate(neDay),
+                                    ODataLiteral.LiteralDate(neNextDay));
                 break;
               case "LT":
               case "GT":
