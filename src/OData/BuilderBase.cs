@@ -113,8 +113,7 @@ namespace Silver.BusinessEntities.OData
       }
 
       ctr += inFilterResults.Count;
-      var result = String.Join (" " + this.Operator + " ", inFilterResults);
-      return result;
+      return String.Join (" " + this.Operator + " ", inFilterResults);
 
     }
 
