@@ -57,7 +57,7 @@ namespace Silver.BusinessEntities;
     string result = "";
     string _operator = "";
     string _sql = "";
-    int _predicates = 0;
+    int predicateCount = 0;
 
     if (this.predicates.Count > 0)
       {
@@ -68,12 +68,12 @@ namespace Silver.BusinessEntities;
           {
           result = result + _operator + _sql;
           _operator = " " + this.Operator + " ";
-          _predicates++;
+          predicateCount++;
           }
         }
       }
  
-    if (_predicates > 1) return "(" + result + ")";
+    if (predicateCount > 1) return "(" + result + ")";
     else return result;
     }
  
