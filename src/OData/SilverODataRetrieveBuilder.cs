@@ -117,14 +117,14 @@ namespace Silver.BusinessEntities.OData
         {
           // The keys are or'ed, e.g. keys 1 and 2 give (Id eq 1 or Id eq 2), then and'ed with the
           // other filters.
-          OrBuilder orx = new OrBuilder();
+          OrBuilder primaryKeyFilter = new OrBuilder();
 
           foreach (var item in primaryKeyValues)
           {
-            orx.AppendFilter(primaryKeyField.Mapping.Domains.OData.PropertyName, primaryKeyField.Mapping.DataType, item, "EQ");
+            primaryKeyFilter.AppendFilter(primaryKeyField.Mapping.Domains.OData.PropertyName, primaryKeyField.Mapping.DataType, item, "EQ");
           }
 
-          AppendFilter(orx);
+          AppendFilter(primaryKeyFilter);
         }
         else 
         {
