@@ -387,14 +387,14 @@ namespace Silver.BusinessEntities
                                 }
                             case "string":
                                 {
-                                    string s = (string)basementCallConstructionParameter.Value.ToString();
+                                    string s = basementCallConstructionParameter.Value.ToString();
                                     basementCall.TypedParameters[parameterInd] = s;
                                     break;
                                 }
                             // Unknown type names are passed through as strings.
                             default:
                                 {
-                                    string s = (string)basementCallConstructionParameter.Value.ToString();
+                                    string s = basementCallConstructionParameter.Value.ToString();
                                     basementCall.TypedParameters[parameterInd] = s;
                                     break;
                                 }
@@ -427,7 +427,7 @@ namespace Silver.BusinessEntities
                                             }
                                         case "string":
                                             {
-                                                string s = (string)entityProperty.ValueToString;
+                                                string s = entityProperty.ValueToString;
                                                 basementCall.TypedParameters[parameterInd] = s;
                                                 break;
                                             }

@@ -49,7 +49,7 @@ namespace Silver.BusinessEntities
                         valueContainer = basementCallPerformer.GetBasementCallValue(basementcall);
                         // The performer's errors are copied onto the container entity so the
                         // caller sees every error in one list.
-                        foreach (var error in (List<Error>)basementCallPerformer.Errors)
+                        foreach (var error in basementCallPerformer.Errors)
                             containerEntity.Errors.Add(error);
                     }
                     catch (Exception ex)
