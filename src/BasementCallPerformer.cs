@@ -123,21 +123,21 @@ namespace Silver.BusinessEntities
                                     // BusinessEntityProperty value passes through unchanged, and
                                     // that is fine because the test below checks the original
                                     // segment text.
-                                    string replaceContainer = segment.KeyValuePair.Value.ToString().Replace("SilverSession.", "");
+                                    string securityPropertyName = segment.KeyValuePair.Value.ToString().Replace("SilverSession.", "");
 
                                     if (segment.KeyValuePair.Value.ToString().StartsWith("SilverSession.") && securityProperties != null)
                                     {
-                                        if (securityProperties.Find(p => p.Mapping.PropertyName == replaceContainer) != null)
+                                        if (securityProperties.Find(p => p.Mapping.PropertyName == securityPropertyName) != null)
                                         {
                                             // The segment is overwritten in place with the
                                             // resolved value. If the same construction is resolved
                                             // again, it no longer sees the placeholder and keeps
                                             // the earlier value.
-                                            segment.KeyValuePair.Value = securityProperties.Find(p => p.Mapping.PropertyName == replaceContainer).Value;
+                                            segment.KeyValuePair.Value = securityProperties.Find(p => p.Mapping.PropertyName == securityPropertyName).Value;
                                             // The first segment that resolves sets the data type.
                                             // Later segments never override a type that is already
                                             // set.
-                                            if (basementCallConstructionParameter.DataType == null) basementCallConstructionParameter.DataType = securityProperties.Find(p => p.Mapping.PropertyName == replaceContainer).Base.Mapping.DataType;
+                                            if (basementCallConstructionParameter.DataType == null) basementCallConstructionParameter.DataType = securityProperties.Find(p => p.Mapping.PropertyName == securityPropertyName).Base.Mapping.DataType;
                                             // Key-value segments are joined with ";". For example,
                                             // key "id", operator "=", value 5 followed by key
                                             // "name", operator "=", value "x" gives "id=5;name=x".
@@ -167,12 +167,12 @@ namespace Silver.BusinessEntities
                                                 // Matching is by property name first and then by
                                                 // entity name. If several properties match, the
                                                 // first one wins.
-                                                var propryList = businessEntity.Properties.FindAll(p => p.Mapping.Base.BaseEntityPropertyName == baseEntityPropertyName);
-                                                var pp = propryList.Find(p => p.Mapping.Base.BaseEntityName == baseEntityName);
-                                                if (pp != null)
+                                                var matchingProperties = businessEntity.Properties.FindAll(p => p.Mapping.Base.BaseEntityPropertyName == baseEntityPropertyName);
+                                                var property = matchingProperties.Find(p => p.Mapping.Base.BaseEntityName == baseEntityName);
+                                                if (property != null)
                                                 {
-                                                    segment.KeyValuePair.Value = pp.Value;
-                                                    if (basementCallConstructionParameter.DataType == null) basementCallConstructionParameter.DataType = pp.Base.Mapping.DataType;
+                                                    segment.KeyValuePair.Value = property.Value;
+                                                    if (basementCallConstructionParameter.DataType == null) basementCallConstructionParameter.DataType = property.Base.Mapping.DataType;
                                                     if (parm.Length > 0) parm += ";";
                                                     // A null property value adds the key and operator
                                                     // with empty value text.
@@ -209,20 +209,20 @@ namespace Silver.BusinessEntities
                             parm = basementCallConstructionParameter.Value.ToString();
                             if (segment.Value.ToString().StartsWith("SilverSession."))
                             {
-                                string replaceContainer = segment.Value.ToString().Replace("SilverSession.", "");
+                                string securityPropertyName = segment.Value.ToString().Replace("SilverSession.", "");
                                 if (securityProperties != null)
                                 {
-                                    if (securityProperties.Find(p => p.Mapping.PropertyName == replaceContainer) != null)
+                                    if (securityProperties.Find(p => p.Mapping.PropertyName == securityPropertyName) != null)
                                     {
-                                        segment.Value = securityProperties.Find(p => p.Mapping.PropertyName == replaceContainer).Value;
-                                        if (basementCallConstructionParameter.DataType == null) basementCallConstructionParameter.DataType = securityProperties.Find(p => p.Mapping.PropertyName == replaceContainer).Base.Mapping.DataType;
+                                        segment.Value = securityProperties.Find(p => p.Mapping.PropertyName == securityPropertyName).Value;
+                                        if (basementCallConstructionParameter.DataType == null) basementCallConstructionParameter.DataType = securityProperties.Find(p => p.Mapping.PropertyName == securityPropertyName).Base.Mapping.DataType;
                                         parm = segment.Value.ToString();
                                     }
                                     else
                                     {
                                         // Unlike the key-value path, a missing session property
                                         // here records an error, which blocks the invocation.
-                                        errors.Add(new Error("SecurityProperty [" + replaceContainer + "] not found."));
+                                        errors.Add(new Error("SecurityProperty [" + securityPropertyName + "] not found."));
                                     }
                                 }
                             }
@@ -236,12 +236,12 @@ namespace Silver.BusinessEntities
                                         string baseEntityName = targetValue.Substring(0, targetValue.IndexOf("."));
                                         string baseEntityPropertyName = targetValue.Substring(targetValue.IndexOf(".") + 1, targetValue.Length - 1 - targetValue.IndexOf("."));
 
-                                        var propryList = businessEntity.Properties.FindAll(p => p.Mapping.Base.BaseEntityPropertyName == baseEntityPropertyName);
-                                        var pp = propryList.Find(p => p.Mapping.Base.BaseEntityName == baseEntityName);
-                                        if (pp != null)
+                                        var matchingProperties = businessEntity.Properties.FindAll(p => p.Mapping.Base.BaseEntityPropertyName == baseEntityPropertyName);
+                                        var property = matchingProperties.Find(p => p.Mapping.Base.BaseEntityName == baseEntityName);
+                                        if (property != null)
                                         {
-                                            segment.Value = pp.Value;
-                                            if (basementCallConstructionParameter.DataType == null) basementCallConstructionParameter.DataType = pp.Base.Mapping.DataType;
+                                            segment.Value = property.Value;
+                                            if (basementCallConstructionParameter.DataType == null) basementCallConstructionParameter.DataType = property.Base.Mapping.DataType;
                                             // A null property value becomes an empty string, so
                                             // the typed conversion below sees "" rather than null.
                                             if (segment.Value != null)
