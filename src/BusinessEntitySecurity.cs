@@ -180,7 +180,7 @@ namespace Silver.BusinessEntities
 		
 		public new PreCheckResults Evaluate()
 		{
-			ValueEvaluatorContext isEvaluatorContext = context;
+			ValueEvaluatorContext evaluatorContext = context;
 			bool block = false;
 			bool allow = false;
 			bool filter = false;
@@ -209,54 +209,54 @@ namespace Silver.BusinessEntities
 							preCheckResults = PreCheckResults.Blocked;
 							break;
 						default:
-							if (isEvaluatorContext == null)
+							if (evaluatorContext == null)
 							{
 								if (businessEntity != null)
-									isEvaluatorContext = new ValueEvaluatorContext(businessEntity);
+									evaluatorContext = new ValueEvaluatorContext(businessEntity);
 								else
 								{
 									preCheckResults = PreCheckResults.Blocked;
 									break;
 								}
 							}
-							var y = configuration.Security.PreChecks.Where(p => p.CrudMethod == crudMethod).Select(p => p.Priority).OrderBy(p => p).Distinct();
+							var priorities = configuration.Security.PreChecks.Where(p => p.CrudMethod == crudMethod).Select(p => p.Priority).OrderBy(p => p).Distinct();
 
-							foreach (int priority in y)
+							foreach (int priority in priorities)
 							{
-								foreach (BusinessEntitySecurityPreCheck dr
+								foreach (BusinessEntitySecurityPreCheck preCheck
 									in configuration.Security.PreChecks.FindAll(
 										delegate(BusinessEntitySecurityPreCheck p)
 										{ return p.CrudMethod == crudMethod && p.Priority == priority; }))
 								{
 									
-									ValueEvaluator v = new ValueEvaluator(isEvaluatorContext);
-									if (v.EvaluateBasementCall(dr.FunctionBasementCall, dr.Domain, dr.Identifier) ||
-									    v.EvaluateBasementCall(dr.Function, dr.Domain, dr.Identifier))
+									ValueEvaluator valueEvaluator = new ValueEvaluator(evaluatorContext);
+									if (valueEvaluator.EvaluateBasementCall(preCheck.FunctionBasementCall, preCheck.Domain, preCheck.Identifier) ||
+									    valueEvaluator.EvaluateBasementCall(preCheck.Function, preCheck.Domain, preCheck.Identifier))
 									{
-									    if (v.Errors.Count == 0)
+									    if (valueEvaluator.Errors.Count == 0)
 									    {
-									        if (v.Value != null && (bool)v.Value)
+									        if (valueEvaluator.Value != null && (bool)valueEvaluator.Value)
 									        {
-									            if (dr.Action == "block")
+									            if (preCheck.Action == "block")
 									            {
 									                block = true;
 									                if (businessEntity != null) {
-									                    businessEntity.SecurityMessages.Add(new Error(dr.Blockmessage));
+									                    businessEntity.SecurityMessages.Add(new Error(preCheck.Blockmessage));
 									                }
 									            }
-									            if (dr.Action == "allow")
+									            if (preCheck.Action == "allow")
 									            {
 									                allow = true;
 									            }
-									            if (dr.Action == "filter")
+									            if (preCheck.Action == "filter")
 									            {
 									                filter = true;
-									                foreach (string s in dr.FilterGroupList)
+									                foreach (string s in preCheck.FilterGroupList)
 									                {
 									                    if (!filterGroups.Contains(s))
 									                        filterGroups.Add(s);
 									                }
-									                foreach (string s in dr.ExceptionGroupList)
+									                foreach (string s in preCheck.ExceptionGroupList)
 									                {
 									                    if (!exceptionGroups.Contains(s))
 									                        exceptionGroups.Add(s);
