@@ -40,21 +40,21 @@ namespace Silver.BusinessEntities
         /// <remarks>Business entity properties and security properties are resolved through the business entity;
         /// literals and all other types return the parameter value as is. LDAP_SECURITY_PROPERTY is not supported.</remarks>
         /// <param name="parameter">The parameter whose value is to be retrieved.</param>
-        /// <param name="be">The business entity used to resolve business entity properties and security properties.</param>
+        /// <param name="businessEntity">The business entity used to resolve business entity properties and security properties.</param>
         /// <returns>The resolved string value for the specified parameter.</returns>
         /// <exception cref="NotSupportedException">Thrown when the parameter type is LDAP_SECURITY_PROPERTY.</exception>
-        private string GetParameterValue(SilverParameter parameter, IBusinessEntity be)
+        private string GetParameterValue(SilverParameter parameter, IBusinessEntity businessEntity)
         {
             // Each case returns a string; the security case matches on MappingPropertyName,
             // whereas Evaluate matches security properties on Name.
             switch (parameter.ParameterType)
             {
                 case SilverParameterType.BUSINESS_ENTITY_PROPERTY:
-                    var bePropertyParameter = be.Property(parameter.Value);
+                    var bePropertyParameter = businessEntity.Property(parameter.Value);
                     return bePropertyParameter.Value.ToString();
 
                 case SilverParameterType.SECURITY_PROPERTY:
-                    var valueEvaluatorContext = new ValueEvaluatorContext(be);
+                    var valueEvaluatorContext = new ValueEvaluatorContext(businessEntity);
                     var securityProperty = valueEvaluatorContext.SecurityProperties.FirstOrDefault(x => x.MappingPropertyName == parameter.Value);
                     return securityProperty.Value.ToString();
 
@@ -240,25 +240,25 @@ namespace Silver.BusinessEntities
                         throw new InvalidOperationException("Contains is only valid for strings.");
 
                     case "NotContains":
-                        if (convertedValue1 is string str0 && convertedValue2 is string substr0)
+                        if (convertedValue1 is string searched && convertedValue2 is string excluded)
                         {
-                            return !str0.Contains(substr0);
+                            return !searched.Contains(excluded);
                         }
                         throw new InvalidOperationException("Contains is only valid for strings.");
 
                     case "StartsWith":
-                        if (convertedValue1 is string str1 && convertedValue2 is string substr1)
+                        if (convertedValue1 is string text && convertedValue2 is string prefix)
                         {
                             // StartsWith(string) and EndsWith(string) use the current culture,
                             // unlike Contains.
-                            return str1.StartsWith(substr1);
+                            return text.StartsWith(prefix);
                         }
                         throw new InvalidOperationException("StartsWith is only valid for strings.");
 
                     case "EndsWith":
-                        if (convertedValue1 is string str2 && convertedValue2 is string substr2)
+                        if (convertedValue1 is string subject && convertedValue2 is string suffix)
                         {
-                            return str2.EndsWith(substr2);
+                            return subject.EndsWith(suffix);
                         }
                         throw new InvalidOperationException("EndsWith is only valid for strings.");
 
