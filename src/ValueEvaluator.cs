@@ -302,8 +302,7 @@ namespace Silver.BusinessEntities
       /// </summary>
       public bool EvaluateRemainder(String expression)
       {
-         ValueEvaluatorType ve = ValueType(expression);
-         if (ve == ValueEvaluatorType.Unknown)
+         if (ValueType(expression) == ValueEvaluatorType.Unknown)
          {
             value = expression;
             evaluated = true;
@@ -314,8 +313,7 @@ namespace Silver.BusinessEntities
 
       public bool EvaluateRemainder(String expression, BusinessEntityProperty property)
       {
-         ValueEvaluatorType ve = ValueType(expression);
-         if (ve == ValueEvaluatorType.Unknown)
+         if (ValueType(expression) == ValueEvaluatorType.Unknown)
          {
             object parsedValue;
             if (property.TryParse(expression, out parsedValue))
