@@ -401,10 +401,10 @@ namespace Silver.BusinessEntities
                             // empty, which then means no match.
                             if (entitySecurityFilter.Operator.ToUpper() == "IN" && entitySecurityFilter.InLookUpConfiguration != null) {
 
-                                SilverLookUpDataObject temp = new SilverLookUpDataObject(sessionSecurityProperties, dataObjectCacheController, userAccessTokenProvider, webClientExceptionHandler);
-                                DataSet rulesCheckValueSet = temp.RetrieveDataSet(entitySecurityFilter.InLookUpConfiguration, true);
+                                SilverLookUpDataObject lookUpDataObject = new SilverLookUpDataObject(sessionSecurityProperties, dataObjectCacheController, userAccessTokenProvider, webClientExceptionHandler);
+                                DataSet rulesCheckValueSet = lookUpDataObject.RetrieveDataSet(entitySecurityFilter.InLookUpConfiguration, true);
 
-                                if (temp.Errors.Count == 0 && rulesCheckValueSet != null && rulesCheckValueSet.Tables.Count == 1) {
+                                if (lookUpDataObject.Errors.Count == 0 && rulesCheckValueSet != null && rulesCheckValueSet.Tables.Count == 1) {
                                     foreach (DataRow dr in rulesCheckValueSet.Tables[0].Rows) {
                                         checkValues.Add(dr[0]);
                                     }
@@ -569,10 +569,10 @@ namespace Silver.BusinessEntities
 
                             if (securityException.Operator.ToUpper() == "IN" && securityException.InLookUpConfiguration != null) {
 
-                                SilverLookUpDataObject temp = new SilverLookUpDataObject(sessionSecurityProperties, dataObjectCacheController, userAccessTokenProvider, webClientExceptionHandler);
-                                DataSet rulesCheckValueSet = temp.RetrieveDataSet(securityException.InLookUpConfiguration, true);
+                                SilverLookUpDataObject lookUpDataObject = new SilverLookUpDataObject(sessionSecurityProperties, dataObjectCacheController, userAccessTokenProvider, webClientExceptionHandler);
+                                DataSet rulesCheckValueSet = lookUpDataObject.RetrieveDataSet(securityException.InLookUpConfiguration, true);
 
-                                if (temp.Errors.Count == 0 && rulesCheckValueSet != null && rulesCheckValueSet.Tables.Count == 1) {
+                                if (lookUpDataObject.Errors.Count == 0 && rulesCheckValueSet != null && rulesCheckValueSet.Tables.Count == 1) {
                                     foreach (DataRow dr in rulesCheckValueSet.Tables[0].Rows) {
                                         checkValues.Add(dr[0]);
                                     }
@@ -1014,7 +1014,7 @@ namespace Silver.BusinessEntities
             // Now loop through all the LookUpProperties involved, retrieving their values on this occasion,
             // once the copy above has bound each to its retrieved base property.
             if (!includeAllLookUpValues) {
-                SilverLookUpDataObject temp = new SilverLookUpDataObject(sessionSecurityProperties, dataObjectCacheController, userAccessTokenProvider, webClientExceptionHandler);
+                SilverLookUpDataObject lookUpDataObject = new SilverLookUpDataObject(sessionSecurityProperties, dataObjectCacheController, userAccessTokenProvider, webClientExceptionHandler);
 
                 foreach (BusinessEntityProperty bep in ListFields) {
                     // In the list fields it is not possible to look up input or labels by default. Therefore catch it, and fill it with what's expected in terms of LookUpValue
@@ -1023,7 +1023,7 @@ namespace Silver.BusinessEntities
                     if (personalizedInput != null) {
                         if (personalizedInput.LookUp != null) {
                             personalizedInputLookUp.FieldValue = bep.Base.ValueToString;
-                            bep.LookUpValue = temp.SingleValueLookUpRetrieve(personalizedInputLookUp);
+                            bep.LookUpValue = lookUpDataObject.SingleValueLookUpRetrieve(personalizedInputLookUp);
                         }
 
                         // A mapping without a LookUp still copies the code value. This assumes
@@ -1036,7 +1036,7 @@ namespace Silver.BusinessEntities
                     if (personalizedLabel != null) {
                         if (personalizedLabel.LookUp != null) {
                             personalizedLabelLookUp.FieldValue = bep.Base.ValueToString;
-                            bep.LookUpValue = temp.SingleValueLookUpRetrieve(personalizedLabelLookUp);
+                            bep.LookUpValue = lookUpDataObject.SingleValueLookUpRetrieve(personalizedLabelLookUp);
                         }
 
                         bep.LookUpCodeValue = personalizedLabelLookUp.CodeValueToString;
@@ -1065,7 +1065,7 @@ namespace Silver.BusinessEntities
                 if (dataObjectCacheController == null)
                     dataObjectCacheController = new SilverDataObjectCacheController();
 
-                SilverLookUpDataObject temp = new SilverLookUpDataObject(sessionSecurityProperties, dataObjectCacheController, userAccessTokenProvider, webClientExceptionHandler);
+                SilverLookUpDataObject lookUpDataObject = new SilverLookUpDataObject(sessionSecurityProperties, dataObjectCacheController, userAccessTokenProvider, webClientExceptionHandler);
 
                 foreach (BusinessEntityProperty bep in Properties) {
                     if (bep.Mapping.Input != null) {
@@ -1095,7 +1095,7 @@ namespace Silver.BusinessEntities
 
                             bepl.FieldValue = bep.ValueToString;
 
-                            bep.LookUpValue = temp.SingleValueLookUpRetrieve(bepl);
+                            bep.LookUpValue = lookUpDataObject.SingleValueLookUpRetrieve(bepl);
                         }
                     }
 
@@ -1124,12 +1124,12 @@ namespace Silver.BusinessEntities
 
                             bep.Base.LabelLookUp.FieldValue = bep.ValueToString;
 
-                            bep.LookUpValue = temp.SingleValueLookUpRetrieve(bep.Base.LabelLookUp);
+                            bep.LookUpValue = lookUpDataObject.SingleValueLookUpRetrieve(bep.Base.LabelLookUp);
                         }
                     }
                 }
 
-                foreach (Silver.Core.Error error in temp.Errors)
+                foreach (Silver.Core.Error error in lookUpDataObject.Errors)
                     errors.Add(error);
 
                 // An empty key forces AddNew again, even if a synced create switched the mode back
