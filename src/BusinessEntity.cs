@@ -862,7 +862,7 @@ namespace Silver.BusinessEntities
                             // master key to follow yet.
                             if (bemd.Configuration.BehaviourIsSynced) {
                                 if (EditMode != EditModes.AddNew) {
-                                    bool iszSignature = false;
+                                    bool hasSignature = false;
                                     Silver.Configuration.AddNewModes addNewMode;
                                     BaseEntity retrievedBusinessEntity;
 
@@ -871,7 +871,7 @@ namespace Silver.BusinessEntities
 
                                             if (bep.Base.Mapping.BaseEntityName == bemd.Configuration.Name) {
                                                 if (bep.Mapping.Source != null && bep.Mapping.Source.IsSignature)
-                                                    iszSignature = true;
+                                                    hasSignature = true;
 
                                                 if (bep.Mapping.IsForeignKeySegment) {
                                                     // The foreign key value comes from the master
@@ -924,7 +924,7 @@ namespace Silver.BusinessEntities
                                     // sources, the row is not created; a signature mismatch is
                                     // reported instead.
                                     if (retrievedBusinessEntity.AutoCreate && businessObject.Errors.Count == 0) {
-                                        if (iszSignature) {
+                                        if (hasSignature) {
                                             errors.Add(new Error("BusinessEntity.Fetch: " + string.Format("Signature mismatch in BaseEntity {0}", bemd.Configuration.Name)));
 
                                         } else {
