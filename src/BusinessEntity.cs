@@ -1078,8 +1078,8 @@ namespace Silver.BusinessEntities
                                 foreach (LookUpQueryExtensionsWhereAppend append in where.Appends) {
                                     if (append.FieldValueFunction.Length > 0) {
                                         if (append.FieldValueFunction.StartsWith("BusinessEntityProperty:")) {
-                                            string fieldFileName = append.FieldValueFunction.Replace("BusinessEntityProperty:", "");
-                                            BusinessEntityProperty targetProperty = FindBusinessEntityProperty(fieldFileName);
+                                            string targetPropertyName = append.FieldValueFunction.Replace("BusinessEntityProperty:", "");
+                                            BusinessEntityProperty targetProperty = FindBusinessEntityProperty(targetPropertyName);
 
                                             if (targetProperty != null) {
                                                 append.FieldValue = targetProperty.ValueToString;
@@ -1109,8 +1109,8 @@ namespace Silver.BusinessEntities
                                 foreach (LookUpQueryExtensionsWhereAppend append in where.Appends) {
                                     if (append.FieldValueFunction.Length > 0) {
                                         if (append.FieldValueFunction.StartsWith("BusinessEntityProperty:")) {
-                                            string fieldFileName = append.FieldValueFunction.Replace("BusinessEntityProperty:", "");
-                                            BusinessEntityProperty targetProperty = FindBusinessEntityProperty(fieldFileName);
+                                            string targetPropertyName = append.FieldValueFunction.Replace("BusinessEntityProperty:", "");
+                                            BusinessEntityProperty targetProperty = FindBusinessEntityProperty(targetPropertyName);
 
                                             if (targetProperty != null) {
                                                 append.FieldValue = targetProperty.ValueToString;
@@ -2738,8 +2738,8 @@ namespace Silver.BusinessEntities
                                 // as the master and this one as the slave, so the UI can refresh
                                 // dependent lookups.
                                 if (append.FieldValueFunction.StartsWith("BusinessEntityProperty:")) {
-                                    string fieldFileName = append.FieldValueFunction.Replace("BusinessEntityProperty:", "");
-                                    BusinessEntityProperty targetProperty = FindBusinessEntityProperty(fieldFileName);
+                                    string targetPropertyName = append.FieldValueFunction.Replace("BusinessEntityProperty:", "");
+                                    BusinessEntityProperty targetProperty = FindBusinessEntityProperty(targetPropertyName);
 
                                     if (targetProperty != null) {
                                         targetProperty.LookupMasterField = true;
