@@ -2403,18 +2403,18 @@ namespace Silver.BusinessEntities
         /// </summary>
         private void SetErrors() {
             this.errors = new Errors();
-            foreach (BaseEntity bep in this.BaseEntities) {
-                if (bep.Errors.Count > 0) {
-                    this.errors.Add(new Error("BaseEntity [" + bep.Configuration.Name + "] contains " + bep.Errors.Count + " errors."));
+            foreach (BaseEntity baseEntity in this.BaseEntities) {
+                if (baseEntity.Errors.Count > 0) {
+                    this.errors.Add(new Error("BaseEntity [" + baseEntity.Configuration.Name + "] contains " + baseEntity.Errors.Count + " errors."));
 
-                    foreach (Error err in bep.Errors) {
+                    foreach (Error err in baseEntity.Errors) {
                         this.errors.Add(err);
                     }
 
-                    if (bep.DataBinder.Errors.Count > 0) {
-                        this.errors.Add(new Error("BaseEntity [" + bep.Configuration.Name + "] DataBinder contains " + bep.DataBinder.Errors.Count + " errors."));
+                    if (baseEntity.DataBinder.Errors.Count > 0) {
+                        this.errors.Add(new Error("BaseEntity [" + baseEntity.Configuration.Name + "] DataBinder contains " + baseEntity.DataBinder.Errors.Count + " errors."));
 
-                        foreach (Error err in bep.DataBinder.Errors) {
+                        foreach (Error err in baseEntity.DataBinder.Errors) {
                             this.errors.Add(err);
                         }
                     }
