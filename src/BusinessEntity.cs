@@ -1217,41 +1217,41 @@ namespace Silver.BusinessEntities
                                         }
                                     }
 
-                                    foreach (BusinessEntityTriggerExtendedMethod rec in trigger.ExtendedMethods) {
+                                    foreach (BusinessEntityTriggerExtendedMethod extendedMethod in trigger.ExtendedMethods) {
                                         try {
                                             // The name check ignores case, but the second lookup
                                             // compares exactly; a name that differs only in case
                                             // makes Find return null and throws, which the catch
                                             // records.
-                                            if (Methods.Find(p => p.Name.ToLower() == rec.MethodName.ToLower()) != null) {
+                                            if (Methods.Find(p => p.Name.ToLower() == extendedMethod.MethodName.ToLower()) != null) {
                                                 // The follow-up method runs only when its
                                                 // prevalidation did NOT pass.
-                                                if (!Methods.Find(p => p.Name == rec.MethodName).PreValidationResult) {
-                                                    if (ExecuteMethod(rec.MethodName)) {
-                                                        if (rec.ShowUserNotifications) {
-                                                            if (rec.SuccessMessage.Trim().Length > 0) {
-                                                                triggerNotifications.Add(new Silver.Core.Error(rec.SuccessMessage));
+                                                if (!Methods.Find(p => p.Name == extendedMethod.MethodName).PreValidationResult) {
+                                                    if (ExecuteMethod(extendedMethod.MethodName)) {
+                                                        if (extendedMethod.ShowUserNotifications) {
+                                                            if (extendedMethod.SuccessMessage.Trim().Length > 0) {
+                                                                triggerNotifications.Add(new Silver.Core.Error(extendedMethod.SuccessMessage));
                                                             } else {
-                                                                triggerNotifications.Add(new Silver.Core.Error("Method " + rec.MethodName + " succeeded"));
+                                                                triggerNotifications.Add(new Silver.Core.Error("Method " + extendedMethod.MethodName + " succeeded"));
                                                             }
                                                         }
                                                     } else {
-                                                        if (rec.ShowUserErrors) {
-                                                            if (rec.FailureMessage.Trim().Length > 0) {
-                                                                triggerErrors.Add(new Silver.Core.Error(rec.FailureMessage));
+                                                        if (extendedMethod.ShowUserErrors) {
+                                                            if (extendedMethod.FailureMessage.Trim().Length > 0) {
+                                                                triggerErrors.Add(new Silver.Core.Error(extendedMethod.FailureMessage));
                                                             } else {
-                                                                triggerErrors.Add(new Silver.Core.Error("Method " + rec.MethodName + " failed"));
+                                                                triggerErrors.Add(new Silver.Core.Error("Method " + extendedMethod.MethodName + " failed"));
                                                             }
                                                         }
                                                     }
                                                 }
                                             } else {
-                                                if (rec.ShowUserErrors) {
-                                                    triggerErrors.Add(new Silver.Core.Error("Method " + rec.MethodName + " invalid"));
+                                                if (extendedMethod.ShowUserErrors) {
+                                                    triggerErrors.Add(new Silver.Core.Error("Method " + extendedMethod.MethodName + " invalid"));
                                                 }
                                             }
                                         } catch (Exception e) {
-                                            errors.Add(new Silver.Core.Error("Method " + rec.MethodName + " failed: " + e.Message));
+                                            errors.Add(new Silver.Core.Error("Method " + extendedMethod.MethodName + " failed: " + e.Message));
                                         }
                                     }
                                 }
