@@ -91,23 +91,23 @@ namespace Silver.BusinessEntities
                         case "datetime":
                         case "date":
                         case "time":
-                            if (DateTime.TryParse(value.ToString(), out DateTime vdt))
+                            if (DateTime.TryParse(value.ToString(), out DateTime parsedDateTime))
                             {
-                                result = vdt;
+                                result = parsedDateTime;
                                 conversionSucceeded = true;
                             }
                             break;
                         case "float":
-                            if (Single.TryParse(value.ToString(), out Single vfl))
+                            if (Single.TryParse(value.ToString(), out Single parsedFloat))
                             {
-                                result = vfl;
+                                result = parsedFloat;
                                 conversionSucceeded = true;
                             }
                             break;
                         case "int":
-                            if (Int32.TryParse(value.ToString(), out Int32 vi32))
+                            if (Int32.TryParse(value.ToString(), out Int32 parsedInt))
                             {
-                                result = vi32;
+                                result = parsedInt;
                                 conversionSucceeded = true;
                             }
                             break;
@@ -164,21 +164,21 @@ namespace Silver.BusinessEntities
                         case "datetime":
                         case "date":
                         case "time":
-                            if (DateTime.TryParse(value.ToString(), out DateTime vdt))
+                            if (DateTime.TryParse(value.ToString(), out DateTime parsedDateTime))
                             {
-                                value = vdt;
+                                value = parsedDateTime;
                             }
                             break;
                         case "float":
-                            if (Single.TryParse(value.ToString(), out Single vfl))
+                            if (Single.TryParse(value.ToString(), out Single parsedFloat))
                             {
-                                value = vfl;
+                                value = parsedFloat;
                             }
                             break;
                         case "int":
-                            if (Int32.TryParse(value.ToString(), out Int32 vi32))
+                            if (Int32.TryParse(value.ToString(), out Int32 parsedInt))
                             {
-                                value = vi32;
+                                value = parsedInt;
                             }
                             break;
 
