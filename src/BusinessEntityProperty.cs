@@ -186,7 +186,7 @@ namespace Silver.BusinessEntities
                 }
 
 
-                DateTime vv;
+                DateTime thisDateTime;
                 // CompareTo vergelijkt alleen objecten van hetzelfde type, gebruik de waarde van dit object Value
                 switch (this.Mapping.DataType)
                 {
@@ -214,28 +214,28 @@ namespace Silver.BusinessEntities
 
                         if (this.Value.GetType().FullName == "System.DateTime" && value.GetType().FullName == "System.DateTime")
      					{
-                            vv = ((DateTime)this.Value);
-                            vv = vv.Date;
+                            thisDateTime = ((DateTime)this.Value);
+                            thisDateTime = thisDateTime.Date;
                             // Date fields compare only the date part, so two times on the same day
                             // compare equal.
-                            return vv.CompareTo(((DateTime)value).Date);
+                            return thisDateTime.CompareTo(((DateTime)value).Date);
      					}
      					break;
 					case "time":
 
                         if (this.Value.GetType().FullName == "System.DateTime" && value.GetType().FullName == "System.DateTime")
      					{
-                            vv = ((DateTime)this.Value);
+                            thisDateTime = ((DateTime)this.Value);
                             // Time fields compare only the time of day and ignore the date.
-                            return vv.TimeOfDay.CompareTo(((DateTime)value).TimeOfDay);
+                            return thisDateTime.TimeOfDay.CompareTo(((DateTime)value).TimeOfDay);
      					}
      					break;
 					case "datetime":
 
                         if (this.Value.GetType().FullName == "System.DateTime" && value.GetType().FullName == "System.DateTime")
      					{
-                            vv = ((DateTime)this.Value);
-                            return vv.CompareTo((DateTime)value);
+                            thisDateTime = ((DateTime)this.Value);
+                            return thisDateTime.CompareTo((DateTime)value);
      					}
      					break;
 					case "int":
