@@ -26,21 +26,21 @@ namespace Silver.BusinessEntities
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
-            BaseEntityProperties bep = value as BaseEntityProperties;
-            if (bep != null)
+            BaseEntityProperties properties = value as BaseEntityProperties;
+            if (properties != null)
             {
                 IEncryptor encryptor = null;
-                if (bep.Exists(p => p.Mapping.InputControl.UseEncryption == true))
+                if (properties.Exists(p => p.Mapping.InputControl.UseEncryption == true))
                 {
-                    BaseEntityProperty beProperty = bep.Find(p => p.Mapping.PrimaryKey == true);
-                    if (beProperty != null && beProperty.ValueToString.Length > 0)
+                    BaseEntityProperty keyProperty = properties.Find(p => p.Mapping.PrimaryKey == true);
+                    if (keyProperty != null && keyProperty.ValueToString.Length > 0)
                     {
-                        encryptor = new Encryptor(GenerateKey(beProperty.ValueToString));
+                        encryptor = new Encryptor(GenerateKey(keyProperty.ValueToString));
                     }
                 }
 
                 writer.WriteStartObject();
-                foreach (BaseEntityProperty beProp in bep)
+                foreach (BaseEntityProperty beProp in properties)
                 {
                     string propName = beProp.Mapping.Domains.OData.PropertyName;
                     object propValue = beProp.Value;
