@@ -13,14 +13,14 @@ namespace Silver.BusinessEntities
 
         private string GenerateKey(string seed, int iterations)
         {
-            string aux = "";
+            string key = "";
             if (seed.Length > 0)
             {
-                aux = seed;
+                key = seed;
                 for (int i = 0; i < iterations; i++)
-                    aux = SecurityUtils.HashCode(aux);
+                    key = SecurityUtils.HashCode(key);
             }
-            return aux;
+            return key;
         }
         
 
@@ -107,8 +107,8 @@ namespace Silver.BusinessEntities
                             if (beProp.ValueToString.Length > 0)
                             {
                                 decimal decimalValue = decimal.Parse(beProp.ValueToString);
-                                decimal x = Math.Round(decimalValue, 0, MidpointRounding.AwayFromZero);
-                                propValue = decimal.ToInt32(x);
+                                decimal roundedValue = Math.Round(decimalValue, 0, MidpointRounding.AwayFromZero);
+                                propValue = decimal.ToInt32(roundedValue);
                             }
                             else {
                                 propValue = 0;
