@@ -50,9 +50,7 @@ namespace Silver.BusinessEntities
 
         public BaseEntity(string primaryKeyValue, BaseEntityConfigurationMapping baseEntityConfigMapping) : this(baseEntityConfigMapping)
         {
-            // The key is cast to object so the object overload of Fetch is chosen rather than the
-            // IBusinessEntity one.
-            this.Fetch((object)primaryKeyValue);
+            this.Fetch(primaryKeyValue);
         }
 
 
