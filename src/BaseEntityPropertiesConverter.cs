@@ -13,34 +13,34 @@ namespace Silver.BusinessEntities
 
         private string GenerateKey(string seed, int iterations)
         {
-            string aux = "";
+            string key = "";
             if (seed.Length > 0)
             {
-                aux = seed;
+                key = seed;
                 for (int i = 0; i < iterations; i++)
-                    aux = SecurityUtils.HashCode(aux);
+                    key = SecurityUtils.HashCode(key);
             }
-            return aux;
+            return key;
         }
         
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
-            BaseEntityProperties bep = value as BaseEntityProperties;
-            if (bep != null)
+            BaseEntityProperties properties = value as BaseEntityProperties;
+            if (properties != null)
             {
                 IEncryptor encryptor = null;
-                if (bep.Exists(p => p.Mapping.InputControl.UseEncryption == true))
+                if (properties.Exists(p => p.Mapping.InputControl.UseEncryption == true))
                 {
-                    BaseEntityProperty beProperty = bep.Find(p => p.Mapping.PrimaryKey == true);
-                    if (beProperty != null && beProperty.ValueToString.Length > 0)
+                    BaseEntityProperty keyProperty = properties.Find(p => p.Mapping.PrimaryKey == true);
+                    if (keyProperty != null && keyProperty.ValueToString.Length > 0)
                     {
-                        encryptor = new Encryptor(GenerateKey(beProperty.ValueToString));
+                        encryptor = new Encryptor(GenerateKey(keyProperty.ValueToString));
                     }
                 }
 
                 writer.WriteStartObject();
-                foreach (BaseEntityProperty beProp in bep)
+                foreach (BaseEntityProperty beProp in properties)
                 {
                     string propName = beProp.Mapping.Domains.OData.PropertyName;
                     object propValue = beProp.Value;
@@ -107,8 +107,8 @@ namespace Silver.BusinessEntities
                             if (beProp.ValueToString.Length > 0)
                             {
                                 decimal decimalValue = decimal.Parse(beProp.ValueToString);
-                                decimal x = Math.Round(decimalValue, 0, MidpointRounding.AwayFromZero);
-                                propValue = decimal.ToInt32(x);
+                                decimal roundedValue = Math.Round(decimalValue, 0, MidpointRounding.AwayFromZero);
+                                propValue = decimal.ToInt32(roundedValue);
                             }
                             else {
                                 propValue = 0;

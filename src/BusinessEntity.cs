@@ -401,10 +401,10 @@ namespace Silver.BusinessEntities
                             // empty, which then means no match.
                             if (entitySecurityFilter.Operator.ToUpper() == "IN" && entitySecurityFilter.InLookUpConfiguration != null) {
 
-                                SilverLookUpDataObject temp = new SilverLookUpDataObject(sessionSecurityProperties, dataObjectCacheController, userAccessTokenProvider, webClientExceptionHandler);
-                                DataSet rulesCheckValueSet = temp.RetrieveDataSet(entitySecurityFilter.InLookUpConfiguration, true);
+                                SilverLookUpDataObject lookUpDataObject = new SilverLookUpDataObject(sessionSecurityProperties, dataObjectCacheController, userAccessTokenProvider, webClientExceptionHandler);
+                                DataSet rulesCheckValueSet = lookUpDataObject.RetrieveDataSet(entitySecurityFilter.InLookUpConfiguration, true);
 
-                                if (temp.Errors.Count == 0 && rulesCheckValueSet != null && rulesCheckValueSet.Tables.Count == 1) {
+                                if (lookUpDataObject.Errors.Count == 0 && rulesCheckValueSet != null && rulesCheckValueSet.Tables.Count == 1) {
                                     foreach (DataRow dr in rulesCheckValueSet.Tables[0].Rows) {
                                         checkValues.Add(dr[0]);
                                     }
@@ -569,10 +569,10 @@ namespace Silver.BusinessEntities
 
                             if (securityException.Operator.ToUpper() == "IN" && securityException.InLookUpConfiguration != null) {
 
-                                SilverLookUpDataObject temp = new SilverLookUpDataObject(sessionSecurityProperties, dataObjectCacheController, userAccessTokenProvider, webClientExceptionHandler);
-                                DataSet rulesCheckValueSet = temp.RetrieveDataSet(securityException.InLookUpConfiguration, true);
+                                SilverLookUpDataObject lookUpDataObject = new SilverLookUpDataObject(sessionSecurityProperties, dataObjectCacheController, userAccessTokenProvider, webClientExceptionHandler);
+                                DataSet rulesCheckValueSet = lookUpDataObject.RetrieveDataSet(securityException.InLookUpConfiguration, true);
 
-                                if (temp.Errors.Count == 0 && rulesCheckValueSet != null && rulesCheckValueSet.Tables.Count == 1) {
+                                if (lookUpDataObject.Errors.Count == 0 && rulesCheckValueSet != null && rulesCheckValueSet.Tables.Count == 1) {
                                     foreach (DataRow dr in rulesCheckValueSet.Tables[0].Rows) {
                                         checkValues.Add(dr[0]);
                                     }
@@ -862,7 +862,7 @@ namespace Silver.BusinessEntities
                             // master key to follow yet.
                             if (bemd.Configuration.BehaviourIsSynced) {
                                 if (EditMode != EditModes.AddNew) {
-                                    bool iszSignature = false;
+                                    bool hasSignature = false;
                                     Silver.Configuration.AddNewModes addNewMode;
                                     BaseEntity retrievedBusinessEntity;
 
@@ -871,7 +871,7 @@ namespace Silver.BusinessEntities
 
                                             if (bep.Base.Mapping.BaseEntityName == bemd.Configuration.Name) {
                                                 if (bep.Mapping.Source != null && bep.Mapping.Source.IsSignature)
-                                                    iszSignature = true;
+                                                    hasSignature = true;
 
                                                 if (bep.Mapping.IsForeignKeySegment) {
                                                     // The foreign key value comes from the master
@@ -924,7 +924,7 @@ namespace Silver.BusinessEntities
                                     // sources, the row is not created; a signature mismatch is
                                     // reported instead.
                                     if (retrievedBusinessEntity.AutoCreate && businessObject.Errors.Count == 0) {
-                                        if (iszSignature) {
+                                        if (hasSignature) {
                                             errors.Add(new Error("BusinessEntity.Fetch: " + string.Format("Signature mismatch in BaseEntity {0}", bemd.Configuration.Name)));
 
                                         } else {
@@ -1014,7 +1014,7 @@ namespace Silver.BusinessEntities
             // Now loop through all the LookUpProperties involved, retrieving their values on this occasion,
             // once the copy above has bound each to its retrieved base property.
             if (!includeAllLookUpValues) {
-                SilverLookUpDataObject temp = new SilverLookUpDataObject(sessionSecurityProperties, dataObjectCacheController, userAccessTokenProvider, webClientExceptionHandler);
+                SilverLookUpDataObject lookUpDataObject = new SilverLookUpDataObject(sessionSecurityProperties, dataObjectCacheController, userAccessTokenProvider, webClientExceptionHandler);
 
                 foreach (BusinessEntityProperty bep in ListFields) {
                     // In the list fields it is not possible to look up input or labels by default. Therefore catch it, and fill it with what's expected in terms of LookUpValue
@@ -1023,7 +1023,7 @@ namespace Silver.BusinessEntities
                     if (personalizedInput != null) {
                         if (personalizedInput.LookUp != null) {
                             personalizedInputLookUp.FieldValue = bep.Base.ValueToString;
-                            bep.LookUpValue = temp.SingleValueLookUpRetrieve(personalizedInputLookUp);
+                            bep.LookUpValue = lookUpDataObject.SingleValueLookUpRetrieve(personalizedInputLookUp);
                         }
 
                         // A mapping without a LookUp still copies the code value. This assumes
@@ -1036,7 +1036,7 @@ namespace Silver.BusinessEntities
                     if (personalizedLabel != null) {
                         if (personalizedLabel.LookUp != null) {
                             personalizedLabelLookUp.FieldValue = bep.Base.ValueToString;
-                            bep.LookUpValue = temp.SingleValueLookUpRetrieve(personalizedLabelLookUp);
+                            bep.LookUpValue = lookUpDataObject.SingleValueLookUpRetrieve(personalizedLabelLookUp);
                         }
 
                         bep.LookUpCodeValue = personalizedLabelLookUp.CodeValueToString;
@@ -1065,7 +1065,7 @@ namespace Silver.BusinessEntities
                 if (dataObjectCacheController == null)
                     dataObjectCacheController = new SilverDataObjectCacheController();
 
-                SilverLookUpDataObject temp = new SilverLookUpDataObject(sessionSecurityProperties, dataObjectCacheController, userAccessTokenProvider, webClientExceptionHandler);
+                SilverLookUpDataObject lookUpDataObject = new SilverLookUpDataObject(sessionSecurityProperties, dataObjectCacheController, userAccessTokenProvider, webClientExceptionHandler);
 
                 foreach (BusinessEntityProperty bep in Properties) {
                     if (bep.Mapping.Input != null) {
@@ -1078,8 +1078,8 @@ namespace Silver.BusinessEntities
                                 foreach (LookUpQueryExtensionsWhereAppend append in where.Appends) {
                                     if (append.FieldValueFunction.Length > 0) {
                                         if (append.FieldValueFunction.StartsWith("BusinessEntityProperty:")) {
-                                            string fieldFileName = append.FieldValueFunction.Replace("BusinessEntityProperty:", "");
-                                            BusinessEntityProperty targetProperty = FindBusinessEntityProperty(fieldFileName);
+                                            string targetPropertyName = append.FieldValueFunction.Replace("BusinessEntityProperty:", "");
+                                            BusinessEntityProperty targetProperty = FindBusinessEntityProperty(targetPropertyName);
 
                                             if (targetProperty != null) {
                                                 append.FieldValue = targetProperty.ValueToString;
@@ -1095,7 +1095,7 @@ namespace Silver.BusinessEntities
 
                             bepl.FieldValue = bep.ValueToString;
 
-                            bep.LookUpValue = temp.SingleValueLookUpRetrieve(bepl);
+                            bep.LookUpValue = lookUpDataObject.SingleValueLookUpRetrieve(bepl);
                         }
                     }
 
@@ -1109,8 +1109,8 @@ namespace Silver.BusinessEntities
                                 foreach (LookUpQueryExtensionsWhereAppend append in where.Appends) {
                                     if (append.FieldValueFunction.Length > 0) {
                                         if (append.FieldValueFunction.StartsWith("BusinessEntityProperty:")) {
-                                            string fieldFileName = append.FieldValueFunction.Replace("BusinessEntityProperty:", "");
-                                            BusinessEntityProperty targetProperty = FindBusinessEntityProperty(fieldFileName);
+                                            string targetPropertyName = append.FieldValueFunction.Replace("BusinessEntityProperty:", "");
+                                            BusinessEntityProperty targetProperty = FindBusinessEntityProperty(targetPropertyName);
 
                                             if (targetProperty != null) {
                                                 append.FieldValue = targetProperty.ValueToString;
@@ -1124,12 +1124,12 @@ namespace Silver.BusinessEntities
 
                             bep.Base.LabelLookUp.FieldValue = bep.ValueToString;
 
-                            bep.LookUpValue = temp.SingleValueLookUpRetrieve(bep.Base.LabelLookUp);
+                            bep.LookUpValue = lookUpDataObject.SingleValueLookUpRetrieve(bep.Base.LabelLookUp);
                         }
                     }
                 }
 
-                foreach (Silver.Core.Error error in temp.Errors)
+                foreach (Silver.Core.Error error in lookUpDataObject.Errors)
                     errors.Add(error);
 
                 // An empty key forces AddNew again, even if a synced create switched the mode back
@@ -1217,41 +1217,41 @@ namespace Silver.BusinessEntities
                                         }
                                     }
 
-                                    foreach (BusinessEntityTriggerExtendedMethod rec in trigger.ExtendedMethods) {
+                                    foreach (BusinessEntityTriggerExtendedMethod extendedMethod in trigger.ExtendedMethods) {
                                         try {
                                             // The name check ignores case, but the second lookup
                                             // compares exactly; a name that differs only in case
                                             // makes Find return null and throws, which the catch
                                             // records.
-                                            if (Methods.Find(p => p.Name.ToLower() == rec.MethodName.ToLower()) != null) {
+                                            if (Methods.Find(p => p.Name.ToLower() == extendedMethod.MethodName.ToLower()) != null) {
                                                 // The follow-up method runs only when its
                                                 // prevalidation did NOT pass.
-                                                if (!Methods.Find(p => p.Name == rec.MethodName).PreValidationResult) {
-                                                    if (ExecuteMethod(rec.MethodName)) {
-                                                        if (rec.ShowUserNotifications) {
-                                                            if (rec.SuccessMessage.Trim().Length > 0) {
-                                                                triggerNotifications.Add(new Silver.Core.Error(rec.SuccessMessage));
+                                                if (!Methods.Find(p => p.Name == extendedMethod.MethodName).PreValidationResult) {
+                                                    if (ExecuteMethod(extendedMethod.MethodName)) {
+                                                        if (extendedMethod.ShowUserNotifications) {
+                                                            if (extendedMethod.SuccessMessage.Trim().Length > 0) {
+                                                                triggerNotifications.Add(new Silver.Core.Error(extendedMethod.SuccessMessage));
                                                             } else {
-                                                                triggerNotifications.Add(new Silver.Core.Error("Method " + rec.MethodName + " succeeded"));
+                                                                triggerNotifications.Add(new Silver.Core.Error("Method " + extendedMethod.MethodName + " succeeded"));
                                                             }
                                                         }
                                                     } else {
-                                                        if (rec.ShowUserErrors) {
-                                                            if (rec.FailureMessage.Trim().Length > 0) {
-                                                                triggerErrors.Add(new Silver.Core.Error(rec.FailureMessage));
+                                                        if (extendedMethod.ShowUserErrors) {
+                                                            if (extendedMethod.FailureMessage.Trim().Length > 0) {
+                                                                triggerErrors.Add(new Silver.Core.Error(extendedMethod.FailureMessage));
                                                             } else {
-                                                                triggerErrors.Add(new Silver.Core.Error("Method " + rec.MethodName + " failed"));
+                                                                triggerErrors.Add(new Silver.Core.Error("Method " + extendedMethod.MethodName + " failed"));
                                                             }
                                                         }
                                                     }
                                                 }
                                             } else {
-                                                if (rec.ShowUserErrors) {
-                                                    triggerErrors.Add(new Silver.Core.Error("Method " + rec.MethodName + " invalid"));
+                                                if (extendedMethod.ShowUserErrors) {
+                                                    triggerErrors.Add(new Silver.Core.Error("Method " + extendedMethod.MethodName + " invalid"));
                                                 }
                                             }
                                         } catch (Exception e) {
-                                            errors.Add(new Silver.Core.Error("Method " + rec.MethodName + " failed: " + e.Message));
+                                            errors.Add(new Silver.Core.Error("Method " + extendedMethod.MethodName + " failed: " + e.Message));
                                         }
                                     }
                                 }
@@ -2403,18 +2403,18 @@ namespace Silver.BusinessEntities
         /// </summary>
         private void SetErrors() {
             this.errors = new Errors();
-            foreach (BaseEntity bep in this.BaseEntities) {
-                if (bep.Errors.Count > 0) {
-                    this.errors.Add(new Error("BaseEntity [" + bep.Configuration.Name + "] contains " + bep.Errors.Count + " errors."));
+            foreach (BaseEntity baseEntity in this.BaseEntities) {
+                if (baseEntity.Errors.Count > 0) {
+                    this.errors.Add(new Error("BaseEntity [" + baseEntity.Configuration.Name + "] contains " + baseEntity.Errors.Count + " errors."));
 
-                    foreach (Error err in bep.Errors) {
+                    foreach (Error err in baseEntity.Errors) {
                         this.errors.Add(err);
                     }
 
-                    if (bep.DataBinder.Errors.Count > 0) {
-                        this.errors.Add(new Error("BaseEntity [" + bep.Configuration.Name + "] DataBinder contains " + bep.DataBinder.Errors.Count + " errors."));
+                    if (baseEntity.DataBinder.Errors.Count > 0) {
+                        this.errors.Add(new Error("BaseEntity [" + baseEntity.Configuration.Name + "] DataBinder contains " + baseEntity.DataBinder.Errors.Count + " errors."));
 
-                        foreach (Error err in bep.DataBinder.Errors) {
+                        foreach (Error err in baseEntity.DataBinder.Errors) {
                             this.errors.Add(err);
                         }
                     }
@@ -2738,8 +2738,8 @@ namespace Silver.BusinessEntities
                                 // as the master and this one as the slave, so the UI can refresh
                                 // dependent lookups.
                                 if (append.FieldValueFunction.StartsWith("BusinessEntityProperty:")) {
-                                    string fieldFileName = append.FieldValueFunction.Replace("BusinessEntityProperty:", "");
-                                    BusinessEntityProperty targetProperty = FindBusinessEntityProperty(fieldFileName);
+                                    string targetPropertyName = append.FieldValueFunction.Replace("BusinessEntityProperty:", "");
+                                    BusinessEntityProperty targetProperty = FindBusinessEntityProperty(targetPropertyName);
 
                                     if (targetProperty != null) {
                                         targetProperty.LookupMasterField = true;

@@ -91,23 +91,23 @@ namespace Silver.BusinessEntities
                         case "datetime":
                         case "date":
                         case "time":
-                            if (DateTime.TryParse(value.ToString(), out DateTime vdt))
+                            if (DateTime.TryParse(value.ToString(), out DateTime parsedDateTime))
                             {
-                                result = vdt;
+                                result = parsedDateTime;
                                 conversionSucceeded = true;
                             }
                             break;
                         case "float":
-                            if (Single.TryParse(value.ToString(), out Single vfl))
+                            if (Single.TryParse(value.ToString(), out Single parsedFloat))
                             {
-                                result = vfl;
+                                result = parsedFloat;
                                 conversionSucceeded = true;
                             }
                             break;
                         case "int":
-                            if (Int32.TryParse(value.ToString(), out Int32 vi32))
+                            if (Int32.TryParse(value.ToString(), out Int32 parsedInt))
                             {
-                                result = vi32;
+                                result = parsedInt;
                                 conversionSucceeded = true;
                             }
                             break;
@@ -164,21 +164,21 @@ namespace Silver.BusinessEntities
                         case "datetime":
                         case "date":
                         case "time":
-                            if (DateTime.TryParse(value.ToString(), out DateTime vdt))
+                            if (DateTime.TryParse(value.ToString(), out DateTime parsedDateTime))
                             {
-                                value = vdt;
+                                value = parsedDateTime;
                             }
                             break;
                         case "float":
-                            if (Single.TryParse(value.ToString(), out Single vfl))
+                            if (Single.TryParse(value.ToString(), out Single parsedFloat))
                             {
-                                value = vfl;
+                                value = parsedFloat;
                             }
                             break;
                         case "int":
-                            if (Int32.TryParse(value.ToString(), out Int32 vi32))
+                            if (Int32.TryParse(value.ToString(), out Int32 parsedInt))
                             {
-                                value = vi32;
+                                value = parsedInt;
                             }
                             break;
 
@@ -186,7 +186,7 @@ namespace Silver.BusinessEntities
                 }
 
 
-                DateTime vv;
+                DateTime thisDateTime;
                 // CompareTo vergelijkt alleen objecten van hetzelfde type, gebruik de waarde van dit object Value
                 switch (this.Mapping.DataType)
                 {
@@ -214,28 +214,28 @@ namespace Silver.BusinessEntities
 
                         if (this.Value.GetType().FullName == "System.DateTime" && value.GetType().FullName == "System.DateTime")
      					{
-                            vv = ((DateTime)this.Value);
-                            vv = vv.Date;
+                            thisDateTime = ((DateTime)this.Value);
+                            thisDateTime = thisDateTime.Date;
                             // Date fields compare only the date part, so two times on the same day
                             // compare equal.
-                            return vv.CompareTo(((DateTime)value).Date);
+                            return thisDateTime.CompareTo(((DateTime)value).Date);
      					}
      					break;
 					case "time":
 
                         if (this.Value.GetType().FullName == "System.DateTime" && value.GetType().FullName == "System.DateTime")
      					{
-                            vv = ((DateTime)this.Value);
+                            thisDateTime = ((DateTime)this.Value);
                             // Time fields compare only the time of day and ignore the date.
-                            return vv.TimeOfDay.CompareTo(((DateTime)value).TimeOfDay);
+                            return thisDateTime.TimeOfDay.CompareTo(((DateTime)value).TimeOfDay);
      					}
      					break;
 					case "datetime":
 
                         if (this.Value.GetType().FullName == "System.DateTime" && value.GetType().FullName == "System.DateTime")
      					{
-                            vv = ((DateTime)this.Value);
-                            return vv.CompareTo((DateTime)value);
+                            thisDateTime = ((DateTime)this.Value);
+                            return thisDateTime.CompareTo((DateTime)value);
      					}
      					break;
 					case "int":
