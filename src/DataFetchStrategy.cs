@@ -168,14 +168,14 @@ namespace Silver.BusinessEntities
                     CheckQueryExtensions(silverBusinessEntityListConfiguration.Domains.OData.QueryExtensions);
                 foreach (BusinessEntitySecurityFilter filter in businessEntityConfiguration.Security.Filters)
                 {
-                    BusinessEntityPropertyMapping propertyMapping1 = components.FindPropertyMapping(filter.BusinessEntityProperty);
-                    if (propertyMapping1 == null)
+                    BusinessEntityPropertyMapping propertyMapping = components.FindPropertyMapping(filter.BusinessEntityProperty);
+                    if (propertyMapping == null)
                         errors.Add(new Error(string.Format("DataFetchStrategy.Evaluate: Property '{0}' can not be used in BusinessEntitySecurityFilters", filter.BusinessEntityProperty)));
                 }
                 foreach (BusinessEntitySecurityException exception in businessEntityConfiguration.Security.Exceptions)
                 {
-                    BusinessEntityPropertyMapping propertyMapping1 = components.FindPropertyMapping(exception.BusinessEntityProperty);
-                    if (propertyMapping1 == null)
+                    BusinessEntityPropertyMapping propertyMapping = components.FindPropertyMapping(exception.BusinessEntityProperty);
+                    if (propertyMapping == null)
                         errors.Add(new Error(string.Format("DataFetchStrategy.Evaluate: Property '{0}' can not be used in BusinessEntitySecurityFilters", exception.BusinessEntityProperty)));
                 }
             }
