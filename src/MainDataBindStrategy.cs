@@ -32,8 +32,8 @@ namespace Silver.BusinessEntities
             // Fetch runs before anything else because every later step reads sbe.Data; its errors
             // are copied into the shared collection whether or not a record was found.
             sbe.Fetch(primaryKeyValue);
-            foreach (Silver.Core.Error error_ in sbe.Errors)
-                errors.Add(error_);
+            foreach (Silver.Core.Error error in sbe.Errors)
+                errors.Add(error);
             // A null key value means no record was loaded, so no signature check, link tagging or
             // linked list filling happens, and no error is added here for it.
             if (sbe.Data.KeyProperty.Value != null)
