@@ -26,8 +26,7 @@ namespace Silver.BusinessEntities
 
         public string BaseEntityToJson(BaseEntityProperties baseEntityProperties)
         {
-            var json = JsonConvert.SerializeObject(baseEntityProperties, Formatting.Indented, new BaseEntityPropertiesConverter());
-            return json;
+            return JsonConvert.SerializeObject(baseEntityProperties, Formatting.Indented, new BaseEntityPropertiesConverter());
         }
 
 
@@ -173,17 +172,17 @@ namespace Silver.BusinessEntities
                                     case "boolean":
                                         if (dataColumnValue != null)
                                         {
-                                            string aux = dataColumnValue.ToString().ToLower();
-                                            if (aux == "true")
+                                            string lowerValue = dataColumnValue.ToString().ToLower();
+                                            if (lowerValue == "true")
                                                 baseEntityProperty.Value = true;
                                             else
-                                            if (aux == "false")
+                                            if (lowerValue == "false")
                                                 baseEntityProperty.Value = false;
                                             else
                                             if (bePropertyMapping.BooleanTrueValue != null)
-                                                baseEntityProperty.Value = (aux == bePropertyMapping.BooleanTrueValue.ToLower());
+                                                baseEntityProperty.Value = (lowerValue == bePropertyMapping.BooleanTrueValue.ToLower());
                                             else
-                                                baseEntityProperty.Value = (aux == "1");
+                                                baseEntityProperty.Value = (lowerValue == "1");
                                         } else
                                             baseEntityProperty.Value = false;
                                         break;
@@ -402,14 +401,14 @@ namespace Silver.BusinessEntities
 
         private string GenerateKey(string seed, int iterations)
         {
-            string aux = "";
+            string key = "";
             if (seed.Length > 0)
             {
-                aux = seed;
+                key = seed;
                 for (int i = 0; i < iterations; i++)
-                    aux = SecurityUtils.HashCode(aux);
+                    key = SecurityUtils.HashCode(key);
             }
-            return aux;
+            return key;
         }
 
         private void DecryptProperties(List<BaseEntityProperty> baseEntityProperties)
