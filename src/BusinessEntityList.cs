@@ -113,15 +113,15 @@ namespace Silver.BusinessEntities
                             outgoingMessage.DocumentElement.SelectSingleNode("Request/BusinessEntityList").Attributes["version"].Value = this.listConfiguration.Version;
                             XmlNode request = outgoingMessage.DocumentElement.SelectSingleNode("Request/BusinessEntityList/GetEntities");
                             XmlNode bec = outgoingMessage.DocumentElement.SelectSingleNode("Request/BusinessEntityList/Configuration");
-                            XmlNode be1 = outgoingMessage.DocumentElement.SelectSingleNode("Request/BusinessEntityList/Configuration/BusinessEntity");
-                            if (be1 != null)
+                            XmlNode businessEntityNode = outgoingMessage.DocumentElement.SelectSingleNode("Request/BusinessEntityList/Configuration/BusinessEntity");
+                            if (businessEntityNode != null)
                             {
                                 XmlAttribute beName = outgoingMessage.CreateAttribute("name");
                                 XmlAttribute version = outgoingMessage.CreateAttribute("version");
                                 beName.Value = searchEntity.Configuration.Name;
                                 version.Value = searchEntity.Configuration.Version;
-                                be1.Attributes.Append(beName);
-                                be1.Attributes.Append(version);
+                                businessEntityNode.Attributes.Append(beName);
+                                businessEntityNode.Attributes.Append(version);
                             }
                             XmlNode bes = outgoingMessage.CreateElement("BaseEntities");
                             bec.AppendChild(bes);
@@ -139,8 +139,8 @@ namespace Silver.BusinessEntities
                                 beNode.Attributes.Append(vers);
                                 bes.AppendChild(beNode);
                             }
-                            XmlNode businessObjects1 = outgoingMessage.CreateElement("BusinessObjects");
-                            bec.AppendChild(businessObjects1);
+                            XmlNode businessObjectsNode = outgoingMessage.CreateElement("BusinessObjects");
+                            bec.AppendChild(businessObjectsNode);
                             foreach (ISilverBusinessObject bo in businessObjects)
                             {
                                 XmlNode boNode = outgoingMessage.CreateElement("BusinessObject");
@@ -153,7 +153,7 @@ namespace Silver.BusinessEntities
                                 boNode.Attributes.Append(boName);
                                 boNode.Attributes.Append(boDomain);
                                 boNode.Attributes.Append(boVersion);
-                                businessObjects1.AppendChild(boNode);
+                                businessObjectsNode.AppendChild(boNode);
                             }
                             XmlNode props = outgoingMessage.CreateElement("Properties");
                             request.AppendChild(props);
@@ -338,9 +338,9 @@ namespace Silver.BusinessEntities
                             outgoingMessage.DocumentElement.SelectSingleNode("Request/BusinessEntityList/GetEntities");
                             XmlNode bec =
                             outgoingMessage.DocumentElement.SelectSingleNode("Request/BusinessEntityList/Configuration");
-                            XmlNode be1 =
+                            XmlNode businessEntityNode =
                             outgoingMessage.DocumentElement.SelectSingleNode("Request/BusinessEntityList/Configuration/BusinessEntity");
-                            if (be1 != null)
+                            if (businessEntityNode != null)
                             {
                                 XmlAttribute beName = outgoingMessage.CreateAttribute("name");
                                 XmlAttribute version = outgoingMessage.CreateAttribute("version");
@@ -348,8 +348,8 @@ namespace Silver.BusinessEntities
                                 searchEntity.Configuration.Name;
                                 version.Value =
                                 searchEntity.Configuration.Version;
-                                be1.Attributes.Append(beName);
-                                be1.Attributes.Append(version);
+                                businessEntityNode.Attributes.Append(beName);
+                                businessEntityNode.Attributes.Append(version);
                             }
                             XmlNode bes = outgoingMessage.CreateElement("BaseEntities");
                             bec.AppendChild(bes);
@@ -367,8 +367,8 @@ namespace Silver.BusinessEntities
                                 beNode.Attributes.Append(vers);
                                 bes.AppendChild(beNode);
                             }
-                            XmlNode businessObjects1 = outgoingMessage.CreateElement("BusinessObjects");
-                            bec.AppendChild(businessObjects1);
+                            XmlNode businessObjectsNode = outgoingMessage.CreateElement("BusinessObjects");
+                            bec.AppendChild(businessObjectsNode);
                             foreach (ISilverBusinessObject bo in businessObjects)
                             {
                                 XmlNode boNode = outgoingMessage.CreateElement("BusinessObject");
@@ -381,7 +381,7 @@ namespace Silver.BusinessEntities
                                 boNode.Attributes.Append(boName);
                                 boNode.Attributes.Append(boDomain);
                                 boNode.Attributes.Append(boVersion);
-                                businessObjects1.AppendChild(boNode);
+                                businessObjectsNode.AppendChild(boNode);
                             }
                             XmlNode props = outgoingMessage.CreateElement("Properties");
                             request.AppendChild(props);
