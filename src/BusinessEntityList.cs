@@ -627,27 +627,27 @@ namespace Silver.BusinessEntities
                                 keyODataPropertyName = be.Properties.Find(p => p.Mapping.PrimaryKey).Mapping.Domains.OData.PropertyName;
                             }
 
-                            Silver.BusinessEntities.OData.AndBuilder andBuilder0 = new Silver.BusinessEntities.OData.AndBuilder();
+                            Silver.BusinessEntities.OData.AndBuilder signatureAndBuilder = new Silver.BusinessEntities.OData.AndBuilder();
                             Silver.BusinessEntities.OData.AndBuilder andBuilder = new Silver.BusinessEntities.OData.AndBuilder();
-                            Silver.BusinessEntities.OData.AndBuilder andBuilder2 = new Silver.BusinessEntities.OData.AndBuilder();
+                            Silver.BusinessEntities.OData.AndBuilder copyActionConstraintsAndBuilder = new Silver.BusinessEntities.OData.AndBuilder();
                             Silver.BusinessEntities.OData.AndBuilder andBuilder3 = new Silver.BusinessEntities.OData.AndBuilder();
-                            Silver.BusinessEntities.OData.AndBuilder andBuilder4 = new Silver.BusinessEntities.OData.AndBuilder();
-                            Silver.BusinessEntities.OData.OrBuilder andBuilder5 = new Silver.BusinessEntities.OData.OrBuilder();
+                            Silver.BusinessEntities.OData.AndBuilder overrulingFilterAndBuilder = new Silver.BusinessEntities.OData.AndBuilder();
+                            Silver.BusinessEntities.OData.OrBuilder exceptionsOrBuilder = new Silver.BusinessEntities.OData.OrBuilder();
                             Silver.BusinessEntities.OData.AndBuilder safetyFilterAndBuilder = new Silver.BusinessEntities.OData.AndBuilder();
                             Silver.BusinessEntities.OData.OrBuilder exceptionsFilterOrBuilder = new Silver.BusinessEntities.OData.OrBuilder();
 
                             // The safety filters and the exceptions are ORed together inside
-                            // andBuilder5. A record passes if it meets the non-overruling security
+                            // exceptionsOrBuilder. A record passes if it meets the non-overruling security
                             // filters or matches any exception.
-                            andBuilder5.AppendFilter(safetyFilterAndBuilder);
-                            andBuilder5.AppendFilter(exceptionsFilterOrBuilder);
+                            exceptionsOrBuilder.AppendFilter(safetyFilterAndBuilder);
+                            exceptionsOrBuilder.AppendFilter(exceptionsFilterOrBuilder);
                             // Add the filters to the query
-                            qb.AppendFilter(andBuilder0);
-                            qb.AppendFilter(andBuilder4);
-                            qb.AppendFilter(andBuilder5);
+                            qb.AppendFilter(signatureAndBuilder);
+                            qb.AppendFilter(overrulingFilterAndBuilder);
+                            qb.AppendFilter(exceptionsOrBuilder);
                             qb.AppendFilter(andBuilder3);
                             qb.AppendFilter(andBuilder);
-                            qb.AppendFilter(andBuilder2);
+                            qb.AppendFilter(copyActionConstraintsAndBuilder);
 
                             foreach (BusinessEntityProperty prop in searchEntity.Properties)
                             {
@@ -844,7 +844,7 @@ namespace Silver.BusinessEntities
                                             {
                                                 if (ev.ValueToString.Length > 0)
                                                 {
-                                                    andBuilder0.AppendFilter(
+                                                    signatureAndBuilder.AppendFilter(
                                                         prop.Mapping.FullyQualifiedPropertyName,
                                                         prop.Mapping.DataType,
                                                         ev.Value,
@@ -876,16 +876,16 @@ namespace Silver.BusinessEntities
                                 {
                                     foreach (BusinessEntitySecurityFilter bf in filterItems)
                                     {
-                                        Silver.BusinessEntities.OData.BuilderBase filterBuilderBase2;
+                                        Silver.BusinessEntities.OData.BuilderBase securityFilterBuilder;
 
                                         // A filter marked OverruleExceptions, or any filter when
-                                        // there are no exceptions at all, goes to andBuilder4 and
+                                        // there are no exceptions at all, goes to overrulingFilterAndBuilder and
                                         // always applies. The other filters go to the safety group
                                         // that an exception can bypass.
                                         if (bf.OverruleExceptions || entitySecurity.SecurityExceptions.Count == 0)
-                                            filterBuilderBase2 = andBuilder4;
+                                            securityFilterBuilder = overrulingFilterAndBuilder;
                                         else
-                                            filterBuilderBase2 = safetyFilterAndBuilder;
+                                            securityFilterBuilder = safetyFilterAndBuilder;
 
 
                                         if (bf.BusinessEntityProperty.Contains("."))
@@ -959,7 +959,7 @@ namespace Silver.BusinessEntities
                                                                         val, "EQ");
                                                                 }
 
-                                                                filterBuilderBase2.AppendFilter(orBuilder);
+                                                                securityFilterBuilder.AppendFilter(orBuilder);
                                                             }
                                                             else
                                                             {
@@ -968,7 +968,7 @@ namespace Silver.BusinessEntities
                                                                     // An IN filter whose lookup returned no values adds
                                                                     // a never-true predicate, so the user sees nothing
                                                                     // rather than everything.
-                                                                    filterBuilderBase2.AppendFilter(new Silver.BusinessEntities.OData.FilterPredicate("", "", "", "NEVER", 4));
+                                                                    securityFilterBuilder.AppendFilter(new Silver.BusinessEntities.OData.FilterPredicate("", "", "", "NEVER", 4));
                                                                 }
                                                                 else
                                                                 {
@@ -983,7 +983,7 @@ namespace Silver.BusinessEntities
                                                         case "NOTBETWEEN":
                                                             if (filterValues.Count == 2)
                                                             {
-                                                                filterBuilderBase2.AppendFilter(busiProp.Mapping.FullyQualifiedPropertyName,
+                                                                securityFilterBuilder.AppendFilter(busiProp.Mapping.FullyQualifiedPropertyName,
                                                                     busiProp.Mapping.DataType, filterValues[0], filterValues[1], bf.Operator);
                                                             }
                                                             else
@@ -994,7 +994,7 @@ namespace Silver.BusinessEntities
                                                         default:
                                                             if (filterValues.Count == 1)
                                                             {
-                                                                filterBuilderBase2.AppendFilter(busiProp.Mapping.FullyQualifiedPropertyName,
+                                                                securityFilterBuilder.AppendFilter(busiProp.Mapping.FullyQualifiedPropertyName,
                                                                     busiProp.Mapping.DataType, filterValues[0], bf.Operator);
                                                             }
                                                             else
@@ -1126,7 +1126,7 @@ namespace Silver.BusinessEntities
                                 {
                                     // Under a Filtered result with no filter items, a never-true
                                     // predicate is added, so the list returns no records.
-                                    andBuilder4.AppendFilter(new Silver.BusinessEntities.OData.FilterPredicate("", "", "", "NEVER", 4));
+                                    overrulingFilterAndBuilder.AppendFilter(new Silver.BusinessEntities.OData.FilterPredicate("", "", "", "NEVER", 4));
                                 }
                             }
 
@@ -1148,14 +1148,14 @@ namespace Silver.BusinessEntities
                                             ev.EvaluateBasementCall(sca.PropertyValueBasementCall, sca.BasementDomain, sca.BasementDomainIdentifier))
                                         {
                                             if (ev.Errors.Count == 0)
-                                                andBuilder2.AppendFilter(bep.Mapping.FullyQualifiedPropertyName,
+                                                copyActionConstraintsAndBuilder.AppendFilter(bep.Mapping.FullyQualifiedPropertyName,
                                                         sca.DataType, ev.Value,
                                                         sca.Operator);
                                             else
                                                 errors.AddRange(ev.Errors);
                                         }
                                         else
-                                            andBuilder2.AppendFilter(bep.Mapping.FullyQualifiedPropertyName, sca.DataType, sca.PropertyValue, sca.Operator);
+                                            copyActionConstraintsAndBuilder.AppendFilter(bep.Mapping.FullyQualifiedPropertyName, sca.DataType, sca.PropertyValue, sca.Operator);
                                     }
                                     else
                                     {
@@ -1636,27 +1636,27 @@ namespace Silver.BusinessEntities
                             qb.AppendFunctionTableParameter(prop);
                         }
 
-                        AndBuilder beForeignKeys = new AndBuilder();
+                        AndBuilder signatureAndBuilder = new AndBuilder();
                         AndBuilder otherWhereAndBuilder = new AndBuilder();
-                        AndBuilder andBuilder4 = new AndBuilder();
+                        AndBuilder copyActionConstraintsAndBuilder = new AndBuilder();
                         AndBuilder queryExtensionsAndBuilder = new AndBuilder();
                         AndBuilder safetyFilterAndBuilder = new AndBuilder();
 
                         OrBuilder exceptionsOrBuilder = new OrBuilder();
-                        AndBuilder andBuilder5 = new AndBuilder();
-                        OrBuilder exceptionsOrBuilder2 = new OrBuilder();
+                        AndBuilder overrulableFilterAndBuilder = new AndBuilder();
+                        OrBuilder exceptionsFilterOrBuilder = new OrBuilder();
                         // The ESE and OleDB exception structure is (filters that can be overruled)
                         // OR (any exception). It sits beside the safety group, which always
                         // applies.
-                        exceptionsOrBuilder.AppendWhere(andBuilder5);
-                        exceptionsOrBuilder.AppendWhere(exceptionsOrBuilder2);
+                        exceptionsOrBuilder.AppendWhere(overrulableFilterAndBuilder);
+                        exceptionsOrBuilder.AppendWhere(exceptionsFilterOrBuilder);
 
-                        qb.AppendWhere(beForeignKeys);
+                        qb.AppendWhere(signatureAndBuilder);
                         qb.AppendWhere(safetyFilterAndBuilder);
                         qb.AppendWhere(exceptionsOrBuilder);
                         qb.AppendWhere(queryExtensionsAndBuilder);
                         qb.AppendWhere(otherWhereAndBuilder);
-                        qb.AppendWhere(andBuilder4);
+                        qb.AppendWhere(copyActionConstraintsAndBuilder);
 
                         foreach (BusinessEntityProperty prop in searchEntity.Properties)
                         {
@@ -1841,7 +1841,7 @@ namespace Silver.BusinessEntities
                                         {
                                             if (ev.ValueToString.Length > 0)
                                             {
-                                                beForeignKeys.AppendWhere(fName, prop.Mapping.DataType, ev.Value, prop.SearchOperator);
+                                                signatureAndBuilder.AppendWhere(fName, prop.Mapping.DataType, ev.Value, prop.SearchOperator);
                                             }
                                             else
                                             {
@@ -1932,12 +1932,12 @@ namespace Silver.BusinessEntities
                                                 BuilderBase andBuilderBase;
                                                 // In the OleDB branch, filters that always apply go
                                                 // into the top-level safety group. Exception-able
-                                                // filters go into andBuilder5, which is ORed with
+                                                // filters go into overrulableFilterAndBuilder, which is ORed with
                                                 // the exceptions.
                                                 if (bf.OverruleExceptions || entitySecurity.SecurityExceptions.Count == 0)
                                                     andBuilderBase = safetyFilterAndBuilder;
                                                 else
-                                                    andBuilderBase = andBuilder5;
+                                                    andBuilderBase = overrulableFilterAndBuilder;
                                                 switch (bf.Operator.ToUpper())
                                                 {
                                                     case "IN":
@@ -2083,14 +2083,14 @@ namespace Silver.BusinessEntities
                                                                     errors.Add(new Core.Error("BusinessEntitySecurityFilter [" + be1.Name + "]: ExceptionValue can not be parsed"));
                                                                 }
                                                             }
-                                                            exceptionsOrBuilder2.AppendWhere(fieldName, busiProp.Mapping.DataType, strs.ToArray(), be1.Operator);
+                                                            exceptionsFilterOrBuilder.AppendWhere(fieldName, busiProp.Mapping.DataType, strs.ToArray(), be1.Operator);
                                                         }
                                                         break;
                                                     case "BETWEEN":
                                                     case "NOTBETWEEN":
                                                         if (exceptions.Count == 2)
                                                         {
-                                                            exceptionsOrBuilder2.AppendWhere(fieldName, busiProp.Mapping.DataType,
+                                                            exceptionsFilterOrBuilder.AppendWhere(fieldName, busiProp.Mapping.DataType,
                                                                 exceptions[0], exceptions[1], be1.Operator);
                                                         }
                                                         else
@@ -2101,7 +2101,7 @@ namespace Silver.BusinessEntities
                                                     default:
                                                         if (exceptions.Count == 1)
                                                         {
-                                                            exceptionsOrBuilder2.AppendWhere(fieldName, busiProp.Mapping.DataType,
+                                                            exceptionsFilterOrBuilder.AppendWhere(fieldName, busiProp.Mapping.DataType,
                                                                 exceptions[0], be1.Operator);
                                                         }
                                                         else
@@ -2158,7 +2158,7 @@ namespace Silver.BusinessEntities
                                     }
                                     if (ev.Errors.Count == 0)
                                     {
-                                        andBuilder4.AppendWhere(fieldName,
+                                        copyActionConstraintsAndBuilder.AppendWhere(fieldName,
                                                 sca.DataType, propertyValue,
                                                 GetSearchOperator(sca.Operator, propertyValue));
                                     }
