@@ -902,13 +902,13 @@ namespace Silver.BusinessEntities
 
                                                 if (bf.Operator.ToUpper() == "IN" && bf.InLookUpConfiguration != null)
                                                 {
-                                                    DataSet ds1 = lookUpDataObject.RetrieveDataSet(bf.InLookUpConfiguration, true);
+                                                    DataSet ds = lookUpDataObject.RetrieveDataSet(bf.InLookUpConfiguration, true);
 
-                                                    if (ds1 != null)
+                                                    if (ds != null)
                                                     {
-                                                        if (ds1.Tables.Count == 1)
+                                                        if (ds.Tables.Count == 1)
                                                         {
-                                                            foreach (DataRow row in ds1.Tables[0].Rows)
+                                                            foreach (DataRow row in ds.Tables[0].Rows)
                                                             {
                                                                 filterValues.Add(row.ItemArray[0]);
                                                             }
@@ -1016,11 +1016,11 @@ namespace Silver.BusinessEntities
                                             errors.Add(new Core.Error("Filter property specification must be fullyQualified [BaseEntity.PropertyName]"));
                                         }
                                     }
-                                    foreach (BusinessEntitySecurityException be1 in entitySecurity.SecurityExceptions)
+                                    foreach (BusinessEntitySecurityException securityException in entitySecurity.SecurityExceptions)
                                     {
-                                        if (be1.BusinessEntityProperty.Contains("."))
+                                        if (securityException.BusinessEntityProperty.Contains("."))
                                         {
-                                            string[] name = be1.BusinessEntityProperty.Split('.');
+                                            string[] name = securityException.BusinessEntityProperty.Split('.');
                                             string b_entity = name[0].Trim();
                                             string prop_name = name[1].Trim();
 
@@ -1030,9 +1030,9 @@ namespace Silver.BusinessEntities
                                             {
                                                 List<object> exceptions = new List<object>();
 
-                                                if (be1.Operator.ToUpper() == "IN" && be1.InLookUpConfiguration != null)
+                                                if (securityException.Operator.ToUpper() == "IN" && securityException.InLookUpConfiguration != null)
                                                 {
-                                                    DataSet ds = lookUpDataObject.RetrieveDataSet(be1.InLookUpConfiguration, true);
+                                                    DataSet ds = lookUpDataObject.RetrieveDataSet(securityException.InLookUpConfiguration, true);
 
                                                     if (ds != null)
                                                     {
@@ -1047,7 +1047,7 @@ namespace Silver.BusinessEntities
                                                 }
                                                 else
                                                 {
-                                                    foreach (BusinessEntitySecurityExceptionValue exceptionValue in be1.ExceptionValues)
+                                                    foreach (BusinessEntitySecurityExceptionValue exceptionValue in securityException.ExceptionValues)
                                                     {
                                                         ValueEvaluator ev = new ValueEvaluator(evaluatorContext, "BusinessEntityList.GetEntities (OData Exeception): ");
                                                         bool preresult = false;
@@ -1067,13 +1067,13 @@ namespace Silver.BusinessEntities
                                                         }
                                                         if (!preresult)
                                                         {
-                                                            errors.Add(new Core.Error("BusinessEntitySecurityException [" + be1.Name + "]: Value [" + exceptionValue.Value + "] missing keyword"));
+                                                            errors.Add(new Core.Error("BusinessEntitySecurityException [" + securityException.Name + "]: Value [" + exceptionValue.Value + "] missing keyword"));
                                                         }
                                                     }
                                                 }
                                                 if (errors.Count == 0)
                                                 {
-                                                    switch (be1.Operator.ToUpper())
+                                                    switch (securityException.Operator.ToUpper())
                                                     {
                                                         case "IN":
                                                             {
@@ -1089,22 +1089,22 @@ namespace Silver.BusinessEntities
                                                             if (exceptions.Count == 2)
                                                             {
                                                                 exceptionsFilterOrBuilder.AppendFilter(busiProp.Mapping.FullyQualifiedPropertyName,
-                                                                    busiProp.Mapping.DataType, exceptions[0], exceptions[1], be1.Operator);
+                                                                    busiProp.Mapping.DataType, exceptions[0], exceptions[1], securityException.Operator);
                                                             }
                                                             else
                                                             {
-                                                                errors.Add(new Core.Error("BusinessEntitySecurityFilter [" + be1.Name + "]: Expected two values"));
+                                                                errors.Add(new Core.Error("BusinessEntitySecurityFilter [" + securityException.Name + "]: Expected two values"));
                                                             }
                                                             break;
                                                         default:
                                                             if (exceptions.Count == 1)
                                                             {
                                                                 exceptionsFilterOrBuilder.AppendFilter(busiProp.Mapping.FullyQualifiedPropertyName,
-                                                                    busiProp.Mapping.DataType, exceptions[0], be1.Operator);
+                                                                    busiProp.Mapping.DataType, exceptions[0], securityException.Operator);
                                                             }
                                                             else
                                                             {
-                                                                errors.Add(new Core.Error("BusinessEntitySecurityFilter [" + be1.Name + "]: Expected single value"));
+                                                                errors.Add(new Core.Error("BusinessEntitySecurityFilter [" + securityException.Name + "]: Expected single value"));
                                                             }
                                                             break;
                                                     }
@@ -1112,8 +1112,8 @@ namespace Silver.BusinessEntities
                                             }
                                             else
                                             {
-                                                errors.Add(new Core.Error("BusinessEntitySecurityException [" + be1.Name + "]: Property [" +
-                                                    be1.BusinessEntityProperty + "] not found in [" + searchEntity.Configuration.Name + "]"));
+                                                errors.Add(new Core.Error("BusinessEntitySecurityException [" + securityException.Name + "]: Property [" +
+                                                    securityException.BusinessEntityProperty + "] not found in [" + searchEntity.Configuration.Name + "]"));
                                             }
                                         }
                                         else
@@ -1887,14 +1887,14 @@ namespace Silver.BusinessEntities
 
                                             if (bf.Operator.ToUpper() == "IN" && bf.InLookUpConfiguration != null)
                                             {
-                                                DataSet ds1 = lookUpDataObject.RetrieveDataSet(bf.InLookUpConfiguration, true);
+                                                DataSet ds = lookUpDataObject.RetrieveDataSet(bf.InLookUpConfiguration, true);
                                            
                                                 
-                                                if (ds1 != null)
+                                                if (ds != null)
                                                 {
-                                                    if (ds1.Tables.Count == 1)
+                                                    if (ds.Tables.Count == 1)
                                                     {
-                                                        foreach (DataRow row in ds1.Tables[0].Rows)
+                                                        foreach (DataRow row in ds.Tables[0].Rows)
                                                         {
                                                             filterValues.Add(row.ItemArray[0]);
                                                         }
@@ -2013,18 +2013,18 @@ namespace Silver.BusinessEntities
                                         errors.Add(new Core.Error("Filter property specification must be fullyQualified [BaseEntity.PropertyName]"));
                                     }
                                 }
-                                foreach (BusinessEntitySecurityException be1 in entitySecurity.SecurityExceptions)
+                                foreach (BusinessEntitySecurityException securityException in entitySecurity.SecurityExceptions)
                                 {
-                                    if (be1.BusinessEntityProperty.Contains("."))
+                                    if (securityException.BusinessEntityProperty.Contains("."))
                                     {
-                                        BusinessEntityProperty busiProp = searchEntity.FindBusinessEntityProperty(be1.BusinessEntityProperty);
+                                        BusinessEntityProperty busiProp = searchEntity.FindBusinessEntityProperty(securityException.BusinessEntityProperty);
                                         if (busiProp != null)
                                         {
                                             List<object> exceptions = new List<object>();
                                             string fieldName = domainHelper.QualifyColumnName(busiProp, qb);
-                                            if (be1.Operator.ToUpper() == "IN" && be1.InLookUpConfiguration != null)
+                                            if (securityException.Operator.ToUpper() == "IN" && securityException.InLookUpConfiguration != null)
                                             {
-                                                DataSet ds = lookUpDataObject.RetrieveDataSet(be1.InLookUpConfiguration, true);
+                                                DataSet ds = lookUpDataObject.RetrieveDataSet(securityException.InLookUpConfiguration, true);
                                                 if (ds != null)
                                                 {
                                                     if (ds.Tables.Count == 1)
@@ -2038,7 +2038,7 @@ namespace Silver.BusinessEntities
                                             }
                                             else
                                             {
-                                                foreach (BusinessEntitySecurityExceptionValue exceptionValue in be1.ExceptionValues)
+                                                foreach (BusinessEntitySecurityExceptionValue exceptionValue in securityException.ExceptionValues)
                                                 {
                                                     ValueEvaluator ev = new ValueEvaluator(evaluatorContext, "BusinessEntityList.GetEntities (Exceptions OleDB): ");
                                                     bool preresult = false;
@@ -2058,13 +2058,13 @@ namespace Silver.BusinessEntities
                                                     }
                                                     if (!preresult)
                                                     {
-                                                        errors.Add(new Core.Error("BusinessEntitySecurityException [" + be1.Name + "]: Value [" + exceptionValue.Value + "] missing keyword"));
+                                                        errors.Add(new Core.Error("BusinessEntitySecurityException [" + securityException.Name + "]: Value [" + exceptionValue.Value + "] missing keyword"));
                                                     }
                                                 }
                                             }
                                             if (errors.Count == 0)
                                             {
-                                                switch (be1.Operator.ToUpper())
+                                                switch (securityException.Operator.ToUpper())
                                                 {
                                                     case "IN":
                                                         if (exceptions.Count > 0)
@@ -2080,10 +2080,10 @@ namespace Silver.BusinessEntities
                                                                 }
                                                                 else
                                                                 {
-                                                                    errors.Add(new Core.Error("BusinessEntitySecurityFilter [" + be1.Name + "]: ExceptionValue can not be parsed"));
+                                                                    errors.Add(new Core.Error("BusinessEntitySecurityFilter [" + securityException.Name + "]: ExceptionValue can not be parsed"));
                                                                 }
                                                             }
-                                                            exceptionsFilterOrBuilder.AppendWhere(fieldName, busiProp.Mapping.DataType, strs.ToArray(), be1.Operator);
+                                                            exceptionsFilterOrBuilder.AppendWhere(fieldName, busiProp.Mapping.DataType, strs.ToArray(), securityException.Operator);
                                                         }
                                                         break;
                                                     case "BETWEEN":
@@ -2091,22 +2091,22 @@ namespace Silver.BusinessEntities
                                                         if (exceptions.Count == 2)
                                                         {
                                                             exceptionsFilterOrBuilder.AppendWhere(fieldName, busiProp.Mapping.DataType,
-                                                                exceptions[0], exceptions[1], be1.Operator);
+                                                                exceptions[0], exceptions[1], securityException.Operator);
                                                         }
                                                         else
                                                         {
-                                                            errors.Add(new Core.Error("BusinessEntitySecurityFilter [" + be1.Name + "]: Expected two values"));
+                                                            errors.Add(new Core.Error("BusinessEntitySecurityFilter [" + securityException.Name + "]: Expected two values"));
                                                         }
                                                         break;
                                                     default:
                                                         if (exceptions.Count == 1)
                                                         {
                                                             exceptionsFilterOrBuilder.AppendWhere(fieldName, busiProp.Mapping.DataType,
-                                                                exceptions[0], be1.Operator);
+                                                                exceptions[0], securityException.Operator);
                                                         }
                                                         else
                                                         {
-                                                            errors.Add(new Core.Error("BusinessEntitySecurityFilter [" + be1.Name + "]: Expected single value"));
+                                                            errors.Add(new Core.Error("BusinessEntitySecurityFilter [" + securityException.Name + "]: Expected single value"));
                                                         }
                                                         break;
                                                 }
@@ -2115,8 +2115,8 @@ namespace Silver.BusinessEntities
                                         }
                                         else
                                         {
-                                            errors.Add(new Core.Error("BusinessEntitySecurityException [" + be1.Name + "]: Property [" +
-                                                be1.BusinessEntityProperty + "] not found in [" + searchEntity.Configuration.Name + "]"));
+                                            errors.Add(new Core.Error("BusinessEntitySecurityException [" + securityException.Name + "]: Property [" +
+                                                securityException.BusinessEntityProperty + "] not found in [" + searchEntity.Configuration.Name + "]"));
                                         }
                                     }
                                     else
