@@ -1571,8 +1571,8 @@ namespace Silver.BusinessEntities
                                 {
                                     AndBuilder wb = new AndBuilder();
 
-                                    string col_1;
-                                    string col_2;
+                                    string column;
+                                    string parentColumn;
 
                                     SQLQualifiers joinTableQualifiers = new SQLQualifiers(
                                         tableQualifiers[be.Configuration.BaseEntity.Name],
@@ -1598,15 +1598,15 @@ namespace Silver.BusinessEntities
                                                 // A collation is added to the join only when the two
                                                 // sides differ, so a comparison across collations
                                                 // does not fail.
-                                                string col_2_collation = joinTableQualifiers.Collation != joinParentTableQualifiers.Collation ? 
+                                                string joinCollation = joinTableQualifiers.Collation != joinParentTableQualifiers.Collation ? 
                                                     joinTableQualifiers.Collation : "";
 
-                                                string data_column_name_1 = domainHelper.DataColumnName(fkProp);
-                                                col_1 = qb.SQLNameQualifier.QualifyColumnName(joinTableQualifiers, data_column_name_1);
-                                                string data_column_name_2 = domainHelper.DataColumnName(parentMapping);
-                                                col_2 = qb.SQLNameQualifier.QualifyColumnName(joinParentTableQualifiers, data_column_name_2);
+                                                string dataColumnName = domainHelper.DataColumnName(fkProp);
+                                                column = qb.SQLNameQualifier.QualifyColumnName(joinTableQualifiers, dataColumnName);
+                                                string parentDataColumnName = domainHelper.DataColumnName(parentMapping);
+                                                parentColumn = qb.SQLNameQualifier.QualifyColumnName(joinParentTableQualifiers, parentDataColumnName);
 
-                                                wb.AppendWhere(new JoinPredicate(col_1, col_2, col_2_collation));
+                                                wb.AppendWhere(new JoinPredicate(column, parentColumn, joinCollation));
                                             }
                                         }
                                     }
