@@ -2401,9 +2401,9 @@ namespace Silver.BusinessEntities
             DataTable table = new DataTable();
             foreach (string propertyName in propertyNames)
             {
-                DataColumn coln = new DataColumn();
-                coln.ColumnName = propertyName;
-                table.Columns.Add(coln);
+                DataColumn column = new DataColumn();
+                column.ColumnName = propertyName;
+                table.Columns.Add(column);
             }
             foreach (BusinessEntity be in this)
             {
@@ -2541,13 +2541,13 @@ namespace Silver.BusinessEntities
 
                 listItemEntity.IncludeAllLookUpValues = false;
 
-                IBaseEntity baseEntity1 = null;
+                IBaseEntity baseEntity = null;
                 foreach (BaseEntityConfigurationMapping mapping in businessEntity.Configuration.BaseEntityMappings)
                 {
                     IBaseEntity baseEntityExisting = businessEntity.BaseEntities.Find(p => p.Configuration.BaseEntity.Name == mapping.BaseEntity.Name);
-                    baseEntity1 = new BaseEntity(mapping);
-                    CopyDomainSettings(baseEntity1, baseEntityExisting);
-                    listItemEntity.BaseEntities.Add(baseEntity1);
+                    baseEntity = new BaseEntity(mapping);
+                    CopyDomainSettings(baseEntity, baseEntityExisting);
+                    listItemEntity.BaseEntities.Add(baseEntity);
                 }
                 listItemEntity.Configuration = businessEntity.Configuration;
             }
@@ -2628,13 +2628,13 @@ namespace Silver.BusinessEntities
 
                 beEntity.IncludeAllLookUpValues = false;
 
-                IBaseEntity baseEntity1 = null;
+                IBaseEntity baseEntity = null;
                 foreach (BaseEntityConfigurationMapping mapping in searchEntity.Configuration.BaseEntityMappings)
                 {
                     IBaseEntity baseEntityExisting = searchEntity.BaseEntities.Find(p => p.Configuration.BaseEntity.Name == mapping.BaseEntity.Name);
-                    baseEntity1 = new BaseEntity(mapping);
-                    CopyDomainSettings(baseEntity1, baseEntityExisting);
-                    beEntity.BaseEntities.Add(baseEntity1);
+                    baseEntity = new BaseEntity(mapping);
+                    CopyDomainSettings(baseEntity, baseEntityExisting);
+                    beEntity.BaseEntities.Add(baseEntity);
                 }
                 beEntity.Configuration = searchEntity.Configuration;
 
@@ -2697,13 +2697,13 @@ namespace Silver.BusinessEntities
 
                 beEntity.IncludeAllLookUpValues = false;
 
-                IBaseEntity baseEntity1 = null;
+                IBaseEntity baseEntity = null;
                 foreach (BaseEntityConfigurationMapping mapping in searchEntity.Configuration.BaseEntityMappings)
                 {
                     IBaseEntity baseEntityExisting = searchEntity.BaseEntities.Find(p => p.Configuration.BaseEntity.Name == mapping.BaseEntity.Name);
-                    baseEntity1 = new BaseEntity(mapping);
-                    CopyDomainSettings(baseEntity1, baseEntityExisting);
-                    beEntity.BaseEntities.Add(baseEntity1);
+                    baseEntity = new BaseEntity(mapping);
+                    CopyDomainSettings(baseEntity, baseEntityExisting);
+                    beEntity.BaseEntities.Add(baseEntity);
                 }
                 beEntity.Configuration = searchEntity.Configuration;
 
