@@ -3104,8 +3104,8 @@ namespace Silver.BusinessEntities
                 }
             }
             // This is the double-quote character, so every '"' in the value is stripped.
-            string emptyString = '"'.ToString();
-            val = val.Replace(emptyString, "");
+            string doubleQuote = '"'.ToString();
+            val = val.Replace(doubleQuote, "");
             return val;
         }
         /// <summary>
@@ -3136,15 +3136,15 @@ namespace Silver.BusinessEntities
         private XmlDocument NewRequestDocument()
         {
             XmlDocument xmlDocument = new XmlDocument();
-            string texto = "<?xml version='1.0' encoding='UTF-8' ?><SilverEntityServerMessage>" +
+            string messageXml = "<?xml version='1.0' encoding='UTF-8' ?><SilverEntityServerMessage>" +
                 "<Request silverConfigurationServerAddress='' silverBusinessControllerConfigurationFileName='' /></SilverEntityServerMessage>";
-            xmlDocument.LoadXml(texto);
+            xmlDocument.LoadXml(messageXml);
             return xmlDocument;
         }
         private XmlDocument GetESERepositoryResponseDocument(String receivedFromESERepository)
         {
-            string tmp = "<script ";
-            int index = receivedFromESERepository.IndexOf(tmp);
+            string scriptTag = "<script ";
+            int index = receivedFromESERepository.IndexOf(scriptTag);
             if (index >= 0)
                 receivedFromESERepository = receivedFromESERepository.Remove(index);
             XmlDocument responseMessage = new XmlDocument();
