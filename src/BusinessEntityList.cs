@@ -2389,8 +2389,7 @@ namespace Silver.BusinessEntities
         /// </summary>
         public bool CreatePermission()
         {
-            bool retVal = false;
-            return retVal;
+            return false;
         }
         /// <summary>
         /// Each property name becomes a text column. Each name must resolve on every entity in the
@@ -2900,8 +2899,7 @@ namespace Silver.BusinessEntities
                 // the assigned ones.
                 if (userSessionProxy != null)
                 {
-                    ISecurityProperties securityProperties = (ISecurityProperties)userSessionProxy;
-                    return securityProperties.SecurityProperties;
+                    return userSessionProxy.SecurityProperties;
                 }
                 else return securityProperties;
             }
