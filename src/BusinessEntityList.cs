@@ -113,15 +113,15 @@ namespace Silver.BusinessEntities
                             outgoingMessage.DocumentElement.SelectSingleNode("Request/BusinessEntityList").Attributes["version"].Value = this.listConfiguration.Version;
                             XmlNode request = outgoingMessage.DocumentElement.SelectSingleNode("Request/BusinessEntityList/GetEntities");
                             XmlNode bec = outgoingMessage.DocumentElement.SelectSingleNode("Request/BusinessEntityList/Configuration");
-                            XmlNode be1 = outgoingMessage.DocumentElement.SelectSingleNode("Request/BusinessEntityList/Configuration/BusinessEntity");
-                            if (be1 != null)
+                            XmlNode businessEntityNode = outgoingMessage.DocumentElement.SelectSingleNode("Request/BusinessEntityList/Configuration/BusinessEntity");
+                            if (businessEntityNode != null)
                             {
                                 XmlAttribute beName = outgoingMessage.CreateAttribute("name");
                                 XmlAttribute version = outgoingMessage.CreateAttribute("version");
                                 beName.Value = searchEntity.Configuration.Name;
                                 version.Value = searchEntity.Configuration.Version;
-                                be1.Attributes.Append(beName);
-                                be1.Attributes.Append(version);
+                                businessEntityNode.Attributes.Append(beName);
+                                businessEntityNode.Attributes.Append(version);
                             }
                             XmlNode bes = outgoingMessage.CreateElement("BaseEntities");
                             bec.AppendChild(bes);
@@ -139,8 +139,8 @@ namespace Silver.BusinessEntities
                                 beNode.Attributes.Append(vers);
                                 bes.AppendChild(beNode);
                             }
-                            XmlNode businessObjects1 = outgoingMessage.CreateElement("BusinessObjects");
-                            bec.AppendChild(businessObjects1);
+                            XmlNode businessObjectsNode = outgoingMessage.CreateElement("BusinessObjects");
+                            bec.AppendChild(businessObjectsNode);
                             foreach (ISilverBusinessObject bo in businessObjects)
                             {
                                 XmlNode boNode = outgoingMessage.CreateElement("BusinessObject");
@@ -153,7 +153,7 @@ namespace Silver.BusinessEntities
                                 boNode.Attributes.Append(boName);
                                 boNode.Attributes.Append(boDomain);
                                 boNode.Attributes.Append(boVersion);
-                                businessObjects1.AppendChild(boNode);
+                                businessObjectsNode.AppendChild(boNode);
                             }
                             XmlNode props = outgoingMessage.CreateElement("Properties");
                             request.AppendChild(props);
@@ -338,9 +338,9 @@ namespace Silver.BusinessEntities
                             outgoingMessage.DocumentElement.SelectSingleNode("Request/BusinessEntityList/GetEntities");
                             XmlNode bec =
                             outgoingMessage.DocumentElement.SelectSingleNode("Request/BusinessEntityList/Configuration");
-                            XmlNode be1 =
+                            XmlNode businessEntityNode =
                             outgoingMessage.DocumentElement.SelectSingleNode("Request/BusinessEntityList/Configuration/BusinessEntity");
-                            if (be1 != null)
+                            if (businessEntityNode != null)
                             {
                                 XmlAttribute beName = outgoingMessage.CreateAttribute("name");
                                 XmlAttribute version = outgoingMessage.CreateAttribute("version");
@@ -348,8 +348,8 @@ namespace Silver.BusinessEntities
                                 searchEntity.Configuration.Name;
                                 version.Value =
                                 searchEntity.Configuration.Version;
-                                be1.Attributes.Append(beName);
-                                be1.Attributes.Append(version);
+                                businessEntityNode.Attributes.Append(beName);
+                                businessEntityNode.Attributes.Append(version);
                             }
                             XmlNode bes = outgoingMessage.CreateElement("BaseEntities");
                             bec.AppendChild(bes);
@@ -367,8 +367,8 @@ namespace Silver.BusinessEntities
                                 beNode.Attributes.Append(vers);
                                 bes.AppendChild(beNode);
                             }
-                            XmlNode businessObjects1 = outgoingMessage.CreateElement("BusinessObjects");
-                            bec.AppendChild(businessObjects1);
+                            XmlNode businessObjectsNode = outgoingMessage.CreateElement("BusinessObjects");
+                            bec.AppendChild(businessObjectsNode);
                             foreach (ISilverBusinessObject bo in businessObjects)
                             {
                                 XmlNode boNode = outgoingMessage.CreateElement("BusinessObject");
@@ -381,7 +381,7 @@ namespace Silver.BusinessEntities
                                 boNode.Attributes.Append(boName);
                                 boNode.Attributes.Append(boDomain);
                                 boNode.Attributes.Append(boVersion);
-                                businessObjects1.AppendChild(boNode);
+                                businessObjectsNode.AppendChild(boNode);
                             }
                             XmlNode props = outgoingMessage.CreateElement("Properties");
                             request.AppendChild(props);
@@ -627,27 +627,27 @@ namespace Silver.BusinessEntities
                                 keyODataPropertyName = be.Properties.Find(p => p.Mapping.PrimaryKey).Mapping.Domains.OData.PropertyName;
                             }
 
-                            Silver.BusinessEntities.OData.AndBuilder andBuilder0 = new Silver.BusinessEntities.OData.AndBuilder();
+                            Silver.BusinessEntities.OData.AndBuilder signatureAndBuilder = new Silver.BusinessEntities.OData.AndBuilder();
                             Silver.BusinessEntities.OData.AndBuilder andBuilder = new Silver.BusinessEntities.OData.AndBuilder();
-                            Silver.BusinessEntities.OData.AndBuilder andBuilder2 = new Silver.BusinessEntities.OData.AndBuilder();
+                            Silver.BusinessEntities.OData.AndBuilder copyActionConstraintsAndBuilder = new Silver.BusinessEntities.OData.AndBuilder();
                             Silver.BusinessEntities.OData.AndBuilder andBuilder3 = new Silver.BusinessEntities.OData.AndBuilder();
-                            Silver.BusinessEntities.OData.AndBuilder andBuilder4 = new Silver.BusinessEntities.OData.AndBuilder();
-                            Silver.BusinessEntities.OData.OrBuilder andBuilder5 = new Silver.BusinessEntities.OData.OrBuilder();
+                            Silver.BusinessEntities.OData.AndBuilder overrulingFilterAndBuilder = new Silver.BusinessEntities.OData.AndBuilder();
+                            Silver.BusinessEntities.OData.OrBuilder exceptionsOrBuilder = new Silver.BusinessEntities.OData.OrBuilder();
                             Silver.BusinessEntities.OData.AndBuilder safetyFilterAndBuilder = new Silver.BusinessEntities.OData.AndBuilder();
                             Silver.BusinessEntities.OData.OrBuilder exceptionsFilterOrBuilder = new Silver.BusinessEntities.OData.OrBuilder();
 
                             // The safety filters and the exceptions are ORed together inside
-                            // andBuilder5. A record passes if it meets the non-overruling security
+                            // exceptionsOrBuilder. A record passes if it meets the non-overruling security
                             // filters or matches any exception.
-                            andBuilder5.AppendFilter(safetyFilterAndBuilder);
-                            andBuilder5.AppendFilter(exceptionsFilterOrBuilder);
+                            exceptionsOrBuilder.AppendFilter(safetyFilterAndBuilder);
+                            exceptionsOrBuilder.AppendFilter(exceptionsFilterOrBuilder);
                             // Add the filters to the query
-                            qb.AppendFilter(andBuilder0);
-                            qb.AppendFilter(andBuilder4);
-                            qb.AppendFilter(andBuilder5);
+                            qb.AppendFilter(signatureAndBuilder);
+                            qb.AppendFilter(overrulingFilterAndBuilder);
+                            qb.AppendFilter(exceptionsOrBuilder);
                             qb.AppendFilter(andBuilder3);
                             qb.AppendFilter(andBuilder);
-                            qb.AppendFilter(andBuilder2);
+                            qb.AppendFilter(copyActionConstraintsAndBuilder);
 
                             foreach (BusinessEntityProperty prop in searchEntity.Properties)
                             {
@@ -844,7 +844,7 @@ namespace Silver.BusinessEntities
                                             {
                                                 if (ev.ValueToString.Length > 0)
                                                 {
-                                                    andBuilder0.AppendFilter(
+                                                    signatureAndBuilder.AppendFilter(
                                                         prop.Mapping.FullyQualifiedPropertyName,
                                                         prop.Mapping.DataType,
                                                         ev.Value,
@@ -876,16 +876,16 @@ namespace Silver.BusinessEntities
                                 {
                                     foreach (BusinessEntitySecurityFilter bf in filterItems)
                                     {
-                                        Silver.BusinessEntities.OData.BuilderBase filterBuilderBase2;
+                                        Silver.BusinessEntities.OData.BuilderBase securityFilterBuilder;
 
                                         // A filter marked OverruleExceptions, or any filter when
-                                        // there are no exceptions at all, goes to andBuilder4 and
+                                        // there are no exceptions at all, goes to overrulingFilterAndBuilder and
                                         // always applies. The other filters go to the safety group
                                         // that an exception can bypass.
                                         if (bf.OverruleExceptions || entitySecurity.SecurityExceptions.Count == 0)
-                                            filterBuilderBase2 = andBuilder4;
+                                            securityFilterBuilder = overrulingFilterAndBuilder;
                                         else
-                                            filterBuilderBase2 = safetyFilterAndBuilder;
+                                            securityFilterBuilder = safetyFilterAndBuilder;
 
 
                                         if (bf.BusinessEntityProperty.Contains("."))
@@ -902,13 +902,13 @@ namespace Silver.BusinessEntities
 
                                                 if (bf.Operator.ToUpper() == "IN" && bf.InLookUpConfiguration != null)
                                                 {
-                                                    DataSet ds1 = lookUpDataObject.RetrieveDataSet(bf.InLookUpConfiguration, true);
+                                                    DataSet ds = lookUpDataObject.RetrieveDataSet(bf.InLookUpConfiguration, true);
 
-                                                    if (ds1 != null)
+                                                    if (ds != null)
                                                     {
-                                                        if (ds1.Tables.Count == 1)
+                                                        if (ds.Tables.Count == 1)
                                                         {
-                                                            foreach (DataRow row in ds1.Tables[0].Rows)
+                                                            foreach (DataRow row in ds.Tables[0].Rows)
                                                             {
                                                                 filterValues.Add(row.ItemArray[0]);
                                                             }
@@ -959,7 +959,7 @@ namespace Silver.BusinessEntities
                                                                         val, "EQ");
                                                                 }
 
-                                                                filterBuilderBase2.AppendFilter(orBuilder);
+                                                                securityFilterBuilder.AppendFilter(orBuilder);
                                                             }
                                                             else
                                                             {
@@ -968,7 +968,7 @@ namespace Silver.BusinessEntities
                                                                     // An IN filter whose lookup returned no values adds
                                                                     // a never-true predicate, so the user sees nothing
                                                                     // rather than everything.
-                                                                    filterBuilderBase2.AppendFilter(new Silver.BusinessEntities.OData.FilterPredicate("", "", "", "NEVER", 4));
+                                                                    securityFilterBuilder.AppendFilter(new Silver.BusinessEntities.OData.FilterPredicate("", "", "", "NEVER", 4));
                                                                 }
                                                                 else
                                                                 {
@@ -983,7 +983,7 @@ namespace Silver.BusinessEntities
                                                         case "NOTBETWEEN":
                                                             if (filterValues.Count == 2)
                                                             {
-                                                                filterBuilderBase2.AppendFilter(busiProp.Mapping.FullyQualifiedPropertyName,
+                                                                securityFilterBuilder.AppendFilter(busiProp.Mapping.FullyQualifiedPropertyName,
                                                                     busiProp.Mapping.DataType, filterValues[0], filterValues[1], bf.Operator);
                                                             }
                                                             else
@@ -994,7 +994,7 @@ namespace Silver.BusinessEntities
                                                         default:
                                                             if (filterValues.Count == 1)
                                                             {
-                                                                filterBuilderBase2.AppendFilter(busiProp.Mapping.FullyQualifiedPropertyName,
+                                                                securityFilterBuilder.AppendFilter(busiProp.Mapping.FullyQualifiedPropertyName,
                                                                     busiProp.Mapping.DataType, filterValues[0], bf.Operator);
                                                             }
                                                             else
@@ -1016,11 +1016,11 @@ namespace Silver.BusinessEntities
                                             errors.Add(new Core.Error("Filter property specification must be fullyQualified [BaseEntity.PropertyName]"));
                                         }
                                     }
-                                    foreach (BusinessEntitySecurityException be1 in entitySecurity.SecurityExceptions)
+                                    foreach (BusinessEntitySecurityException securityException in entitySecurity.SecurityExceptions)
                                     {
-                                        if (be1.BusinessEntityProperty.Contains("."))
+                                        if (securityException.BusinessEntityProperty.Contains("."))
                                         {
-                                            string[] name = be1.BusinessEntityProperty.Split('.');
+                                            string[] name = securityException.BusinessEntityProperty.Split('.');
                                             string b_entity = name[0].Trim();
                                             string prop_name = name[1].Trim();
 
@@ -1030,9 +1030,9 @@ namespace Silver.BusinessEntities
                                             {
                                                 List<object> exceptions = new List<object>();
 
-                                                if (be1.Operator.ToUpper() == "IN" && be1.InLookUpConfiguration != null)
+                                                if (securityException.Operator.ToUpper() == "IN" && securityException.InLookUpConfiguration != null)
                                                 {
-                                                    DataSet ds = lookUpDataObject.RetrieveDataSet(be1.InLookUpConfiguration, true);
+                                                    DataSet ds = lookUpDataObject.RetrieveDataSet(securityException.InLookUpConfiguration, true);
 
                                                     if (ds != null)
                                                     {
@@ -1047,7 +1047,7 @@ namespace Silver.BusinessEntities
                                                 }
                                                 else
                                                 {
-                                                    foreach (BusinessEntitySecurityExceptionValue exceptionValue in be1.ExceptionValues)
+                                                    foreach (BusinessEntitySecurityExceptionValue exceptionValue in securityException.ExceptionValues)
                                                     {
                                                         ValueEvaluator ev = new ValueEvaluator(evaluatorContext, "BusinessEntityList.GetEntities (OData Exeception): ");
                                                         bool preresult = false;
@@ -1067,13 +1067,13 @@ namespace Silver.BusinessEntities
                                                         }
                                                         if (!preresult)
                                                         {
-                                                            errors.Add(new Core.Error("BusinessEntitySecurityException [" + be1.Name + "]: Value [" + exceptionValue.Value + "] missing keyword"));
+                                                            errors.Add(new Core.Error("BusinessEntitySecurityException [" + securityException.Name + "]: Value [" + exceptionValue.Value + "] missing keyword"));
                                                         }
                                                     }
                                                 }
                                                 if (errors.Count == 0)
                                                 {
-                                                    switch (be1.Operator.ToUpper())
+                                                    switch (securityException.Operator.ToUpper())
                                                     {
                                                         case "IN":
                                                             {
@@ -1089,22 +1089,22 @@ namespace Silver.BusinessEntities
                                                             if (exceptions.Count == 2)
                                                             {
                                                                 exceptionsFilterOrBuilder.AppendFilter(busiProp.Mapping.FullyQualifiedPropertyName,
-                                                                    busiProp.Mapping.DataType, exceptions[0], exceptions[1], be1.Operator);
+                                                                    busiProp.Mapping.DataType, exceptions[0], exceptions[1], securityException.Operator);
                                                             }
                                                             else
                                                             {
-                                                                errors.Add(new Core.Error("BusinessEntitySecurityFilter [" + be1.Name + "]: Expected two values"));
+                                                                errors.Add(new Core.Error("BusinessEntitySecurityFilter [" + securityException.Name + "]: Expected two values"));
                                                             }
                                                             break;
                                                         default:
                                                             if (exceptions.Count == 1)
                                                             {
                                                                 exceptionsFilterOrBuilder.AppendFilter(busiProp.Mapping.FullyQualifiedPropertyName,
-                                                                    busiProp.Mapping.DataType, exceptions[0], be1.Operator);
+                                                                    busiProp.Mapping.DataType, exceptions[0], securityException.Operator);
                                                             }
                                                             else
                                                             {
-                                                                errors.Add(new Core.Error("BusinessEntitySecurityFilter [" + be1.Name + "]: Expected single value"));
+                                                                errors.Add(new Core.Error("BusinessEntitySecurityFilter [" + securityException.Name + "]: Expected single value"));
                                                             }
                                                             break;
                                                     }
@@ -1112,8 +1112,8 @@ namespace Silver.BusinessEntities
                                             }
                                             else
                                             {
-                                                errors.Add(new Core.Error("BusinessEntitySecurityException [" + be1.Name + "]: Property [" +
-                                                    be1.BusinessEntityProperty + "] not found in [" + searchEntity.Configuration.Name + "]"));
+                                                errors.Add(new Core.Error("BusinessEntitySecurityException [" + securityException.Name + "]: Property [" +
+                                                    securityException.BusinessEntityProperty + "] not found in [" + searchEntity.Configuration.Name + "]"));
                                             }
                                         }
                                         else
@@ -1126,7 +1126,7 @@ namespace Silver.BusinessEntities
                                 {
                                     // Under a Filtered result with no filter items, a never-true
                                     // predicate is added, so the list returns no records.
-                                    andBuilder4.AppendFilter(new Silver.BusinessEntities.OData.FilterPredicate("", "", "", "NEVER", 4));
+                                    overrulingFilterAndBuilder.AppendFilter(new Silver.BusinessEntities.OData.FilterPredicate("", "", "", "NEVER", 4));
                                 }
                             }
 
@@ -1148,14 +1148,14 @@ namespace Silver.BusinessEntities
                                             ev.EvaluateBasementCall(sca.PropertyValueBasementCall, sca.BasementDomain, sca.BasementDomainIdentifier))
                                         {
                                             if (ev.Errors.Count == 0)
-                                                andBuilder2.AppendFilter(bep.Mapping.FullyQualifiedPropertyName,
+                                                copyActionConstraintsAndBuilder.AppendFilter(bep.Mapping.FullyQualifiedPropertyName,
                                                         sca.DataType, ev.Value,
                                                         sca.Operator);
                                             else
                                                 errors.AddRange(ev.Errors);
                                         }
                                         else
-                                            andBuilder2.AppendFilter(bep.Mapping.FullyQualifiedPropertyName, sca.DataType, sca.PropertyValue, sca.Operator);
+                                            copyActionConstraintsAndBuilder.AppendFilter(bep.Mapping.FullyQualifiedPropertyName, sca.DataType, sca.PropertyValue, sca.Operator);
                                     }
                                     else
                                     {
@@ -1571,8 +1571,8 @@ namespace Silver.BusinessEntities
                                 {
                                     AndBuilder wb = new AndBuilder();
 
-                                    string col_1;
-                                    string col_2;
+                                    string column;
+                                    string parentColumn;
 
                                     SQLQualifiers joinTableQualifiers = new SQLQualifiers(
                                         tableQualifiers[be.Configuration.BaseEntity.Name],
@@ -1598,15 +1598,15 @@ namespace Silver.BusinessEntities
                                                 // A collation is added to the join only when the two
                                                 // sides differ, so a comparison across collations
                                                 // does not fail.
-                                                string col_2_collation = joinTableQualifiers.Collation != joinParentTableQualifiers.Collation ? 
+                                                string joinCollation = joinTableQualifiers.Collation != joinParentTableQualifiers.Collation ? 
                                                     joinTableQualifiers.Collation : "";
 
-                                                string data_column_name_1 = domainHelper.DataColumnName(fkProp);
-                                                col_1 = qb.SQLNameQualifier.QualifyColumnName(joinTableQualifiers, data_column_name_1);
-                                                string data_column_name_2 = domainHelper.DataColumnName(parentMapping);
-                                                col_2 = qb.SQLNameQualifier.QualifyColumnName(joinParentTableQualifiers, data_column_name_2);
+                                                string dataColumnName = domainHelper.DataColumnName(fkProp);
+                                                column = qb.SQLNameQualifier.QualifyColumnName(joinTableQualifiers, dataColumnName);
+                                                string parentDataColumnName = domainHelper.DataColumnName(parentMapping);
+                                                parentColumn = qb.SQLNameQualifier.QualifyColumnName(joinParentTableQualifiers, parentDataColumnName);
 
-                                                wb.AppendWhere(new JoinPredicate(col_1, col_2, col_2_collation));
+                                                wb.AppendWhere(new JoinPredicate(column, parentColumn, joinCollation));
                                             }
                                         }
                                     }
@@ -1636,27 +1636,27 @@ namespace Silver.BusinessEntities
                             qb.AppendFunctionTableParameter(prop);
                         }
 
-                        AndBuilder beForeignKeys = new AndBuilder();
+                        AndBuilder signatureAndBuilder = new AndBuilder();
                         AndBuilder otherWhereAndBuilder = new AndBuilder();
-                        AndBuilder andBuilder4 = new AndBuilder();
+                        AndBuilder copyActionConstraintsAndBuilder = new AndBuilder();
                         AndBuilder queryExtensionsAndBuilder = new AndBuilder();
                         AndBuilder safetyFilterAndBuilder = new AndBuilder();
 
                         OrBuilder exceptionsOrBuilder = new OrBuilder();
-                        AndBuilder andBuilder5 = new AndBuilder();
-                        OrBuilder exceptionsOrBuilder2 = new OrBuilder();
+                        AndBuilder overrulableFilterAndBuilder = new AndBuilder();
+                        OrBuilder exceptionsFilterOrBuilder = new OrBuilder();
                         // The ESE and OleDB exception structure is (filters that can be overruled)
                         // OR (any exception). It sits beside the safety group, which always
                         // applies.
-                        exceptionsOrBuilder.AppendWhere(andBuilder5);
-                        exceptionsOrBuilder.AppendWhere(exceptionsOrBuilder2);
+                        exceptionsOrBuilder.AppendWhere(overrulableFilterAndBuilder);
+                        exceptionsOrBuilder.AppendWhere(exceptionsFilterOrBuilder);
 
-                        qb.AppendWhere(beForeignKeys);
+                        qb.AppendWhere(signatureAndBuilder);
                         qb.AppendWhere(safetyFilterAndBuilder);
                         qb.AppendWhere(exceptionsOrBuilder);
                         qb.AppendWhere(queryExtensionsAndBuilder);
                         qb.AppendWhere(otherWhereAndBuilder);
-                        qb.AppendWhere(andBuilder4);
+                        qb.AppendWhere(copyActionConstraintsAndBuilder);
 
                         foreach (BusinessEntityProperty prop in searchEntity.Properties)
                         {
@@ -1841,7 +1841,7 @@ namespace Silver.BusinessEntities
                                         {
                                             if (ev.ValueToString.Length > 0)
                                             {
-                                                beForeignKeys.AppendWhere(fName, prop.Mapping.DataType, ev.Value, prop.SearchOperator);
+                                                signatureAndBuilder.AppendWhere(fName, prop.Mapping.DataType, ev.Value, prop.SearchOperator);
                                             }
                                             else
                                             {
@@ -1887,14 +1887,14 @@ namespace Silver.BusinessEntities
 
                                             if (bf.Operator.ToUpper() == "IN" && bf.InLookUpConfiguration != null)
                                             {
-                                                DataSet ds1 = lookUpDataObject.RetrieveDataSet(bf.InLookUpConfiguration, true);
+                                                DataSet ds = lookUpDataObject.RetrieveDataSet(bf.InLookUpConfiguration, true);
                                            
                                                 
-                                                if (ds1 != null)
+                                                if (ds != null)
                                                 {
-                                                    if (ds1.Tables.Count == 1)
+                                                    if (ds.Tables.Count == 1)
                                                     {
-                                                        foreach (DataRow row in ds1.Tables[0].Rows)
+                                                        foreach (DataRow row in ds.Tables[0].Rows)
                                                         {
                                                             filterValues.Add(row.ItemArray[0]);
                                                         }
@@ -1932,12 +1932,12 @@ namespace Silver.BusinessEntities
                                                 BuilderBase andBuilderBase;
                                                 // In the OleDB branch, filters that always apply go
                                                 // into the top-level safety group. Exception-able
-                                                // filters go into andBuilder5, which is ORed with
+                                                // filters go into overrulableFilterAndBuilder, which is ORed with
                                                 // the exceptions.
                                                 if (bf.OverruleExceptions || entitySecurity.SecurityExceptions.Count == 0)
                                                     andBuilderBase = safetyFilterAndBuilder;
                                                 else
-                                                    andBuilderBase = andBuilder5;
+                                                    andBuilderBase = overrulableFilterAndBuilder;
                                                 switch (bf.Operator.ToUpper())
                                                 {
                                                     case "IN":
@@ -2013,18 +2013,18 @@ namespace Silver.BusinessEntities
                                         errors.Add(new Core.Error("Filter property specification must be fullyQualified [BaseEntity.PropertyName]"));
                                     }
                                 }
-                                foreach (BusinessEntitySecurityException be1 in entitySecurity.SecurityExceptions)
+                                foreach (BusinessEntitySecurityException securityException in entitySecurity.SecurityExceptions)
                                 {
-                                    if (be1.BusinessEntityProperty.Contains("."))
+                                    if (securityException.BusinessEntityProperty.Contains("."))
                                     {
-                                        BusinessEntityProperty busiProp = searchEntity.FindBusinessEntityProperty(be1.BusinessEntityProperty);
+                                        BusinessEntityProperty busiProp = searchEntity.FindBusinessEntityProperty(securityException.BusinessEntityProperty);
                                         if (busiProp != null)
                                         {
                                             List<object> exceptions = new List<object>();
                                             string fieldName = domainHelper.QualifyColumnName(busiProp, qb);
-                                            if (be1.Operator.ToUpper() == "IN" && be1.InLookUpConfiguration != null)
+                                            if (securityException.Operator.ToUpper() == "IN" && securityException.InLookUpConfiguration != null)
                                             {
-                                                DataSet ds = lookUpDataObject.RetrieveDataSet(be1.InLookUpConfiguration, true);
+                                                DataSet ds = lookUpDataObject.RetrieveDataSet(securityException.InLookUpConfiguration, true);
                                                 if (ds != null)
                                                 {
                                                     if (ds.Tables.Count == 1)
@@ -2038,7 +2038,7 @@ namespace Silver.BusinessEntities
                                             }
                                             else
                                             {
-                                                foreach (BusinessEntitySecurityExceptionValue exceptionValue in be1.ExceptionValues)
+                                                foreach (BusinessEntitySecurityExceptionValue exceptionValue in securityException.ExceptionValues)
                                                 {
                                                     ValueEvaluator ev = new ValueEvaluator(evaluatorContext, "BusinessEntityList.GetEntities (Exceptions OleDB): ");
                                                     bool preresult = false;
@@ -2058,13 +2058,13 @@ namespace Silver.BusinessEntities
                                                     }
                                                     if (!preresult)
                                                     {
-                                                        errors.Add(new Core.Error("BusinessEntitySecurityException [" + be1.Name + "]: Value [" + exceptionValue.Value + "] missing keyword"));
+                                                        errors.Add(new Core.Error("BusinessEntitySecurityException [" + securityException.Name + "]: Value [" + exceptionValue.Value + "] missing keyword"));
                                                     }
                                                 }
                                             }
                                             if (errors.Count == 0)
                                             {
-                                                switch (be1.Operator.ToUpper())
+                                                switch (securityException.Operator.ToUpper())
                                                 {
                                                     case "IN":
                                                         if (exceptions.Count > 0)
@@ -2080,33 +2080,33 @@ namespace Silver.BusinessEntities
                                                                 }
                                                                 else
                                                                 {
-                                                                    errors.Add(new Core.Error("BusinessEntitySecurityFilter [" + be1.Name + "]: ExceptionValue can not be parsed"));
+                                                                    errors.Add(new Core.Error("BusinessEntitySecurityFilter [" + securityException.Name + "]: ExceptionValue can not be parsed"));
                                                                 }
                                                             }
-                                                            exceptionsOrBuilder2.AppendWhere(fieldName, busiProp.Mapping.DataType, strs.ToArray(), be1.Operator);
+                                                            exceptionsFilterOrBuilder.AppendWhere(fieldName, busiProp.Mapping.DataType, strs.ToArray(), securityException.Operator);
                                                         }
                                                         break;
                                                     case "BETWEEN":
                                                     case "NOTBETWEEN":
                                                         if (exceptions.Count == 2)
                                                         {
-                                                            exceptionsOrBuilder2.AppendWhere(fieldName, busiProp.Mapping.DataType,
-                                                                exceptions[0], exceptions[1], be1.Operator);
+                                                            exceptionsFilterOrBuilder.AppendWhere(fieldName, busiProp.Mapping.DataType,
+                                                                exceptions[0], exceptions[1], securityException.Operator);
                                                         }
                                                         else
                                                         {
-                                                            errors.Add(new Core.Error("BusinessEntitySecurityFilter [" + be1.Name + "]: Expected two values"));
+                                                            errors.Add(new Core.Error("BusinessEntitySecurityFilter [" + securityException.Name + "]: Expected two values"));
                                                         }
                                                         break;
                                                     default:
                                                         if (exceptions.Count == 1)
                                                         {
-                                                            exceptionsOrBuilder2.AppendWhere(fieldName, busiProp.Mapping.DataType,
-                                                                exceptions[0], be1.Operator);
+                                                            exceptionsFilterOrBuilder.AppendWhere(fieldName, busiProp.Mapping.DataType,
+                                                                exceptions[0], securityException.Operator);
                                                         }
                                                         else
                                                         {
-                                                            errors.Add(new Core.Error("BusinessEntitySecurityFilter [" + be1.Name + "]: Expected single value"));
+                                                            errors.Add(new Core.Error("BusinessEntitySecurityFilter [" + securityException.Name + "]: Expected single value"));
                                                         }
                                                         break;
                                                 }
@@ -2115,8 +2115,8 @@ namespace Silver.BusinessEntities
                                         }
                                         else
                                         {
-                                            errors.Add(new Core.Error("BusinessEntitySecurityException [" + be1.Name + "]: Property [" +
-                                                be1.BusinessEntityProperty + "] not found in [" + searchEntity.Configuration.Name + "]"));
+                                            errors.Add(new Core.Error("BusinessEntitySecurityException [" + securityException.Name + "]: Property [" +
+                                                securityException.BusinessEntityProperty + "] not found in [" + searchEntity.Configuration.Name + "]"));
                                         }
                                     }
                                     else
@@ -2158,7 +2158,7 @@ namespace Silver.BusinessEntities
                                     }
                                     if (ev.Errors.Count == 0)
                                     {
-                                        andBuilder4.AppendWhere(fieldName,
+                                        copyActionConstraintsAndBuilder.AppendWhere(fieldName,
                                                 sca.DataType, propertyValue,
                                                 GetSearchOperator(sca.Operator, propertyValue));
                                     }
@@ -2389,8 +2389,7 @@ namespace Silver.BusinessEntities
         /// </summary>
         public bool CreatePermission()
         {
-            bool retVal = false;
-            return retVal;
+            return false;
         }
         /// <summary>
         /// Each property name becomes a text column. Each name must resolve on every entity in the
@@ -2401,9 +2400,9 @@ namespace Silver.BusinessEntities
             DataTable table = new DataTable();
             foreach (string propertyName in propertyNames)
             {
-                DataColumn coln = new DataColumn();
-                coln.ColumnName = propertyName;
-                table.Columns.Add(coln);
+                DataColumn column = new DataColumn();
+                column.ColumnName = propertyName;
+                table.Columns.Add(column);
             }
             foreach (BusinessEntity be in this)
             {
@@ -2541,13 +2540,13 @@ namespace Silver.BusinessEntities
 
                 listItemEntity.IncludeAllLookUpValues = false;
 
-                IBaseEntity baseEntity1 = null;
+                IBaseEntity baseEntity = null;
                 foreach (BaseEntityConfigurationMapping mapping in businessEntity.Configuration.BaseEntityMappings)
                 {
                     IBaseEntity baseEntityExisting = businessEntity.BaseEntities.Find(p => p.Configuration.BaseEntity.Name == mapping.BaseEntity.Name);
-                    baseEntity1 = new BaseEntity(mapping);
-                    CopyDomainSettings(baseEntity1, baseEntityExisting);
-                    listItemEntity.BaseEntities.Add(baseEntity1);
+                    baseEntity = new BaseEntity(mapping);
+                    CopyDomainSettings(baseEntity, baseEntityExisting);
+                    listItemEntity.BaseEntities.Add(baseEntity);
                 }
                 listItemEntity.Configuration = businessEntity.Configuration;
             }
@@ -2628,13 +2627,13 @@ namespace Silver.BusinessEntities
 
                 beEntity.IncludeAllLookUpValues = false;
 
-                IBaseEntity baseEntity1 = null;
+                IBaseEntity baseEntity = null;
                 foreach (BaseEntityConfigurationMapping mapping in searchEntity.Configuration.BaseEntityMappings)
                 {
                     IBaseEntity baseEntityExisting = searchEntity.BaseEntities.Find(p => p.Configuration.BaseEntity.Name == mapping.BaseEntity.Name);
-                    baseEntity1 = new BaseEntity(mapping);
-                    CopyDomainSettings(baseEntity1, baseEntityExisting);
-                    beEntity.BaseEntities.Add(baseEntity1);
+                    baseEntity = new BaseEntity(mapping);
+                    CopyDomainSettings(baseEntity, baseEntityExisting);
+                    beEntity.BaseEntities.Add(baseEntity);
                 }
                 beEntity.Configuration = searchEntity.Configuration;
 
@@ -2697,13 +2696,13 @@ namespace Silver.BusinessEntities
 
                 beEntity.IncludeAllLookUpValues = false;
 
-                IBaseEntity baseEntity1 = null;
+                IBaseEntity baseEntity = null;
                 foreach (BaseEntityConfigurationMapping mapping in searchEntity.Configuration.BaseEntityMappings)
                 {
                     IBaseEntity baseEntityExisting = searchEntity.BaseEntities.Find(p => p.Configuration.BaseEntity.Name == mapping.BaseEntity.Name);
-                    baseEntity1 = new BaseEntity(mapping);
-                    CopyDomainSettings(baseEntity1, baseEntityExisting);
-                    beEntity.BaseEntities.Add(baseEntity1);
+                    baseEntity = new BaseEntity(mapping);
+                    CopyDomainSettings(baseEntity, baseEntityExisting);
+                    beEntity.BaseEntities.Add(baseEntity);
                 }
                 beEntity.Configuration = searchEntity.Configuration;
 
@@ -2900,8 +2899,7 @@ namespace Silver.BusinessEntities
                 // the assigned ones.
                 if (userSessionProxy != null)
                 {
-                    ISecurityProperties securityProperties = (ISecurityProperties)userSessionProxy;
-                    return securityProperties.SecurityProperties;
+                    return userSessionProxy.SecurityProperties;
                 }
                 else return securityProperties;
             }
@@ -3104,8 +3102,8 @@ namespace Silver.BusinessEntities
                 }
             }
             // This is the double-quote character, so every '"' in the value is stripped.
-            string emptyString = '"'.ToString();
-            val = val.Replace(emptyString, "");
+            string doubleQuote = '"'.ToString();
+            val = val.Replace(doubleQuote, "");
             return val;
         }
         /// <summary>
@@ -3136,15 +3134,15 @@ namespace Silver.BusinessEntities
         private XmlDocument NewRequestDocument()
         {
             XmlDocument xmlDocument = new XmlDocument();
-            string texto = "<?xml version='1.0' encoding='UTF-8' ?><SilverEntityServerMessage>" +
+            string messageXml = "<?xml version='1.0' encoding='UTF-8' ?><SilverEntityServerMessage>" +
                 "<Request silverConfigurationServerAddress='' silverBusinessControllerConfigurationFileName='' /></SilverEntityServerMessage>";
-            xmlDocument.LoadXml(texto);
+            xmlDocument.LoadXml(messageXml);
             return xmlDocument;
         }
         private XmlDocument GetESERepositoryResponseDocument(String receivedFromESERepository)
         {
-            string tmp = "<script ";
-            int index = receivedFromESERepository.IndexOf(tmp);
+            string scriptTag = "<script ";
+            int index = receivedFromESERepository.IndexOf(scriptTag);
             if (index >= 0)
                 receivedFromESERepository = receivedFromESERepository.Remove(index);
             XmlDocument responseMessage = new XmlDocument();
