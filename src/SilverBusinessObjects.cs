@@ -9,16 +9,16 @@ namespace Silver.BusinessEntities
     {
         public void Add(ISilverBusinessObject boc)
         {
-            List<ISilverBusinessObject> bocs2 = this.FindAll(p => p.Name == boc.Name);
-            if (bocs2.Count == 0)
+            List<ISilverBusinessObject> sameNameObjects = this.FindAll(p => p.Name == boc.Name);
+            if (sameNameObjects.Count == 0)
             {
                 base.Add(boc);
             }
 
-            if (bocs2.Count > 0)
+            if (sameNameObjects.Count > 0)
             {
-                ISilverBusinessObject bocx2 = bocs2.Find(p => p.Configuration.Domain == boc.Configuration.Domain);
-                if (bocx2 == null)
+                ISilverBusinessObject sameDomainObject = sameNameObjects.Find(p => p.Configuration.Domain == boc.Configuration.Domain);
+                if (sameDomainObject == null)
                 {
                     base.Add(boc);
                 }
