@@ -68,14 +68,14 @@ namespace Silver.BusinessEntities
                     result.Columns.Add(column);
                 }
 
-                foreach (var dictionary in jsonDictionaryList)
+                foreach (var record in jsonDictionaryList)
                 {
                     var row = result.NewRow();
-                    foreach (var key in dictionary.Keys)
+                    foreach (var key in record.Keys)
                     {
                         // A null value throws because DataRow needs DBNull.Value; keys missing
                         // from a record leave that column DBNull.
-                        row[key] = dictionary[key];
+                        row[key] = record[key];
                     }
                     result.Rows.Add(row);
                 }
