@@ -129,7 +129,7 @@ namespace Silver.BusinessEntities
                     dataObjectCache = dataObjectCacheController.GetCache(masterDomain.Identifier);
                     if (dataObjectCache != null)
                     {
-                        dataObjectCacheItem = (SilverDataObjectCacheItem)dataObjectCache.Get(queryKey);
+                        dataObjectCacheItem = dataObjectCache.Get(queryKey);
                     }
                 }
 
@@ -225,7 +225,7 @@ namespace Silver.BusinessEntities
                     dataObjectCache = dataObjectCacheController.GetCache(masterDomain.Identifier);
                     if (dataObjectCache != null)
                     {
-                        dataObjectCacheItem = (SilverDataObjectCacheItem)dataObjectCache.Get(queryKey.ToString());
+                        dataObjectCacheItem = dataObjectCache.Get(queryKey.ToString());
                     }
                 }
 
@@ -353,7 +353,7 @@ namespace Silver.BusinessEntities
                     dataObjectCache = dataObjectCacheController.GetCache(masterDomain.Identifier);
                     if (dataObjectCache != null)
                     {
-                        dataObjectCacheItem = (SilverDataObjectCacheItem)dataObjectCache.Get(queryKey);
+                        dataObjectCacheItem = dataObjectCache.Get(queryKey);
                     }
                 }
 
@@ -483,7 +483,7 @@ namespace Silver.BusinessEntities
                     dataObjectCache = dataObjectCacheController.GetCache(masterDomain.Identifier);
                     if (dataObjectCache != null)
                     {
-                        dataObjectCacheItem = (SilverDataObjectCacheItem)dataObjectCache.Get(queryKey.ToString());
+                        dataObjectCacheItem = dataObjectCache.Get(queryKey.ToString());
                     }
                 }
 
@@ -554,7 +554,7 @@ namespace Silver.BusinessEntities
 
         private string CalculateDisplayData(string calculateText, DataRow row)
         {
-            string result = Regex.Replace(calculateText, @"\$\$(.*?)\$\$", (match) =>
+            return Regex.Replace(calculateText, @"\$\$(.*?)\$\$", (match) =>
             {
                 string prop = match.Value.Replace("$", "");
                 if (row.Table.Columns.Contains(prop))
@@ -566,8 +566,6 @@ namespace Silver.BusinessEntities
                     return match.Value;
                 }
             });
-
-            return result;
         }
 
         public DataSet RetrieveDataSet(LookUpConfiguration lookUpConfig, bool dataKeyOnly)
@@ -2175,9 +2173,9 @@ namespace Silver.BusinessEntities
             string columnName,
             Type fallbackType)
         {
-            foreach (var values in rows)
+            foreach (var row in rows)
             {
-                if (!values.TryGetValue(
+                if (!row.TryGetValue(
                     columnName,
                     out object value) ||
                     value == null)
