@@ -204,13 +204,13 @@ namespace Silver.BusinessEntities
             // enable checked arithmetic by default. string.GetHashCode is randomized per process
             // in .NET, so this value only identifies a query within one running process.
             int hash = 17;
-            foreach (SilverLookUpFilter resultItemLink in this)
+            foreach (SilverLookUpFilter filter in this)
             {
                 // A null PropertyName, Operator or PropertyValue throws here; filters built with
                 // the two-argument constructor keep Operator as "" so it is never null.
-                hash = hash * 23 + resultItemLink.PropertyName.GetHashCode();
-                hash = hash * 23 + resultItemLink.Operator.GetHashCode();
-                hash = hash * 23 + resultItemLink.PropertyValue.GetHashCode();
+                hash = hash * 23 + filter.PropertyName.GetHashCode();
+                hash = hash * 23 + filter.Operator.GetHashCode();
+                hash = hash * 23 + filter.PropertyValue.GetHashCode();
             }
             return hash;
         }
