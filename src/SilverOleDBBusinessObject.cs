@@ -50,7 +50,7 @@ namespace Silver.BusinessEntities
         {
             success = false;
 
-            if ((object)baseEntity != null)
+            if (baseEntity != null)
             {
                 try
                 {
@@ -59,7 +59,7 @@ namespace Silver.BusinessEntities
 
                     foreach (BusinessEntityProperty bep in entityProperties)
                     {
-                        if ((object)bep.Mapping.Source != null)
+                        if (bep.Mapping.Source != null)
                         {
                             if (bep.Mapping.Source.OnAddNew)
                             {
@@ -204,16 +204,16 @@ namespace Silver.BusinessEntities
 
                 SilverDataObjectCache cache = null;
                 SilverDataObjectCacheItem cacheItem = null;
-                if ((object)dataObjectCacheController != null)
+                if (dataObjectCacheController != null)
                 {
                     cache = dataObjectCacheController.GetCache(searchEntity.Configuration.BaseEntity.DomainIdentifier);
-                    if ((object)cache != null)
+                    if (cache != null)
                     {
-                        cacheItem = (SilverDataObjectCacheItem)cache.Get(sql);
+                        cacheItem = cache.Get(sql);
                     }
                 }
 
-                if ((object)cacheItem != null)
+                if (cacheItem != null)
                 {
                     data = (DataSet)cacheItem.Data;
                 }
@@ -235,7 +235,7 @@ namespace Silver.BusinessEntities
                     }
                 }
 
-                if ((object)cache != null && data != null)
+                if (cache != null && data != null)
                 {
                     cache.Add(new SilverDataObjectCacheItem(sql, data));
                 }
@@ -257,9 +257,9 @@ namespace Silver.BusinessEntities
                             foreach (BaseEntityProperty bep in baseEntityProperties)
                             {
                                 BaseEntityPropertyMappingInput inputControl = bep.Mapping.InputControl;
-                                if ((object)inputControl != null)
+                                if (inputControl != null)
                                 {
-                                    if ((object)inputControl.LookUp != null)
+                                    if (inputControl.LookUp != null)
                                     {
                                         bep.InputLookUp.FieldValue = bep.ValueToString;
                                         bep.LookUpValue = lookUpDataObject.SingleValueLookUpRetrieve(bep.InputLookUp);
@@ -267,9 +267,9 @@ namespace Silver.BusinessEntities
                                     bep.LookUpCodeValue = bep.InputLookUp.CodeValueToString;
                                 }
                                 BaseEntityPropertyMappingLabel labelControl = bep.Mapping.LabelControl;
-                                if ((object)labelControl != null)
+                                if (labelControl != null)
                                 {
-                                    if ((object)labelControl.LookUp != null)
+                                    if (labelControl.LookUp != null)
                                     {
                                         bep.LabelLookUp.FieldValue = bep.ValueToString;
                                         bep.LookUpValue = lookUpDataObject.SingleValueLookUpRetrieve(bep.LabelLookUp);
@@ -322,9 +322,9 @@ namespace Silver.BusinessEntities
                     foreach (BaseEntityProperty bep in baseEntityProperties)
                     {
                         BaseEntityPropertyMappingInput inputControl = bep.Mapping.InputControl;
-                        if ((object)inputControl != null)
+                        if (inputControl != null)
                         {
-                            if ((object)inputControl.LookUp != null)
+                            if (inputControl.LookUp != null)
                             {
                                 bep.InputLookUp.FieldValue = bep.ValueToString;
                                 bep.LookUpValue = lookUpDataObject.SingleValueLookUpRetrieve(bep.InputLookUp);
@@ -332,9 +332,9 @@ namespace Silver.BusinessEntities
                             }
                         }
                         BaseEntityPropertyMappingLabel labelControl = bep.Mapping.LabelControl;
-                        if ((object)labelControl != null)
+                        if (labelControl != null)
                         {
-                            if ((object)labelControl.LookUp != null)
+                            if (labelControl.LookUp != null)
                             {
                                 bep.LabelLookUp.FieldValue = bep.ValueToString;
                                 bep.LookUpValue = lookUpDataObject.SingleValueLookUpRetrieve(bep.LabelLookUp);
@@ -401,7 +401,7 @@ namespace Silver.BusinessEntities
             success = false;
 
             string errormessage = "";
-            if ((object)baseEntity != null)
+            if (baseEntity != null)
             {
                 try
                 {
@@ -414,7 +414,7 @@ namespace Silver.BusinessEntities
                     var entityProperties = businessEntity.Properties.FindAll(p => p.Mapping.Base.BaseEntityName == baseEntity.Configuration.Name);
                     foreach (BusinessEntityProperty bep in entityProperties)
                     {
-                        if ((object)bep.Mapping.Source != null)
+                        if (bep.Mapping.Source != null)
                         {
                             if (bep.Mapping.Source.OnUpdate)
                             {
@@ -484,10 +484,10 @@ namespace Silver.BusinessEntities
                     foreach (BaseEntityProperty keyProperty in keyProperties)
                     {
                         BusinessEntityProperty foreignKeyProperty = businessEntity.Properties.Find(p => p.Mapping.Base.BaseEntityPropertyName == keyProperty.Mapping.BaseEntityPropertyName && p.Mapping.Base.BaseEntityName == keyProperty.Mapping.BaseEntityName);
-                        if ((object)foreignKeyProperty != null && foreignKeyProperty.Mapping.IsForeignKeySegment)
+                        if (foreignKeyProperty != null && foreignKeyProperty.Mapping.IsForeignKeySegment)
                         {
                             var fkProperty = businessEntity.Properties.Find(p => p.Mapping.PropertyName == foreignKeyProperty.Mapping.SynchMasterPropertyName);
-                            if ((object)fkProperty != null)
+                            if (fkProperty != null)
                             {
                                 keyProperty.Value = fkProperty.Value;
                             }
@@ -556,7 +556,7 @@ namespace Silver.BusinessEntities
         {
             success = false;
 
-            if ((object)searchEntity != null)
+            if (searchEntity != null)
             {
                 BaseEntityProperty primaryKeyProperty = searchEntity.Properties.Find(bep => bep.Mapping.PrimaryKey);
                 if (primaryKeyProperty.Value != null && primaryKeyProperty.ValueToString.Length > 0)
@@ -831,7 +831,7 @@ namespace Silver.BusinessEntities
                     }
                     else
                     {
-                        return (SQLColumn)null;
+                        return null;
                     }
                     break;
                 case "datetime":
