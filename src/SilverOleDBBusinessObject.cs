@@ -418,7 +418,7 @@ namespace Silver.BusinessEntities
                         {
                             if (bep.Mapping.Source.OnUpdate)
                             {
-                                var tep = baseEntity.Properties.Find(p => p.Mapping.BaseEntityPropertyName == bep.Base.Mapping.BaseEntityPropertyName);
+                                var baseProperty = baseEntity.Properties.Find(p => p.Mapping.BaseEntityPropertyName == bep.Base.Mapping.BaseEntityPropertyName);
                                 var evaluator = new ValueEvaluator(evaluatorContext, "SilverOleDBBusinessObject.Update: ");
                                 if (
                                     evaluator.EvaluateBasementCall(
@@ -434,7 +434,7 @@ namespace Silver.BusinessEntities
                                     {
                                         if (bep.Mapping.Source.IsSignature)
                                         {
-                                            tep.Value = evaluator.Value;
+                                            baseProperty.Value = evaluator.Value;
                                         }
                                         else
                                         {
@@ -452,7 +452,7 @@ namespace Silver.BusinessEntities
                                 {
                                     if (evaluator.Errors.Count == 0)
                                     {
-                                        tep.Value = evaluator.Value;
+                                        baseProperty.Value = evaluator.Value;
                                     }
                                     else
                                     {
@@ -466,7 +466,7 @@ namespace Silver.BusinessEntities
                                     {
                                         if (!allowSignatureAlteration)
                                         {
-                                            tep.Value = evaluator.Value;
+                                            baseProperty.Value = evaluator.Value;
                                         }
                                     }
                                     else
