@@ -285,7 +285,7 @@ namespace Silver.BusinessEntities
                             {
                                 // The exception handler is null here, so lookup calls run without
                                 // one.
-                                SilverLookUpDataObject sbo = new SilverLookUpDataObject(this.securityProperties, this.dataObjectCacheController, this.userAccessTokenProvider, null);
+                                SilverLookUpDataObject lookUpDataObject = new SilverLookUpDataObject(this.securityProperties, this.dataObjectCacheController, this.userAccessTokenProvider, null);
                                 foreach (BaseEntityProperty bep in baseEntityProperties)
                                 {
                                     BaseEntityPropertyMappingLabel labelControl = bep.Mapping.LabelControl;
@@ -299,7 +299,7 @@ namespace Silver.BusinessEntities
                                                 // input lookup runs second and its values are the
                                                 // ones kept.
                                                 bep.LabelLookUp.FieldValue = bep.ValueToString;
-                                                bep.LookUpValue = sbo.SingleValueLookUpRetrieve(bep.LabelLookUp);
+                                                bep.LookUpValue = lookUpDataObject.SingleValueLookUpRetrieve(bep.LabelLookUp);
                                                 bep.LookUpCodeValue = bep.LabelLookUp.CodeValueToString;
                                             }
                                         }
@@ -312,13 +312,13 @@ namespace Silver.BusinessEntities
                                             if (inputControl.LookUp.Domain == "OData")
                                             {
                                                 bep.InputLookUp.FieldValue = bep.ValueToString;
-                                                bep.LookUpValue = sbo.SingleValueLookUpRetrieve(bep.InputLookUp);
+                                                bep.LookUpValue = lookUpDataObject.SingleValueLookUpRetrieve(bep.InputLookUp);
                                                 bep.LookUpCodeValue = bep.InputLookUp.CodeValueToString;
                                             }
                                         }
                                     }
                                 }
-                                foreach (Error error in sbo.Errors)
+                                foreach (Error error in lookUpDataObject.Errors)
                                 {
                                     // Lookup failures become warnings so they do not stop the
                                     // record from displaying; they still count in errors.Count.
@@ -370,7 +370,7 @@ namespace Silver.BusinessEntities
                 // LOOKUPS
                 if (includeLookUpValues)
                 {
-                    SilverLookUpDataObject sbo = new SilverLookUpDataObject(this.securityProperties, this.dataObjectCacheController, this.userAccessTokenProvider, null);
+                    SilverLookUpDataObject lookUpDataObject = new SilverLookUpDataObject(this.securityProperties, this.dataObjectCacheController, this.userAccessTokenProvider, null);
                     foreach (BaseEntityProperty bep in searchEntity.Properties)
                     {
                         BaseEntityPropertyMappingInput inputControl = bep.Mapping.InputControl;
@@ -382,7 +382,7 @@ namespace Silver.BusinessEntities
                                 // domain, and input runs before label, so the label lookup's
                                 // values are kept.
                                 bep.InputLookUp.FieldValue = bep.ValueToString;
-                                bep.LookUpValue = sbo.SingleValueLookUpRetrieve(bep.InputLookUp);
+                                bep.LookUpValue = lookUpDataObject.SingleValueLookUpRetrieve(bep.InputLookUp);
                                 bep.LookUpCodeValue = bep.InputLookUp.CodeValueToString;
                             }
                         }
@@ -392,13 +392,13 @@ namespace Silver.BusinessEntities
                             if (labelControl.LookUp != null)
                             {
                                 bep.LabelLookUp.FieldValue = bep.ValueToString;
-                                bep.LookUpValue = sbo.SingleValueLookUpRetrieve(bep.LabelLookUp);
+                                bep.LookUpValue = lookUpDataObject.SingleValueLookUpRetrieve(bep.LabelLookUp);
                                 bep.LookUpCodeValue = bep.LabelLookUp.CodeValueToString;
                             }
                         }
                     }
                     // These stay errors, while the keyed path adds lookup failures as warnings.
-                    foreach(Error error in sbo.Errors)
+                    foreach(Error error in lookUpDataObject.Errors)
                         errors.Add(error);
                 }
             }            
