@@ -137,8 +137,8 @@ namespace Silver.BusinessEntities
 				{
 					XmlNode createProperty = xmlCreateMessage.CreateElement("Property");
 					createBaseEntityProperties.AppendChild(createProperty);
-					XmlAttribute createPropertyAttributeType = xmlCreateMessage.CreateAttribute("name");
-					createPropertyAttributeType.Value = property.Name;
+					XmlAttribute createPropertyAttributeName = xmlCreateMessage.CreateAttribute("name");
+					createPropertyAttributeName.Value = property.Name;
 					XmlAttribute createPropertyAttributeValue = xmlCreateMessage.CreateAttribute("value");
 					if (property.Mapping.DataType.ToLower() == "datetime")
 					{
@@ -155,7 +155,7 @@ namespace Silver.BusinessEntities
 					{
 						createPropertyAttributeValue.Value = property.ValueToString;
 					}
-					createProperty.Attributes.Append(createPropertyAttributeType);
+					createProperty.Attributes.Append(createPropertyAttributeName);
 					createProperty.Attributes.Append(createPropertyAttributeValue);
 				}
 			}
@@ -231,9 +231,9 @@ namespace Silver.BusinessEntities
 					}
 				}
 			}
-			catch (Exception eUpdate)
+			catch (Exception eCreate)
 			{
-				this.errors.Add(new Error("SilverESERepositoryBusinessObject.Create: " + eUpdate.Message));
+				this.errors.Add(new Error("SilverESERepositoryBusinessObject.Create: " + eCreate.Message));
 			}
 			return success;
 		}
@@ -275,8 +275,8 @@ namespace Silver.BusinessEntities
 				{
 					XmlNode selectProperty = xmlSelectMessage.CreateElement("Property");
 					selectSearchProperties.AppendChild(selectProperty);
-					XmlAttribute selectPropertyAttributeType = xmlSelectMessage.CreateAttribute("name");
-					selectPropertyAttributeType.Value = property.Name;
+					XmlAttribute selectPropertyAttributeName = xmlSelectMessage.CreateAttribute("name");
+					selectPropertyAttributeName.Value = property.Name;
 					XmlAttribute selectPropertyAttributeValue = xmlSelectMessage.CreateAttribute("value");
 					if (property.Mapping.DataType.ToLower() == "datetime")
 					{
@@ -293,7 +293,7 @@ namespace Silver.BusinessEntities
 					// Every search property is compared for equality. No other operator is ever
 					// sent from here.
 					selectPropertyAttributeOperator.Value = "EQ";
-					selectProperty.Attributes.Append(selectPropertyAttributeType);
+					selectProperty.Attributes.Append(selectPropertyAttributeName);
 					selectProperty.Attributes.Append(selectPropertyAttributeValue);
 					selectProperty.Attributes.Append(selectPropertyAttributeOperator);
 				}
@@ -639,8 +639,8 @@ namespace Silver.BusinessEntities
 				{
 					XmlNode updateProperty = xmlUpdateMessage.CreateElement("Property");
 					updateBaseEntityProperties.AppendChild(updateProperty);
-					XmlAttribute updatePropertyAttributeType = xmlUpdateMessage.CreateAttribute("name");
-					updatePropertyAttributeType.Value = property.Name;
+					XmlAttribute updatePropertyAttributeName = xmlUpdateMessage.CreateAttribute("name");
+					updatePropertyAttributeName.Value = property.Name;
 					XmlAttribute updatePropertyAttributeValue = xmlUpdateMessage.CreateAttribute("value");
 					if (property.Mapping.DataType.ToLower() == "datetime")
 					{
@@ -653,7 +653,7 @@ namespace Silver.BusinessEntities
 					{
 						updatePropertyAttributeValue.Value = property.ValueToString;
 					}
-					updateProperty.Attributes.Append(updatePropertyAttributeType);
+					updateProperty.Attributes.Append(updatePropertyAttributeName);
 					updateProperty.Attributes.Append(updatePropertyAttributeValue);
 				}
 			}
