@@ -73,7 +73,7 @@ namespace Silver.BusinessEntities
             System.Xml.XmlDocument eseDocument = NewRequestBaseEntityCreateMessage();
 
             XmlNode ndeBaseEntity;
-            System.Xml.XmlNode XMLNode;
+            System.Xml.XmlNode crudNode;
 
             //baseEntity update
             //=================
@@ -96,8 +96,8 @@ namespace Silver.BusinessEntities
             // with a plain NewRequestDocument this select returns null and AppendChild throws.
             eseDocument.DocumentElement.SelectSingleNode("Request/BaseEntities").AppendChild(ndeBaseEntity);
 
-            XMLNode = eseDocument.CreateElement("Create");
-            ndeBaseEntity.AppendChild(XMLNode);
+            crudNode = eseDocument.CreateElement("Create");
+            ndeBaseEntity.AppendChild(crudNode);
 
             attBaseEntity = eseDocument.CreateAttribute("name");
             attDomain = eseDocument.CreateAttribute("domain");
@@ -116,7 +116,7 @@ namespace Silver.BusinessEntities
             ndeBaseEntity.Attributes["version"].Value = baseEntity.Configuration.BaseEntity.Version;
 
             ndeBaseEntityElement = eseDocument.CreateElement("Properties");
-            XMLNode.AppendChild(ndeBaseEntityElement);
+            crudNode.AppendChild(ndeBaseEntityElement);
 
             //====================================================================================
             //Execute the action on the ESCRepository server, to which the service address points!
@@ -171,11 +171,11 @@ namespace Silver.BusinessEntities
             {
                 System.Net.WebResponse resp = httpWebRequest.GetResponse();
                 System.IO.StreamReader sr = new System.IO.StreamReader(resp.GetResponseStream());
-                string pResults = sr.ReadToEnd();
+                string receivedFromESCRepository = sr.ReadToEnd();
 
                 resp.Close();
 
-                System.Xml.XmlDocument eseWcfDocument = this.GetESCRepositoryResponseDocument(pResults);
+                System.Xml.XmlDocument eseWcfDocument = this.GetESCRepositoryResponseDocument(receivedFromESCRepository);
 
                 // Any Errors/Error node under the root makes the rest of the response be ignored;
                 // each error's text is copied into Errors and the method returns false.
@@ -253,7 +253,7 @@ namespace Silver.BusinessEntities
             System.Xml.XmlDocument eseDocument = NewRequestBaseEntityRetrieveMessage();
 
             System.Xml.XmlNode ndeBaseEntity;
-            System.Xml.XmlNode XMLNode;
+            System.Xml.XmlNode crudNode;
 
             //baseEntity update
             //=================
@@ -273,8 +273,8 @@ namespace Silver.BusinessEntities
             ndeBaseEntity = eseDocument.CreateElement("BaseEntity");
             eseDocument.DocumentElement.SelectSingleNode("Request/BaseEntities").AppendChild(ndeBaseEntity);
 
-            XMLNode = eseDocument.CreateElement("Retrieve");
-            ndeBaseEntity.AppendChild(XMLNode);
+            crudNode = eseDocument.CreateElement("Retrieve");
+            ndeBaseEntity.AppendChild(crudNode);
 
             attBaseEntity = eseDocument.CreateAttribute("name");
             attDomain = eseDocument.CreateAttribute("domain");
@@ -294,7 +294,7 @@ namespace Silver.BusinessEntities
             ndeBaseEntity.Attributes["version"].Value = searchEntity.Configuration.BaseEntity.Version;
 
             ndeBaseEntityElement = eseDocument.CreateElement("Properties");
-            XMLNode.AppendChild(ndeBaseEntityElement);
+            crudNode.AppendChild(ndeBaseEntityElement);
 
             //====================================================================================
             //Execute the action on the ESCRepository server, to which the service address points!
@@ -360,11 +360,11 @@ namespace Silver.BusinessEntities
                 {
                     System.Net.WebResponse resp = httpWebRequest.GetResponse();
                     System.IO.StreamReader sr = new System.IO.StreamReader(resp.GetResponseStream());
-                    string pResults = sr.ReadToEnd();
+                    string receivedFromESCRepository = sr.ReadToEnd();
 
                     resp.Close();
 
-                    eseWcfDocument = this.GetESCRepositoryResponseDocument(pResults);
+                    eseWcfDocument = this.GetESCRepositoryResponseDocument(receivedFromESCRepository);
                 }
 
 
@@ -682,7 +682,7 @@ namespace Silver.BusinessEntities
             System.Xml.XmlDocument eseDocument = NewRequestBaseEntityUpdateMessage();
 
             System.Xml.XmlNode ndeBaseEntity;
-            System.Xml.XmlNode XMLNode;
+            System.Xml.XmlNode crudNode;
 
             //baseEntity update
             //=================
@@ -701,8 +701,8 @@ namespace Silver.BusinessEntities
             ndeBaseEntity = eseDocument.CreateElement("BaseEntity");
             eseDocument.DocumentElement.SelectSingleNode("Request/BaseEntities").AppendChild(ndeBaseEntity);
 
-            XMLNode = eseDocument.CreateElement("Update");
-            ndeBaseEntity.AppendChild(XMLNode);
+            crudNode = eseDocument.CreateElement("Update");
+            ndeBaseEntity.AppendChild(crudNode);
 
             attBaseEntity = eseDocument.CreateAttribute("name");
             attDomain = eseDocument.CreateAttribute("domain");
@@ -721,7 +721,7 @@ namespace Silver.BusinessEntities
             ndeBaseEntity.Attributes["version"].Value = baseEntity.Configuration.BaseEntity.Version;
 
             ndeBaseEntityElement = eseDocument.CreateElement("Properties");
-            XMLNode.AppendChild(ndeBaseEntityElement);
+            crudNode.AppendChild(ndeBaseEntityElement);
 
             //====================================================================================
             //Execute the action on the ESCRepository server, to which the service address points!
@@ -775,11 +775,11 @@ namespace Silver.BusinessEntities
             {
                 System.Net.WebResponse resp = httpWebRequest.GetResponse();
                 System.IO.StreamReader sr = new System.IO.StreamReader(resp.GetResponseStream());
-                string pResults = sr.ReadToEnd();
+                string receivedFromESCRepository = sr.ReadToEnd();
 
                 resp.Close();
 
-                System.Xml.XmlDocument eseWcfDocument = this.GetESCRepositoryResponseDocument(pResults);
+                System.Xml.XmlDocument eseWcfDocument = this.GetESCRepositoryResponseDocument(receivedFromESCRepository);
 
                 System.Xml.XmlNodeList errorNodes = eseWcfDocument.DocumentElement.SelectNodes("Errors/Error");
 
