@@ -45,7 +45,7 @@ using System.Collections.Generic;
 
                     foreach (BusinessEntityProperty property in properties)
                     {
-                        if (property.Mapping.Source is object)
+                        if (property.Mapping.Source != null)
                         {
                             if (property.Mapping.Source.OnAddNew)
                             {

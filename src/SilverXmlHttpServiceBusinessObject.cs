@@ -383,14 +383,14 @@ namespace Silver.BusinessEntities
 					requestWriter.Write(xmlUpdateMessage.OuterXml);
 					requestWriter.Close();
 
-					HttpWebResponse response2 = (HttpWebResponse)request.GetResponse();
-					responseReader = new StreamReader(response2.GetResponseStream());
-					string responseData2 = responseReader.ReadToEnd();	
+					HttpWebResponse uploadResponse = (HttpWebResponse)request.GetResponse();
+					responseReader = new StreamReader(uploadResponse.GetResponseStream());
+					string uploadResponseData = responseReader.ReadToEnd();	
 					responseReader.Close();
 					xmlEOLResponseToCrudMethodRequest				= new XmlDocument();
 					// The parsed response is kept for EOLResponseToCrudMethodRequest. The field is
 					// NonSerialized, so it is lost when this object is serialized.
-					xmlEOLResponseToCrudMethodRequest.LoadXml(responseData2);
+					xmlEOLResponseToCrudMethodRequest.LoadXml(uploadResponseData);
 					XmlNode xmlMessageNode = xmlEOLResponseToCrudMethodRequest.DocumentElement.SelectSingleNode("Messages");
 					if (xmlMessageNode != null)
 					{
@@ -417,8 +417,8 @@ namespace Silver.BusinessEntities
 						}
 					}
 
-					// response2 is closed only on the non-exception path.
-					response2.Close();
+					// uploadResponse is closed only on the non-exception path.
+					uploadResponse.Close();
 
 				}
  
