@@ -654,9 +654,7 @@ namespace Silver.BusinessEntities
         //==========================================================================
         public bool Delete(IBaseEntity searchEntity)
         {
-            bool success = false;
-
-            return success;
+            return false;
         }
 
 
