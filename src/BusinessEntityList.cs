@@ -1249,7 +1249,7 @@ namespace Silver.BusinessEntities
                                     // The cache key is the full OData request URI including skip
                                     // and top. Different pages and filters therefore never share
                                     // an entry.
-                                    dataObjectCacheItem = (SilverDataObjectCacheItem)dataObjectCache.Get(query);
+                                    dataObjectCacheItem = dataObjectCache.Get(query);
                                 }
                             }
                             if (dataObjectCacheItem != null)
@@ -2266,7 +2266,7 @@ namespace Silver.BusinessEntities
                             dataObjectCache = dataObjectCacheController.GetCache(baseEntityConfiguration.DomainIdentifier);
                             if (dataObjectCache != null)
                             {
-                                dataObjectCacheItem = (SilverDataObjectCacheItem)dataObjectCache.Get(query);
+                                dataObjectCacheItem = dataObjectCache.Get(query);
                             }
                         }
 
